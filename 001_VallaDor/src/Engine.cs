@@ -45,7 +45,7 @@ namespace VallaDor
         private bool				m_bIsEditor;
 		private Viewport			m_DefaultViewport;
 		private View				m_RenderView = null;
-		private ResourceName		m_CurrentResource = null;
+		private ResourceName		m_CurrentResource = default(ResourceName);
 		private	GameInfo			m_GameInfo = null;
 
 		private	List<View>			m_Views = null;
@@ -489,7 +489,7 @@ namespace VallaDor
 			m_Cameras.Add(camera);
 
 			// Make visibility huge for editor video mode
-			camera.FarClipPlane = (IsEditor ? 2.0f : 1.0f) * 524288.0f * (float)Math.Sqrt(3);
+			camera.FarClipPlane = (IsEditor ? 2.0f : 1.0f) * 524288.0f * (float)System.Math.Sqrt(3);
 
 			return camera;
 		}
@@ -639,7 +639,7 @@ namespace VallaDor
 			// With fGamma = 1, i = 100 gives 200 << 8 = 51200, which wraps to a negative short.
 			for (int i = 255; i >= 0; --i)
 			{
-				red[i] = green[i] = blue[i] = (short)((int)Math.Min(255.0f, i * (fGamma + 1.0f)) << 8);
+				red[i] = green[i] = blue[i] = (short)((int)System.Math.Min(255.0f, i * (fGamma + 1.0f)) << 8);
 			}
 
 			gammaRamp.SetRed(red);

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using VallaDor.Game;
 using VallaDor;
@@ -250,7 +249,7 @@ namespace VallaDor.Game
             Pawn PlayerPawn = null;
             if (Engine.Instance.GameInfo.PlayerPawnClass != null)
             {
-                System.Type PlayerPawnMesh = Engine.Instance.GameInfo.PlayerPawnMesh;
+                ResourceName PlayerPawnMesh = Engine.Instance.GameInfo.PlayerPawnMesh;
                 PlayerPawn = (Pawn)System.Activator.CreateInstance(Engine.Instance.GameInfo.PlayerPawnClass);
                 if (PlayerPawn == null)
                     throw new System.ArgumentNullException("PlayerPawn");
@@ -300,7 +299,7 @@ namespace VallaDor.Game
 
             // DEBUG: test flying camera.
             if ((PlayerPawn == null) || (PlayerPawn.Mesh.Mesh == null))
-                Controller.GotoState(EName.Flying);
+                Controller.GotoState(EName.NAME_FREECAMERA);
 
         }
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 
 using VallaDor.Core;
-using VallaDor.Interfaces;
 using VallaDor.Objects.Components;
 using System.IO;
 using Microsoft.Xna.Framework.Graphics;

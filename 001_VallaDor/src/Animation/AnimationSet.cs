@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
-using Ozone.Utils;
 
 namespace VallaDor.Animation
 {

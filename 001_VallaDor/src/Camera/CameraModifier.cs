@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework;
 
-namespace VallaDor.Camera
+namespace VallaDor.CameraModifiers
 {
     /// <summary>
     /// Base camera modifier; it leaves the camera values as they are and returns true.

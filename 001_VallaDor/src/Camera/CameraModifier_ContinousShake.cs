@@ -4,10 +4,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 using VallaDor.Math;
-using VallaDor.Input;
 using VallaDor.Core;
 
-namespace VallaDor.Camera
+namespace VallaDor.CameraModifiers
 {
     /// <summary>
     /// Shakes location, rotation and field of view with sine waves, all scaled by ShakePct.

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 
-namespace VallaDor.Camera
+namespace VallaDor.CameraModifiers
 {
     /// <summary>
     /// Adds a fading sine shake to camera location, rotation and field of view; Update returns true

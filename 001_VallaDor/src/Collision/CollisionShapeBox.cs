@@ -2,8 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor.Math;
-using VallaDor.Factories;
-using VallaDor.ContentStore;
 
 namespace VallaDor.Collision
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor.Models;
 using VallaDor.Math;
-using VallaDor.Rendering;
 using VallaDor.Core;
 using System.Xml.Serialization;
 

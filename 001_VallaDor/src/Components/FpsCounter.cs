@@ -27,7 +27,7 @@ namespace VallaDor.Components
         static int m_FpsLastSecond = 60;
         static float m_FpsInterpolated = 100.0f;
 
-        public FpsCounter(Game app)
+        public FpsCounter(Microsoft.Xna.Framework.Game app)
             : base(app)
         {
         }

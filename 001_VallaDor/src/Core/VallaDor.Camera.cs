@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 using VallaDor.Math;
 
 namespace VallaDor.Core

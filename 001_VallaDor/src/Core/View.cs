@@ -846,8 +846,8 @@ namespace VallaDor.Core
         {
             // Epsilon keeps a zero blur amount from dividing by zero.
             float theta = fBlurAmount + float.Epsilon;                       //Amount of blur, larger number is more blur.
-            return (float)((1.0 / Math.Sqrt(2 * Math.PI * theta)) *
-                           Math.Exp(-(n * n) / (2 * theta * theta)));
+            return (float)((1.0 / System.Math.Sqrt(2 * System.Math.PI * theta)) *
+                           System.Math.Exp(-(n * n) / (2 * theta * theta)));
         }
 
         #region UIScene

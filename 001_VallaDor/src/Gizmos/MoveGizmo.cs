@@ -341,7 +341,7 @@ namespace VallaDor.Gizmos
             if (m_bFixedScreenSize)
             {
                 float gizmoDistFromCam = 0.0f;
-                if (camera.Projection == ProjectionType.Orthogonal)
+                if (camera.Projection == Camera.EProjection.Orthographic)
                 {
                     // Orthographic cameras use the true camera-to-gizmo distance, with the camera
                     // position read from the inverse view matrix.

@@ -461,7 +461,7 @@ namespace VallaDor.Gizmos
             {
                 float fDist = 0.0f;
 
-                if (camera.Projection == VallaDor.Projection.Perspective)
+                if (camera.Projection == Camera.EProjection.Perspective)
                 {
                     fDist = Vector3.Distance(Matrix.Invert(camera.ViewMatrix).Translation, m_Location);
                 }

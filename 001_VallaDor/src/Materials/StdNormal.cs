@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Ozone.Library;
 using VallaDor.Core;
 using VallaDor.Shaders;
 using Texture = VallaDor.Core.Texture;

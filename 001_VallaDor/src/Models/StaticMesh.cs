@@ -47,8 +47,8 @@ namespace VallaDor.Models
                     // smaller of the pair, so the extent follows the rotation without scaling.
                     Vector3 max = Vector3.Transform(m_ModelBoundingBox.Max, rot);
                     Vector3 min = Vector3.Transform(m_ModelBoundingBox.Min, rot);
-                    Vector3 newMax = new Vector3(Math.Max(max.X, min.X), Math.Max(max.Y, min.Y), Math.Max(max.Z, min.Z));
-                    Vector3 newMin = new Vector3(Math.Min(max.X, min.X), Math.Min(max.Y, min.Y), Math.Min(max.Z, min.Z));
+                    Vector3 newMax = new Vector3(System.Math.Max(max.X, min.X), System.Math.Max(max.Y, min.Y), System.Math.Max(max.Z, min.Z));
+                    Vector3 newMin = new Vector3(System.Math.Min(max.X, min.X), System.Math.Min(max.Y, min.Y), System.Math.Min(max.Z, min.Z));
                     // BoxExtent holds the full size of the box, not half of it: a 2x2x2 box with
                     // no rotation gives (2,2,2).
                     m_Bounds.BoxExtent = newMax - newMin;
@@ -434,7 +434,7 @@ namespace VallaDor.Models
             Engine.Instance.WorldMatrix = m_ObjectMatrix * worldMatrix;
             GraphicsDevice device = Engine.Instance.Device;
             // Every part is drawn with the shared pick shader, with no per-part material.
-            VallaDor.Shaders.ShaderFillPickBuffer Shader = VallaDor.Core.Engine.Instance.ResourceMgr.PickBufferFillShader;
+            VallaDor.Shaders.ShaderFillPickBuffer Shader = VallaDor.Engine.Instance.ResourceMgr.PickBufferFillShader;
             Shader.SetId(id);
             Shader.SetParameters(null);
 

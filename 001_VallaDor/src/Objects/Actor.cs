@@ -11,7 +11,7 @@ using VallaDor.Sequences;
 
 namespace VallaDor.Objects
 {
-    public partial class Actor : VallaDor.Core.Object
+    public partial class Actor : VallaDor.Objects.Object
     {
         public enum EPhysics
         {

@@ -195,7 +195,7 @@ namespace VallaDor.Objects
                             // The probe is a short cylinder at the top of the actor, at most 5
                             // units tall, swept forward to find out whether the space above the
                             // obstacle is open.
-                            float stepUpHeight = Math.Min(myCylinderCollision.CylinderHeight, 5f);
+                            float stepUpHeight = System.Math.Min(myCylinderCollision.CylinderHeight, 5f);
                             Vector3 from = worldMatrix.Translation + new Vector3(0f, myCylinderCollision.CylinderHeight - stepUpHeight, 0f);
                             float subHitTime = 0f;
                             Vector3 subHitNormal = Vector3.Zero;

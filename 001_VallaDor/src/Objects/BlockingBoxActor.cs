@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
 using VallaDor.Core;
-using VallaDor.Core.Render;
-using VallaDor.Core.Data;
 using VallaDor.Objects.Components;
 
 namespace VallaDor.Objects

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 
-using VallaDor.Core.Serialize;
 using VallaDor.Objects.Components;
 
 namespace VallaDor.Objects

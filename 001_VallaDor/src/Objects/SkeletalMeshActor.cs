@@ -1,11 +1,8 @@
-using Ozone.Graphics.Utils;
 using VallaDor.Shaders;
-using VallaDor.Physics;
 using VallaDor.Materials;
 using VallaDor.Core;
 using VallaDor.Objects.Components;
 using Microsoft.Xna.Framework;
-using Ozone.Library;
 
 namespace VallaDor.Objects
 {

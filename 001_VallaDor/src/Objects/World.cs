@@ -831,9 +831,10 @@ namespace VallaDor.Objects
 		/// Sweeps an upright cylinder of the given height and radius from origin along displacement
 		/// against BlockAll collision. It returns the nearest blocking component, or null. On
 		/// return, distance is how far the owner may safely move. With a zero displacement nothing
-		/// is tested, null is returned and distance is 0.
+		/// is tested, null is returned and distance is 0. Components of actors of ignoredTypes are
+		/// left out.
 		/// </summary>
-		public CollisionComponent TraceCylinder(Actor owner, Vector3 origin, float height, float radius, /*in*/ Vector3 displacement, bool bPushActors, out float distance, out Vector3 hitNormal, ref List<Actor> pushedActors)
+		public CollisionComponent TraceCylinder(Actor owner, Vector3 origin, float height, float radius, /*in*/ Vector3 displacement, bool bPushActors, out float distance, out Vector3 hitNormal, ref List<Actor> pushedActors, Type[] ignoredTypes = null)
 		{
 			float minTime = 1.0f;
 			distance = displacement.Length();
@@ -853,6 +854,8 @@ namespace VallaDor.Objects
 					// The owner's own components and anything not BlockAll never take part in the
 					// sweep.
 					if (collision.Owner == owner || collision.CollisionType != CollisionComponent.ECollisionType.BlockAll)
+						continue;
+					if (ignoredTypes != null && Array.Exists(ignoredTypes, t => t.IsInstanceOfType(collision.Owner)))
 						continue;
 
 					// Sweep bounding spheres

@@ -92,7 +92,7 @@ namespace VallaDor.Sequences
 			
 			// Sets the engine-wide time scale; the value stays in effect until something else sets
 			// it. 1.0 is the default.
-			VallaDor.Core.Engine.Instance.TimeDilatation = m_fTimeDilatation;
+			VallaDor.Engine.Instance.TimeDilatation = m_fTimeDilatation;
 			
 			ActivateOutput(0);
 		}

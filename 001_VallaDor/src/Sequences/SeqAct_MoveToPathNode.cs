@@ -1,5 +1,4 @@
 using System;
-using VallaDor.Load;
 using VallaDor.Core;
 
 namespace VallaDor.Sequences

@@ -124,7 +124,7 @@ namespace VallaDor.Shaders
                 }
             }
         }
-        private void SetValue(EffectParameter param, ref Texture lastUsedValue, Texture newValue)
+        private void SetValue(EffectParameter param, ref Microsoft.Xna.Framework.Graphics.Texture lastUsedValue, Microsoft.Xna.Framework.Graphics.Texture newValue)
         {
             if (param != null)
             {

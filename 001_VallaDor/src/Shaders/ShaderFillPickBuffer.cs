@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Ozone.Graphics.Utils;
 using VallaDor.Core;
 using VallaDor.Materials;
 

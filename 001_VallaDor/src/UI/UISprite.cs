@@ -14,7 +14,7 @@ namespace VallaDor.UI
     public class UISprite : UIObject
     {
         protected ResourceName m_TextureName = default(ResourceName);
-        protected Texture m_Texture = null;
+        protected VallaDor.Core.Texture m_Texture = null;
         protected Color m_Color = Color.White;
         protected float m_fRotation = 0.0f;
 

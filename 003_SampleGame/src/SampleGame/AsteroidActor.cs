@@ -5,7 +5,7 @@ using VallaDor.Objects;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor.Objects.Components;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 using VallaDor.Objects.Controllers;
 using VallaDor.UI;
 
@@ -107,7 +107,7 @@ namespace SampleGame
                 // A cylinder of radius 96 and height 64, starting 48 below the centre, is swept
                 // along this frame's movement.
                 collownwer = Level.World.TraceCylinder(this, worldMat.Translation - Vector3.Up * 48, 96, 64,
-                    vtranslation, false, ref stepUp, ref impactPoint, ref actorsToIgnore);
+                    vtranslation, false, out stepUp, out impactPoint, ref actorsToIgnore);
             }
 
             if (collownwer != null)

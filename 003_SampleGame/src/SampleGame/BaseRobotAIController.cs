@@ -26,7 +26,7 @@ namespace SampleGame
             base.InitDefaultValues();
 
             // Robots start disabled and move only once SetPath turns them on.
-            GotoState(EName.Disabled);
+            GotoState(EName.NAME_DEACTIVATED);
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace SampleGame
             m_CurrentPathNode = node;
 
             // Entering FollowPath before TurnOn keeps the state and the pawn activity in step.
-            GotoState(EName.FollowPath);
+            GotoState(EName.NAME_DOINGROUTE);
 
             ((BaseRobotPawn)Pawn).TurnOn();
         }
@@ -66,7 +66,7 @@ namespace SampleGame
 
                 // Path following runs before the contact check so the check sees this frame's
                 // movement.
-                if (m_CurrentStateName == EName.FollowPath)
+                if (m_CurrentStateName == EName.NAME_DOINGROUTE)
                 {
                     this.UpdatePathFollow((float)DeltaTime.TotalSeconds);
                 }
@@ -106,7 +106,7 @@ namespace SampleGame
                 }
                 else
                 {
-                    if (m_CurrentStateName == EName.Disabled)
+                    if (m_CurrentStateName == EName.NAME_DEACTIVATED)
                     {
                         // A deactivated, disabled robot turns toward a fixed 180 degree heading
                         // about the up axis.
@@ -141,7 +141,7 @@ namespace SampleGame
                     // Running past the last node ends the route and switches to Idle.
                     if (m_CurrentPathNode == null)
                     {
-                        GotoState(EName.Idle);
+                        GotoState(EName.NAME_IDLE);
                         return;
                     }
 
@@ -182,7 +182,7 @@ namespace SampleGame
         {
             base.BeginState(prevState);
 
-            if (m_CurrentStateName == EName.Disabled && Pawn != null)
+            if (m_CurrentStateName == EName.NAME_DEACTIVATED && Pawn != null)
             {
                 ((BaseRobotPawn)Pawn).TurnOff();
             }
@@ -194,11 +194,11 @@ namespace SampleGame
         public override void PawnDied()
         {
             // Guards against repeat death calls; the base runs only once before entering None.
-            if (!IsInState(EName.None))
+            if (!IsInState(EName.NAME_NONE))
             {
                 base.PawnDied();
 
-                GotoState(EName.None);
+                GotoState(EName.NAME_NONE);
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor;
-using VallaDor.Graphics;
 using VallaDor.Materials;
 using VallaDor.Objects;
 using VallaDor.Objects.Components;
@@ -202,7 +201,7 @@ namespace SampleGame
             }
 
             // Landing detection
-            if (m_eOldPhysics == Actor.EPhysics.Falling && Physics == Actor.EPhysics.Walking)
+            if (m_eOldPhysics == Actor.EPhysics.PHYS_Falling && Physics == Actor.EPhysics.PHYS_Walking)
             {
                 OnLanded();
             }
@@ -228,9 +227,9 @@ namespace SampleGame
             {
                 bResult = m_bIsDead || (
                 (!IsHumanControlled()) &&
-                ((Controller.IsInState(EName.Idle)) ||
-                (Controller.IsInState(EName.Deactivated)) ||
-                (Controller.IsInState(EName.Grab))
+                ((Controller.IsInState(EName.NAME_IDLE)) ||
+                (Controller.IsInState(EName.NAME_DEACTIVATED)) ||
+                (Controller.IsInState(EName.NAME_GRABBED))
                 ));
             }
             
@@ -254,8 +253,8 @@ namespace SampleGame
             else if (actor is GrabableItemActor)
             {
                 GrabableItemActor grabItem = (GrabableItemActor)actor;
-                // Grabbable items only count while their collision type is COLLIDE_BlockWeapons.
-                bResult = (grabItem.CollisionComponent.CollisionType == CollisionComponent.ECollisionType.COLLIDE_BlockWeapons);
+                // Grabbable items only count while their collision type is BlockAll.
+                bResult = (grabItem.CollisionComponent.CollisionType == CollisionComponent.ECollisionType.BlockAll);
             }
             return bResult;
         }
@@ -270,11 +269,11 @@ namespace SampleGame
             {
                 if (m_GrabingActor != null)
                 {
-                    Controller.GotoState(EName.Grab);
+                    Controller.GotoState(EName.NAME_GRABBED);
                 }
                 else
                 {
-                    Controller.GotoState(EName.Deactivated);
+                    Controller.GotoState(EName.NAME_DEACTIVATED);
                 }
             }
         }
@@ -302,7 +301,7 @@ namespace SampleGame
             {
                 m_AIController.SetStatic(false);
                 m_AIController.Posses(this);
-                m_AIController.GotoState(EName.Deactivated);
+                m_AIController.GotoState(EName.NAME_DEACTIVATED);
             }
             // Leaves a 0.5 s green fade-out, clamped within the effect to 0..1.
             m_PlayerOffLightEffectTime = 0.5f;
@@ -338,7 +337,7 @@ namespace SampleGame
 
                 m_fDeadSpeed = 600;
                 // Physics is turned off so the scripted death motion in Tick fully moves the pawn.
-                Physics = Actor.EPhysics.None;
+                Physics = Actor.EPhysics.PHYS_None;
                 Engine.Instance.AudioMgr.PlayActorCue(m_SoundDie, this);
 
                 // FX

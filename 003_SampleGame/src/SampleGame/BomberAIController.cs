@@ -25,7 +25,7 @@ namespace SampleGame
             base.InitDefaultValues();
 
             // Overrides the Disabled state set by the base, so bombers start active.
-            GotoState(EName.BomberAIController);
+            GotoState(EName.NAME_BOMBING);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace SampleGame
 
             base.Tick(DeltaTime);
 
-            if (Pawn != null && m_CurrentStateName == EName.BomberAIController)
+            if (Pawn != null && m_CurrentStateName == EName.NAME_BOMBING)
             {
                 SampleGameInfo gameInfo = (SampleGameInfo)(Engine.Instance.GameInfo);
                 // Assumes player 0 exists and has a pawn; without one this update throws.
@@ -85,7 +85,7 @@ namespace SampleGame
                 // last bomb.
                 if (bomberRobot.CanThrowBombs && System.Math.Abs(playerPos.X - Pawn.Location.X) < 128.0f && m_fTimeSinceLastBomb > 5.0f)
                 {
-                    Pawn.GotoState(EName.BomberAIController);
+                    Pawn.GotoState(EName.NAME_BOMBING);
                     m_fTimeSinceLastBomb = 0.0f;
 
                     Engine.Instance.AudioMgr.PlayActorCue("Salto01", Pawn);

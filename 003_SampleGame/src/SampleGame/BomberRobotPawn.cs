@@ -4,7 +4,6 @@ using VallaDor.Core;
 using VallaDor.Objects;
 using VallaDor.Objects.Components;
 using VallaDor.Objects.Controllers;
-using VallaDor.Physics;
 using VallaDor.Math;
 using Microsoft.Xna.Framework;
 
@@ -38,14 +37,14 @@ namespace SampleGame
         {
             base.InitDefaultValues();
 
-            Physics = EPhysics.PHYS_Flying;
+            Physics = EPhysics.PHYS_Moving;
             m_fAirDampingFactor = 0.0f;
             m_fAccelRate = 600;
 
             m_bSpawnDefaultController = true;            
             m_DefaultControllerClass = typeof(BomberAIController);
 
-            GotoState(RobotBomberStates.Idle);
+            GotoState(EName.NAME_IDLE);
         }
 
         public override void PostBeginPlay()
@@ -80,13 +79,13 @@ namespace SampleGame
 
                 m_fHoverOffset = newHoverOffset;
 
-                if (!IsInState(RobotBomberStates.Idle))
+                if (!IsInState(EName.NAME_IDLE))
                 {
                     m_fTimeToIdle -= (float)DeltaTime.TotalSeconds;
                     if (m_fTimeToIdle <= 0.0f)
                     {
                         m_fTimeToIdle = 0.0f;
-                        GotoState(RobotBomberStates.Idle);
+                        GotoState(EName.NAME_IDLE);
                         Engine.Instance.AudioMgr.PlayActorCue("Salto01", this);
                     }
                 }

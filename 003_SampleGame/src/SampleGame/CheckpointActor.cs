@@ -6,7 +6,6 @@ using VallaDor.Game;
 using VallaDor.Objects;
 using VallaDor.Objects.Controllers;
 using VallaDor.Core;
-using VallaDor.Core.Archives;
 using VallaDor.Math;
 using VallaDor.UI;
 using VallaDor.Objects.Components;

@@ -9,7 +9,6 @@ using VallaDor.Game;
 using VallaDor;
 using VallaDor.Materials;
 using VallaDor.Objects.Controllers;
-using VallaDor.Levels;
 namespace SampleGame
 {
     /// <summary>
@@ -115,7 +114,7 @@ namespace SampleGame
             base.InitDefaultValues();
             m_InteractIconOffset = new Vector3(0, 192, 0);
             // Every door starts in the closed state.
-            GotoState(SampleGameFactory.DA_CLOSED);
+            GotoState(EName.NAME_CLOSED);
         }
 
         public override void PostBeginPlay()
@@ -162,7 +161,7 @@ namespace SampleGame
 
         public bool IsOpen()
         {
-            return m_CurrentStateName == SampleGameFactory.DA_OPEN;
+            return m_CurrentStateName == EName.NAME_OPEN;
         }
 
         public void OpenDoor()
@@ -170,10 +169,10 @@ namespace SampleGame
             // Opening is refused while locked, and repeated calls while opening or open do not
             // restart the animation or replay the sound.
             if (!m_bIsLocked &&
-                m_CurrentStateName != SampleGameFactory.DA_OPENING &&
-                m_CurrentStateName != SampleGameFactory.DA_OPEN)
+                m_CurrentStateName != EName.NAME_OPENING &&
+                m_CurrentStateName != EName.NAME_OPEN)
             {
-                GotoState(SampleGameFactory.DA_OPENING);
+                GotoState(EName.NAME_OPENING);
 
                 Engine.Instance.AudioMgr.PlayPositionedCue(m_SoundOpen, Location, Vector3.Forward, Vector3.Up);
             }
@@ -184,10 +183,10 @@ namespace SampleGame
         {
             // Guarded like OpenDoor, so the auto-close in Tick can call this every frame without
             // restarting the close.
-            if (m_CurrentStateName != SampleGameFactory.DA_CLOSING
-                && m_CurrentStateName != SampleGameFactory.DA_CLOSED)
+            if (m_CurrentStateName != EName.NAME_CLOSING
+                && m_CurrentStateName != EName.NAME_CLOSED)
             {
-                GotoState(SampleGameFactory.DA_CLOSING);
+                GotoState(EName.NAME_CLOSING);
 
                 Engine.Instance.AudioMgr.PlayPositionedCue(m_SoundClose, Location, Vector3.Forward, Vector3.Up);
             }
@@ -199,20 +198,20 @@ namespace SampleGame
         /// </summary>
         public override void OnAnimationEnd(string sequenceName)
         {
-            if (m_CurrentStateName == SampleGameFactory.DA_OPENING)
+            if (m_CurrentStateName == EName.NAME_OPENING)
             {
-                GotoState(SampleGameFactory.DA_OPEN);
+                GotoState(EName.NAME_OPEN);
             }
-            else if (m_CurrentStateName == SampleGameFactory.DA_CLOSING)
+            else if (m_CurrentStateName == EName.NAME_CLOSING)
             {
-                GotoState(SampleGameFactory.DA_CLOSED);
+                GotoState(EName.NAME_CLOSED);
             }
         }
 
         //. Player can only interact with a closed, unlocked door that isn't the start door
         public bool CanInteract()
         {
-			return !m_bIsStartDoor && !m_bIsLocked && IsInState(SampleGameFactory.DA_CLOSED);
+			return !m_bIsStartDoor && !m_bIsLocked && IsInState(EName.NAME_CLOSED);
         }
 
         #endregion //METHODS
@@ -223,7 +222,7 @@ namespace SampleGame
             base.Tick(DeltaTime);
 
             // close automaticattly
-            if (IsInState(SampleGameFactory.DA_OPEN))
+            if (IsInState(EName.NAME_OPEN))
             {
                 bool bIsActorInside = false;
     

@@ -3,7 +3,6 @@ using VallaDor.Core;
 using VallaDor.Objects;
 using VallaDor.Objects.Components;
 using VallaDor.Objects.Controllers;
-using VallaDor.LevelObjects.Volumes;
 
 namespace SampleGame
 {
@@ -51,9 +50,9 @@ namespace SampleGame
             base.InitDefaultValues();
 
             m_bStatic = false;
-            // Rigid-body physics lets the lamp be picked up, dropped and tumble; the lights follow
+            // Falling physics lets the lamp be picked up and dropped; the lights follow
             // since they are attached to the mesh.
-            Physics = EPhysics.PHYS_RigidBody;
+            Physics = EPhysics.PHYS_Falling;
 
             // Lights
             m_LightComponent1 = new PointLightComponent();

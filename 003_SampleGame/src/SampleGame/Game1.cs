@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using System.IO;
 using VallaDor;
@@ -147,7 +146,7 @@ namespace SampleGame
             SamplePlayerController  playerController = (SamplePlayerController)m_View.World.GetPlayer(0);
             if(playerController != null)
             {
-				if(playerController.IsInState(EngineNames.DYING))
+				if(playerController.IsInState(EName.NAME_DYING))
 				{
                     if(m_bPlayerDead == false)
                     {

@@ -3,8 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor;
 using VallaDor.Core;
-using VallaDor.Gfx;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 using VallaDor.Materials;
 using VallaDor.Objects;
 using VallaDor.Objects.Controllers;
@@ -170,7 +169,7 @@ namespace SampleGame
                                                     cylCollision.CylinderRadius,
                                                     displacement,
                                                     true,
-                                                    ref fMinTime, ref surfaceNormal, ref ignoreActors);
+                                                    out fMinTime, out surfaceNormal, ref ignoreActors);
             if (hitComp == null)
                 base.PushedBy(pusher, displacement);
             else

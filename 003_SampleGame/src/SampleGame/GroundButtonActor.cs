@@ -38,7 +38,7 @@ namespace SampleGame
             m_SupportedEvents.Add(typeof(SeqEvent_ButtonActivated));
 
             // Set the initial state
-            GotoState(EName.BeginState);
+            GotoState(EName.NAME_IDLE);
         }
 
         public override void PostBeginPlay()
@@ -74,21 +74,21 @@ namespace SampleGame
                 CollisionComponent collownwer = null;
                 // The cylinder starts 16 units below the actor and sweeps 32 units up, so it
                 // covers a band around the button's base.
-                collownwer = Level.World.TraceCylinder(this, Location - Vector3.Up * 16, 16, 32, Vector3.Up * 32, false, ref stepUp, ref impactPoint, ref actorsToIgnore);
+                collownwer = Level.World.TraceCylinder(this, Location - Vector3.Up * 16, 16, 32, Vector3.Up * 32, false, out stepUp, out impactPoint, ref actorsToIgnore);
 
                 if (collownwer != null)
                 {
                     // Only R2RobotPawn presses the button; any other hit counts as released.
                     if (collownwer.Owner is R2RobotPawn)
                     {
-                        GotoState(EName.Activated);
+                        GotoState(EName.NAME_PRESSED);
                         return;
                     }
                     else
-                        GotoState(EName.BeginState);
+                        GotoState(EName.NAME_IDLE);
                 }
                 else
-                    GotoState(EName.BeginState);
+                    GotoState(EName.NAME_IDLE);
             }
         }
         #endregion
@@ -102,7 +102,7 @@ namespace SampleGame
         {
             base.BeginState(prevState);
 
-            if (m_CurrentStateName == EName.BeginState)
+            if (m_CurrentStateName == EName.NAME_IDLE)
             {
                 m_LightColorParameter.Color = Color.Red;
                 Engine.Instance.AudioMgr.PlayPositionedCue("Compuerta_OFF", Location, Vector3.Forward, Vector3.Up);
@@ -116,7 +116,7 @@ namespace SampleGame
                         }
                 }
             }
-            else if (m_CurrentStateName == EName.Activated)
+            else if (m_CurrentStateName == EName.NAME_PRESSED)
             {
                 m_LightColorParameter.Color = Color.Green;
                 Engine.Instance.AudioMgr.PlayPositionedCue("Compuerta_ON", Location, Vector3.Forward, Vector3.Up);

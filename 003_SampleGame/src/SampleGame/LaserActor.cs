@@ -7,12 +7,10 @@ using VallaDor.Core;
 using VallaDor.Objects;
 using VallaDor.Objects.Components;
 using VallaDor.Objects.Controllers;
-using VallaDor.Rendering;
-using VallaDor.Resources;
 using VallaDor.Math;
 using VallaDor.UI;
 using VallaDor.Sequences;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 
 namespace SampleGame
 {
@@ -99,14 +97,14 @@ namespace SampleGame
             Vector3 vMove = vForward * m_fLaserSpeed * (float)DeltaTime.TotalSeconds;
             // Sweeps a cylinder of radius 18 and height 28 over this frame's move; a hit stops the
             // laser at the hit.
-            collisionResult = m_Level.World.TraceCylinder(this, mtxWorld.Translation, 18.0f, 28.0f, vMove, false, ref fHitTime, ref vHitLocation, ref IgnoreList);
+            collisionResult = m_Level.World.TraceCylinder(this, mtxWorld.Translation, 18.0f, 28.0f, vMove, false, out fHitTime, out vHitLocation, ref IgnoreList);
             if (collisionResult == null)
             {
                 // Fallback when the sweep hits nothing: checks whether the laser already sits
                 // inside a robot or item cylinder.
                 foreach (Actor actor in m_Level.World.Actors.Values)
                 {
-                    if (actor.Physics != Actor.EPhysics.NONE)
+                    if (actor.Physics != Actor.EPhysics.PHYS_None)
                     {
                         if (actor is BaseRobotPawn)
                         {

@@ -7,11 +7,10 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using VallaDor.Game;
 using VallaDor;
-using VallaDor.Base;
 using VallaDor.Objects.Controllers;
 using VallaDor.UI;
 using VallaDor.Materials;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 namespace SampleGame
 {
     /// <summary>
@@ -132,13 +131,13 @@ namespace SampleGame
         {
             // Alternating between the two shoot states makes every shot a state change, even back
             // to back.
-            if (IsInState(SampleGameFactory.LCA_Shoot1))
+            if (IsInState(EName.NAME_SHOOTA))
             {
-                GotoState(SampleGameFactory.LCA_Shoot2);
+                GotoState(EName.NAME_SHOOTB);
             }
             else
             {
-                GotoState(SampleGameFactory.LCA_Shoot1);
+                GotoState(EName.NAME_SHOOTA);
             }
 
 			int boneIdx = Mesh.FindBone("Bone_Canon");

@@ -5,6 +5,7 @@ namespace SampleGame
     using VallaDor.Objects;
     using VallaDor.Objects.Components;
     using Microsoft.Xna.Framework;
+    using Microsoft.Xna.Framework.Graphics;
 
     /// <summary>
     /// Class LavaSputActor.

@@ -16,6 +16,16 @@ namespace SampleGame
     public class LevelCompletedMenu : UIScene
     {
         /// <summary>
+        /// Entries in label order, as held in SelectedOption.
+        /// </summary>
+        public enum VALID_OPTIONS
+        {
+            NEXT_LEVEL = 0,
+            RESTART_LEVEL,
+            EXIT_TO_MAIN_MENU
+        }
+
+        /// <summary>
         /// Gets/sets the current selected option in the menu
         /// </summary>
         public int SelectedOption

@@ -3,12 +3,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor;
 using VallaDor.Core;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 using VallaDor.Materials;
 using VallaDor.Objects;
 using VallaDor.Objects.Controllers;
 using VallaDor.Objects.Components;
-using VallaDor.Raytracer;
 using VallaDor.Sequences;
 
 namespace SampleGame
@@ -81,7 +80,7 @@ namespace SampleGame
             base.InitDefaultValues();
 
             m_bStatic = false;
-            GotoState(ES.PistonDisabled);
+            GotoState(EName.NAME_RAISED);
         }
 
         /// <summary>
@@ -94,21 +93,21 @@ namespace SampleGame
             // delta.
             if (m_fPistonInitialDelay > 0.0f)
                 m_fPistonInitialDelay -= (float)DeltaTime.TotalSeconds * Engine.Instance.InvTimeDilatation;
-            else if (m_CurrentStateName == ES.PistonFall)
+            else if (m_CurrentStateName == EName.NAME_FALLING)
                 UpdatePistonFall((float)DeltaTime.TotalSeconds);
-            else if (m_CurrentStateName == ES.PistonIdle)
+            else if (m_CurrentStateName == EName.NAME_FALLED)
             {
                 m_fIdleTime += (float)DeltaTime.TotalSeconds * Engine.Instance.InvTimeDilatation;
                 if (m_fIdleTime >= m_fPistonFrequency)
-                    GotoState(ES.PistonRaise);
+                    GotoState(EName.NAME_RAISING);
             }
-            else if (m_CurrentStateName == ES.PistonRaise)
+            else if (m_CurrentStateName == EName.NAME_RAISING)
                 UpdatePistonRaise((float)DeltaTime.TotalSeconds);
-            else if (m_CurrentStateName == ES.PistonDisabled && m_bIsEnabled)
+            else if (m_CurrentStateName == EName.NAME_RAISED && m_bIsEnabled)
             {
                 m_fIdleTime += (float)DeltaTime.TotalSeconds * Engine.Instance.InvTimeDilatation;
                 if (m_fIdleTime >= m_fPistonFrequency)
-                    GotoState(ES.PistonFall);
+                    GotoState(EName.NAME_FALLING);
             }
 
             base.Tick(DeltaTime);
@@ -120,7 +119,7 @@ namespace SampleGame
 
             // Reaching Idle means the stroke ended, so the loop sound stops and the impact fires
             // once.
-            if (m_CurrentStateName == ES.PistonIdle)
+            if (m_CurrentStateName == EName.NAME_FALLED)
             {
                 Engine.Instance.AudioMgr.StopSound(m_iLoopSoundId);
                 m_iLoopSoundId = -1;
@@ -128,13 +127,13 @@ namespace SampleGame
                 m_fIdleTime = 0;   //Resetear el tiempo ocioso
                 DoHit();
             }
-            else if (m_CurrentStateName == ES.PistonDisabled)
+            else if (m_CurrentStateName == EName.NAME_RAISED)
             {
                 m_fIdleTime = 0;   //Resetear el tiempo ocioso
                 Engine.Instance.AudioMgr.StopSound(m_iLoopSoundId);
                 m_iLoopSoundId = -1;
             }
-            else if (m_CurrentStateName == ES.PistonFall || m_CurrentStateName == ES.PistonRaise)
+            else if (m_CurrentStateName == EName.NAME_FALLING || m_CurrentStateName == EName.NAME_RAISING)
             {
                 // Any loop still playing is stopped before a new one starts, so only one loop
                 // plays per piston.
@@ -155,7 +154,7 @@ namespace SampleGame
             if (fSpeed + m_fDistanceFalled >= m_fPistonMaxLength)
             {
                 fSpeed = m_fPistonMaxLength - m_fDistanceFalled;
-                GotoState(ES.PistonIdle);
+                GotoState(EName.NAME_FALLED);
             }
 
             if (fSpeed > 0)
@@ -163,12 +162,12 @@ namespace SampleGame
                 Vector3 delta = -Vector3.Up * fSpeed;
                 // Sweeps the piston's collision down; on a hit it moves only up to the contact
                 // distance and stops there.
-                hitComp = Level.World.TraceComponent(CollisionComponent, delta, true, false, ref fMinTime);
+                hitComp = Level.World.TraceComponent(CollisionComponent, delta, true, false, out fMinTime);
                 if (hitComp != null)
                 {
                     m_fDistanceFalled += fMinTime;
                     Location += -Vector3.Up * fMinTime;
-                    GotoState(ES.PistonIdle);
+                    GotoState(EName.NAME_FALLED);
                 }
                 else
                 {
@@ -187,7 +186,7 @@ namespace SampleGame
             if (m_fDistanceFalled - fSpeed <= 0.0f)
             {
                 fSpeed = m_fDistanceFalled;
-                GotoState(ES.PistonDisabled);
+                GotoState(EName.NAME_RAISED);
             }
 
             Location += Vector3.Up * fSpeed;

@@ -3,8 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor;
 using VallaDor.Core;
-using VallaDor.Gfx;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 using VallaDor.Materials;
 using VallaDor.Objects;
 using VallaDor.Objects.Controllers;
@@ -128,7 +127,7 @@ namespace SampleGame
             m_CylinderComponent.CylinderRadius = 32;
 
             m_InteractIconOffset = new Vector3(0, 128, 0);  //El icono de interacción se pintará 128 unidades por encima del objeto
-            GotoState(ES.Deactivated);
+            GotoState(EName.NAME_DEACTIVATED);
         }
 
         public override void PostBeginPlay()
@@ -152,7 +151,7 @@ namespace SampleGame
             //Llamada a la implementación de la clase base  (para la gestión de estados)
             base.Tick(DeltaTime);
 
-            if (IsInState(ES.Activated))
+            if (IsInState(EName.NAME_ON))
             {
                 float fElapsedSecs = (float)DeltaTime.TotalSeconds;
                 // Time counts in undilated seconds, so slow motion does not lengthen the fuse; the
@@ -231,11 +230,11 @@ namespace SampleGame
         {
             // Only a deactivated bomb restarts its timer; a call on a running bomb keeps its
             // countdown.
-            if (IsInState(ES.Deactivated))
+            if (IsInState(EName.NAME_DEACTIVATED))
             {
                 m_fElapsedSecs = 0;
                 m_fLightSinOffset = 0;
-                GotoState(ES.Activated);
+                GotoState(EName.NAME_ON);
 
                 Engine.Instance.AudioMgr.PlayPositionedCue(m_SoundBeep, Location, Vector3.Forward, Vector3.Up);
             }
@@ -264,7 +263,7 @@ namespace SampleGame
             // sweep below.
             Mesh.HiddenGame = true;
             Physics = EPhysics.PHYS_None;
-            CollisionComponent.CollisionType = CollisionComponent.ECollisionType.CT_NoCollision;
+            CollisionComponent.CollisionType = CollisionComponent.ECollisionType.NoCollision;
 
             Vector3 pulseOrigin = Location + Vector3.Up * (m_CylinderComponent.CylinderHeight * 0.5f);
 
@@ -334,7 +333,7 @@ namespace SampleGame
             }
 
             // The state changes before the sweep so that this bomb is skipped in the loop.
-            GotoState(ES.Exploded);
+            GotoState(EName.NAME_DEAD);
 
             SamplePlayerController playerCtlr = (SamplePlayerController)Level.World.GetPlayer(0);
             foreach (Actor actor in Level.World.Actors.Values)
@@ -358,7 +357,7 @@ namespace SampleGame
                             else
                             {
                                 playerCtlr.AddScore(pawn);
-                                pawn.Controller.GotoState(CS.ShortCircuit);
+                                pawn.Controller.GotoState(EName.NAME_DEACTIVATED);
                             }
                         }
                     }
@@ -368,7 +367,7 @@ namespace SampleGame
                     PulseBombActor bomb = (PulseBombActor)actor;
                     // Only bombs that have not exploded are chained, and bombs already counting
                     // down are included.
-                    if (actor.IsInState(ES.Deactivated) || actor.IsInState(ES.Activated))
+                    if (actor.IsInState(EName.NAME_DEACTIVATED) || actor.IsInState(EName.NAME_ON))
                     {
                         Vector3 bombCenter = bomb.Location + Vector3.Up * (bomb.m_CylinderComponent.CylinderHeight * 0.5f);
                         if (Vector3.DistanceSquared(pulseOrigin, bombCenter) <= m_fPulseRadius * m_fPulseRadius)
@@ -388,7 +387,7 @@ namespace SampleGame
 
         public bool CanInteract()
         {
-            return IsInState(ES.Deactivated);
+            return IsInState(EName.NAME_DEACTIVATED);
         }
 
         public override bool CanPushActor(Actor actorToPush)

@@ -1,12 +1,8 @@
 using VallaDor.Objects;
-using VallaDor.Forms;
 using VallaDor.UI;
-using VallaDor.Core.Archives;
 using VallaDor.Core;
-using VallaDor.LowLevel;
 using VallaDor.Objects.Components;
 using VallaDor.Materials;
-using VallaDor.Sound;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor.Game;

@@ -1,5 +1,5 @@
 using VallaDor;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 using VallaDor.Materials;
 using VallaDor.Objects;
 using VallaDor.Objects.Components;

@@ -27,7 +27,7 @@ namespace SampleGame
                     Vector3 cameraDir = Vector3.Zero;
                     Vector3 cameraRight = Vector3.Zero;
                     Vector3 cameraUp = Vector3.Zero;
-                    QuatUtils.GetAxes(player.CameraRotation, ref cameraDir, ref cameraRight, ref cameraUp);
+                    QuatUtils.GetAxes(player.CameraRotation, out cameraDir, out cameraRight, out cameraUp);
 
                     // The listener sits 128 units behind the pawn along the camera direction, so
                     // sound pans with the camera.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using VallaDor.Core;
 using VallaDor.Objects;
 using VallaDor.Objects.Controllers;
-using VallaDor.Objects.Pawns;
 using Microsoft.Xna.Framework;
 
 

@@ -10,7 +10,7 @@ using VallaDor.Objects;
 using VallaDor.Objects.Components;
 using VallaDor.Objects.Controllers;
 using VallaDor.Math;
-using VallaDor.Camera;
+using VallaDor.CameraModifiers;
 using VallaDor.UI;
 #endregion
 
@@ -221,7 +221,7 @@ public class SamplePlayerController : PlayerController
         // While driving, only the cart input runs. Grabbing, collisions, target picking, camera
         // shake and the fall-death check are all skipped, because those paths cast Pawn to
         // BaseRobotPawn.
-        if ( m_CurrentStateName == PlayerDriving )
+        if ( m_CurrentStateName == EName.NAME_PLAYERDRIVING )
         {
             // Update driving vagon
             if ( m_bInputEnabled )
@@ -236,7 +236,7 @@ public class SamplePlayerController : PlayerController
 
             // Walking input runs here only during JumpAction. In other states the base class is
             // expected to call PlayerWalking_ProcessInput through its override.
-            if ( m_CurrentStateName == JumpAction && m_bInputEnabled )
+            if ( m_CurrentStateName == EName.NAME_JUMPING && m_bInputEnabled )
             {
                 PlayerWalking_ProcessInput( ( float )DeltaTime.TotalSeconds );
             }
@@ -267,12 +267,12 @@ public class SamplePlayerController : PlayerController
                                 OtherRobot.Die();
 
                                 // After a stomp the pawn bounces: vertical speed is forced to 650
-                                // and physics switches to Flying so the bounce is not cut short by
+                                // and physics switches to Jumping so the bounce is not cut short by
                                 // walking physics on the same frame.
                                 Vector3 NewVelocity = Pawn.LinearVelocity;
                                 NewVelocity.Y = 650.0f;
                                 Pawn.SetLinearVelocity( NewVelocity );
-                                Pawn.Physics = Actor.EPhysics.Flying;
+                                Pawn.Physics = Actor.EPhysics.PHYS_Jumping;
 
                                 AddScore( OtherRobot );
                             }
@@ -323,7 +323,7 @@ public class SamplePlayerController : PlayerController
                 m_ContextualTarget = null;
                 m_GrabCandidate    = null;
 
-                if ( m_CurrentStateName != PlayerDriving )
+                if ( m_CurrentStateName != EName.NAME_PLAYERDRIVING )
                 {
                     BaseRobotPawn CurrentRobot = ( BaseRobotPawn )Pawn;
                     Vector3 RobotForward = QuatUtils.GetVectorBaseForward( Pawn.Rotation );
@@ -830,7 +830,7 @@ public class SamplePlayerController : PlayerController
             // Apply jetpack to all characters as it wont affect them
             if ( CurrentPawn.FlyCapable && GamepadState.IsButtonDown( Buttons.A ) && !IsGrabing() )
             {
-                Pawn.Physics = Actor.EPhysics.Flying;
+                Pawn.Physics = Actor.EPhysics.PHYS_Jumping;
 
                 NewVelocity += Vector3.Up * 150.0f;
                 if ( NewVelocity.Y > 350.0f ) NewVelocity.Y = 350.0f;
@@ -887,9 +887,9 @@ public class SamplePlayerController : PlayerController
                 } else
                 {
                     m_bPressedJump = KeyboardState.IsKeyDown( Keys.Space ) || GamepadState.IsButtonDown( Buttons.A );
-                    if ( m_bPressedJump && IsInState( Walking ) && ( m_GrabbedActor == null ) && ( m_Pawn.Physics == Actor.EPhysics.Walking ) )
+                    if ( m_bPressedJump && IsInState( EName.NAME_PLAYERWALKING ) && ( m_GrabbedActor == null ) && ( m_Pawn.Physics == Actor.EPhysics.PHYS_Walking ) )
                     {
-                        GotoState( JumpAction );
+                        GotoState( EName.NAME_JUMPING );
                     }
                 }
             }
@@ -1052,13 +1052,13 @@ public class SamplePlayerController : PlayerController
             m_iJetpackLoopSoundId = -1;
         }
 
-        if ( !IsInState( Died ) )
+        if ( !IsInState( EName.NAME_DYING ) )
         {
             base.PawnDied();
 
             DisableInput();
             ReleaseGrabbedObject();
-            GotoState( Died );
+            GotoState( EName.NAME_DYING );
         }
     }
 
@@ -1067,7 +1067,7 @@ public class SamplePlayerController : PlayerController
         BaseRobotPawn CurrentRobot = ( BaseRobotPawn )Pawn;
         // Grabbing is allowed only with walking physics, so it cannot start mid-air or while
         // flying.
-        if ( m_GrabCandidate != null && ( CurrentRobot.Physics == Actor.EPhysics.Walking ) )
+        if ( m_GrabCandidate != null && ( CurrentRobot.Physics == Actor.EPhysics.PHYS_Walking ) )
         {
             if ( m_GrabCandidate is BaseRobotPawn )
             {
@@ -1091,8 +1091,8 @@ public class SamplePlayerController : PlayerController
             // The grabbed actor loses physics and collision so it does not push against the
             // carrier while it is blended to the socket.
             robot.SetGrabingActor( Pawn );
-            robot.Physics = Actor.EPhysics.None;
-            robot.CollisionComponent.CollisionType = CollisionComponent.ECollisionType.None;
+            robot.Physics = Actor.EPhysics.PHYS_None;
+            robot.CollisionComponent.CollisionType = CollisionComponent.ECollisionType.NoCollision;
 
             Engine.Instance.AudioMgr.PlayActorCue( robot.SoundGrab, Pawn );
         } else
@@ -1108,8 +1108,8 @@ public class SamplePlayerController : PlayerController
             m_fGrabTime = 0.0f;
             m_GrabbedActor = item;
             m_bReleaseGrabbed = false;
-            item.Physics = Actor.EPhysics.None;
-            item.CollisionComponent.CollisionType = CollisionComponent.ECollisionType.None;
+            item.Physics = Actor.EPhysics.PHYS_None;
+            item.CollisionComponent.CollisionType = CollisionComponent.ECollisionType.NoCollision;
 
             Engine.Instance.AudioMgr.PlayActorCue( item.SoundGrab, Pawn );
         } else
@@ -1144,10 +1144,10 @@ public class SamplePlayerController : PlayerController
                 // plus both radii. Triggers and pickups are ignored. If the sweep is blocked, a
                 // second sweep goes backward by both radii. If that one is clear, the player steps
                 // back and the robot is dropped at the player's spot, with no forward offset.
-                HitCollider = m_Level.World.TraceCylinder( Pawn, ColliderMatrix.Translation, RobotCollider.CylinderHeight, RobotCollider.CylinderRadius, vPlayerFwd * ( 50.0f + PlayerCollider.CylinderRadius + RobotCollider.CylinderRadius ), false, ref fOutHitTime, ref vOutHitPosition, ref LastHitActors, true, new Type[] { typeof( Trigger ), typeof( PickableItemActor ) } );
+                HitCollider = m_Level.World.TraceCylinder( Pawn, ColliderMatrix.Translation, RobotCollider.CylinderHeight, RobotCollider.CylinderRadius, vPlayerFwd * ( 50.0f + PlayerCollider.CylinderRadius + RobotCollider.CylinderRadius ), false, out fOutHitTime, out vOutHitPosition, ref LastHitActors, new Type[] { typeof( ZoneActor ), typeof( PickableItemActor ) } );
                 if ( HitCollider != null )
                 {
-                    HitCollider = m_Level.World.TraceCylinder( Pawn, ColliderMatrix.Translation, RobotCollider.CylinderHeight, RobotCollider.CylinderRadius, -vPlayerFwd * ( PlayerCollider.CylinderRadius + RobotCollider.CylinderRadius ), false, ref fOutHitTime, ref vOutHitPosition, ref LastHitActors, true, new Type[] { typeof( Trigger ), typeof( PickableItemActor ) } );
+                    HitCollider = m_Level.World.TraceCylinder( Pawn, ColliderMatrix.Translation, RobotCollider.CylinderHeight, RobotCollider.CylinderRadius, -vPlayerFwd * ( PlayerCollider.CylinderRadius + RobotCollider.CylinderRadius ), false, out fOutHitTime, out vOutHitPosition, ref LastHitActors, new Type[] { typeof( ZoneActor ), typeof( PickableItemActor ) } );
                     if ( HitCollider == null )
                     {
                         // Start up position from the robot is inside the wall, move it
@@ -1166,8 +1166,8 @@ public class SamplePlayerController : PlayerController
                     GrabbedRobot.Mesh.DettachFromComponent();
 
                     // Restore physics and collision
-                    GrabbedRobot.Physics = Actor.EPhysics.Walking;
-                    GrabbedRobot.CollisionComponent.CollisionType = CollisionComponent.ECollisionType.Pawn;
+                    GrabbedRobot.Physics = Actor.EPhysics.PHYS_Walking;
+                    GrabbedRobot.CollisionComponent.CollisionType = CollisionComponent.ECollisionType.BlockAll;
 
                     // Update location and rotation to the pawn ones
                     GrabbedRobot.Location = Pawn.Location + vOffset;
@@ -1211,10 +1211,10 @@ public class SamplePlayerController : PlayerController
                 CollisionComponent HitCollider = null;
                 Matrix ColliderMatrix = PlayerCollider.WorldMatrix;
 
-                HitCollider = m_Level.World.TraceCylinder( Pawn, ColliderMatrix.Translation, ItemCollider.CylinderHeight, ItemCollider.CylinderRadius, vOffset, false, ref fOutHitTime, ref vOutHitPosition, ref LastHitActors, true );
+                HitCollider = m_Level.World.TraceCylinder( Pawn, ColliderMatrix.Translation, ItemCollider.CylinderHeight, ItemCollider.CylinderRadius, vOffset, false, out fOutHitTime, out vOutHitPosition, ref LastHitActors );
                 if ( HitCollider != null )
                 {
-                    HitCollider = m_Level.World.TraceCylinder( Pawn, ColliderMatrix.Translation, ItemCollider.CylinderHeight, ItemCollider.CylinderRadius, -vOffset, false, ref fOutHitTime, ref vOutHitPosition, ref LastHitActors, true );
+                    HitCollider = m_Level.World.TraceCylinder( Pawn, ColliderMatrix.Translation, ItemCollider.CylinderHeight, ItemCollider.CylinderRadius, -vOffset, false, out fOutHitTime, out vOutHitPosition, ref LastHitActors );
                     if ( HitCollider == null )
                     {
                         // Start up position from the robot is inside the wall, move it
@@ -1231,8 +1231,8 @@ public class SamplePlayerController : PlayerController
                     GrabbedActor.Mesh.DettachFromComponent();
 
                     // Restore physics and collision
-                    GrabbedActor.Physics = Actor.EPhysics.Falling;
-                    GrabbedActor.CollisionComponent.CollisionType = CollisionComponent.ECollisionType.Pawn;
+                    GrabbedActor.Physics = Actor.EPhysics.PHYS_Falling;
+                    GrabbedActor.CollisionComponent.CollisionType = CollisionComponent.ECollisionType.BlockAll;
 
                     // Update location and rotation to the pawn ones
                     GrabbedActor.Location = Pawn.Location + vOffset;
@@ -1263,7 +1263,7 @@ public class SamplePlayerController : PlayerController
     {
         if ( robot.Controller != null )
         {
-            robot.Controller.GotoState( RobotPawnController.Controlled );
+            robot.Controller.GotoState( EName.NAME_PLAYERWALKING );
         }
 
         // The new robot's transfer is started before the old pawn's transfer is ended and control
@@ -1277,7 +1277,7 @@ public class SamplePlayerController : PlayerController
         }
 
         Posses( robot );
-        GotoState( Walking );
+        GotoState( EName.NAME_PLAYERWALKING );
     }
 
     public void PossesVagon( VagonPawn vagon )
@@ -1288,17 +1288,17 @@ public class SamplePlayerController : PlayerController
         }
 
         Posses( vagon );
-        GotoState( PlayerDriving );
+        GotoState( EName.NAME_PLAYERDRIVING );
     }
 
     public override void OnAnimationEnd( string sequenceName )
     {
-        if ( m_CurrentStateName == JumpAction )
+        if ( m_CurrentStateName == EName.NAME_JUMPING )
         {
             // The jump impulse is applied when the jump animation ends, so the animation plays
             // before the pawn leaves the ground.
             Pawn.Jump();
-            GotoState( Walking );
+            GotoState( EName.NAME_PLAYERWALKING );
         }
     }
 
@@ -1336,7 +1336,7 @@ public class SamplePlayerController : PlayerController
     #region Controlled
     public override void UpdateCamera( ref Vector3 CamLoc, ref Quaternion CamRot, ref float CamFOV, float fDeltaTime )
     {
-        if ( m_CurrentStateName == SafeZoo )
+        if ( m_CurrentStateName == EName.NAME_FREECAMERA )
         {
             base.UpdateCamera( ref CamLoc, ref CamRot, ref CamFOV, fDeltaTime );
         } else
@@ -1365,10 +1365,10 @@ public class SamplePlayerController : PlayerController
                     // instead of lerping, so the camera does not sweep across the level. The reset
                     // flag is cleared only after CamLoc is set below.
                     m_CurrentTargetLocation = PawnTransform.Translation;
-                } else if ( !IsInState( Died ) )
+                } else if ( !IsInState( EName.NAME_DYING ) )
                 {
                     // If we are driving, be perpendicular in X axis
-                    if ( m_CurrentStateName == PlayerDriving )
+                    if ( m_CurrentStateName == EName.NAME_PLAYERDRIVING )
                     {
                         // While driving, X is copied directly, so the camera keeps pace along the
                         // track and only Y and Z lag behind.
@@ -1422,15 +1422,15 @@ public class SamplePlayerController : PlayerController
     #region Debug
     public override void ShowDebugInfo( View view, ref int tX, ref int tY )
     {
-        view.DebugDrawer.DrawDebugText( Name, tX, tY, Color.Yellow );
+        view.DebugDrawer.DrawDebugText( Name, tX, tY, Color.Yellow, false );
         tY += 12;
 
-        view.DebugDrawer.DrawDebugText( "Current state: " + m_CurrentStateName, tX, tY, Color.Yellow ); tY += 12;
+        view.DebugDrawer.DrawDebugText( "Current state: " + m_CurrentStateName, tX, tY, Color.Yellow, false ); tY += 12;
 
-        view.DebugDrawer.DrawDebugText( "Camera target location: " + m_CurrentTargetLocation.ToString(), tX, tY, Color.Yellow ); tY += 12;
+        view.DebugDrawer.DrawDebugText( "Camera target location: " + m_CurrentTargetLocation.ToString(), tX, tY, Color.Yellow, false ); tY += 12;
 
         tY += 12;
-        view.DebugDrawer.DrawDebugText( "--- Controlled Pawn", tX, tY, Color.Yellow ); tY += 12;
+        view.DebugDrawer.DrawDebugText( "--- Controlled Pawn", tX, tY, Color.Yellow, false ); tY += 12;
 
         // Display Pawn Debug Info
         if ( Pawn != null ) Pawn.ShowDebugInfo( view, ref tX, ref tY );

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 
 using VallaDor;
-using VallaDor.Core.XMLIO;
 using VallaDor.Core;
 using VallaDor.Objects.Components;
 using VallaDor.Objects;
@@ -57,16 +56,16 @@ namespace SampleGame
 			base.InitDefaultValues();
 
 			m_bStatic = false;
-			m_ePhysics = Actor.EPhysics.PHYS_Flying;
+			m_ePhysics = Actor.EPhysics.PHYS_Moving;
 
 			// Stays idle until SetRoute gives it a node and switches to Action.
-			GotoState(EName.None);
+			GotoState(EName.NAME_NONE);
 		}
 
 		public void SetRoute(PathNode node)
 		{
 			m_CurrentPathNode = node;
-			GotoState(EName.Action);
+			GotoState(EName.NAME_DOINGROUTE);
 		}
 
 		public override void Tick(TimeSpan DeltaTime)
@@ -83,7 +82,7 @@ namespace SampleGame
 				Mesh.Rotation *= Quaternion.CreateFromAxisAngle(Vector3.Forward, fDeltaSeconds * m_fSawRotationSpeed);
 
 
-				if(m_CurrentStateName == EName.Action)
+				if(m_CurrentStateName == EName.NAME_DOINGROUTE)
 				{
 					UpdatePathFollow((float)DeltaTime.TotalSeconds);
 				}
@@ -132,7 +131,7 @@ namespace SampleGame
 					m_CurrentPathNode = m_CurrentPathNode.GetNextNode();
 					if(m_CurrentPathNode == null)
 					{
-						GotoState(EName.None);
+						GotoState(EName.NAME_NONE);
 						return;
 					}
 

@@ -1,7 +1,6 @@
 using System;
 using VallaDor;
 using VallaDor.Core;
-using VallaDor.EngineInterfaces;
 using VallaDor.Sequences;
 using Microsoft.Xna.Framework.Graphics;
 

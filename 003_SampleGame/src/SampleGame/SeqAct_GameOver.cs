@@ -25,7 +25,7 @@ namespace SampleGame
             {
                 // Not null-checked, unlike the pawn below; assumes player 0 exists.
                 SamplePlayerController player = (SamplePlayerController)LevelSequence.Level.World.GetPlayer(0);
-                player.GotoState((VallaDor.EName)VallaDor.Engine.EStandardState.Dead);
+                player.GotoState(VallaDor.EName.NAME_DYING);
 
                 if (player.Pawn != null)
                 {

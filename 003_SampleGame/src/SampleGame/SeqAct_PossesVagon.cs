@@ -21,7 +21,7 @@ namespace SampleGame
             m_InputLinks.Add(CreateInputLink("In"));
             m_OutputLinks.Add(CreateOutputLink("Out"));
 
-            m_VariableLinks.Add(CreateVariableLink("Vagon", typeof(SeqVar_Object)));
+            m_VariableLinks.Add(CreateVariableLink("Vagon", typeof(SeqVar_Object), false));
         }
 
         public override void Activate()

@@ -32,11 +32,11 @@ namespace SampleGame
         override public void Activate()
         {
             base.Activate();
-            LocalPlayer lp = null;
+            LocalPlayer lp = new LocalPlayer();
 
             SampleGameInfo GameInfo = (SampleGameInfo)Engine.Instance.GameInfo;
-            // lp is left null if player 0 has no local player entry, and both branches below use
-            // it.
+            // lp is left with a null View if player 0 has no local player entry, and both branches
+            // below use it.
             m_LevelSequence.Level.World.LocalPlayers.TryGetValue(m_LevelSequence.Level.World.GetPlayer(0), out lp);
             // Input 0 is "Show" and input 1 is "Hide", matching the order the links are added in
             // the constructor.

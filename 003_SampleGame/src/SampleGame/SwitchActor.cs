@@ -1,7 +1,6 @@
 using VallaDor;
 using VallaDor.Objects;
 using VallaDor.Core;
-using VallaDor.EngineInterfaces;
 using VallaDor.Sequences;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
@@ -79,11 +78,11 @@ namespace SampleGame
 
             if (m_bIsOn)
             {
-                GotoState(EName.StateSwitchOn);
+                GotoState(EName.NAME_ON);
             }
             else
             {
-                GotoState(EName.StateSwitchOff);
+                GotoState(EName.NAME_OFF);
             }
         }
 
@@ -92,7 +91,7 @@ namespace SampleGame
             base.BeginState(prevState);
 
             // Events are raised only after play begins; the sound plays on every state entry.
-            if (m_CurrentStateName == EName.StateSwitchOn)
+            if (m_CurrentStateName == EName.NAME_ON)
             {
                 if (m_bRaiseEvents)
                 {
@@ -107,7 +106,7 @@ namespace SampleGame
                 }
                 Engine.Instance.AudioMgr.PlayPositionedCue("Switch_ON", Location, Vector3.Forward, Vector3.Up);
             }
-            else if (m_CurrentStateName == EName.StateSwitchOff)
+            else if (m_CurrentStateName == EName.NAME_OFF)
             {
                 if (m_bRaiseEvents)
                 {

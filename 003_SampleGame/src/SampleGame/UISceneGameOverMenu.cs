@@ -1,5 +1,4 @@
 using System;
-using VallaDor.Input;
 using VallaDor.UI;
 using VallaDor.Core;
 using VallaDor;
@@ -12,6 +11,15 @@ namespace SampleGame
 {
     public class UISceneGameOverMenu : UIScene
     {
+        /// <summary>
+        /// Values of SelectedOption: B exits (0), A retries (1).
+        /// </summary>
+        public enum UI_GAME_OVER_MENU
+        {
+            EXIT_TO_MAIN_MENU = 0,
+            RETRY = 1
+        }
+
         #region Fields
         // Member variables to store various UI controls
         private UITextureFontLabel m_MenuTitle;

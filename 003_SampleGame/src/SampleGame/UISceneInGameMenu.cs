@@ -22,6 +22,18 @@ namespace SampleGame
     /// </summary>
     public class UISceneInGameMenu : UIScene
     {
+        /// <summary>
+        /// Main list entries in label order, as held in SelectedOption.
+        /// </summary>
+        public enum UI_GAME_MENU
+        {
+            CONTINUE = 0,
+            RESTART_LEVEL,
+            RESTART_CHECKPOINT,
+            OPTIONS,
+            EXIT_TO_MAIN_MENU
+        }
+
         #region Fields
 
         // Flags

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using VallaDor.Core;
-using VallaDor.EngineInterfaces;
 using VallaDor.Objects;
 using VallaDor.Objects.Components;
-using VallaDor.Sockets;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -212,7 +210,7 @@ namespace SampleGame
             // Jumping requires ground within a short downward cylinder trace, which rules out
             // jumping in midair.
             Vector3 ray = -Vector3.Up * 96f.CmsToInches();
-            CollPrim = Level.World.TraceCylinder(this, matrix.Translation, m_CylinderComponent.CylinderHeight, m_CylinderComponent.CylinderRadius, ray, false, out hitFraction, out hitNormal, out ignoreList);
+            CollPrim = Level.World.TraceCylinder(this, matrix.Translation, m_CylinderComponent.CylinderHeight, m_CylinderComponent.CylinderRadius, ray, false, out hitFraction, out hitNormal, ref ignoreList);
             if (CollPrim != null)
             {
                 m_LinearVelocity.Y = m_fJumpImpulse;
@@ -261,7 +259,7 @@ namespace SampleGame
             }
 
             float oriLerpSpeed = 6f;
-            if ((Physics == EPhysics.PHYS_Walking) || (Physics == EPhysics.PHYS_Interpolating))
+            if ((Physics == EPhysics.PHYS_Walking) || (Physics == EPhysics.PHYS_Moving))
             {
                 // On the ground the tilt eases slowly and the floor normal is reset to straight
                 // up, so the cart levels out.
@@ -277,8 +275,8 @@ namespace SampleGame
                 // Roll target is the angle of the floor normal in the X-Y plane; the current pitch
                 // lerps toward it while yaw and roll are kept.
                 Quaternion newQ = Quaternion.CreateFromAxisAngle(Vector3.Forward, (float)Math.Atan2(m_vFloorNormal.X, m_vFloorNormal.Y));
-                newQ.GetEulerAngles(out euler.X, out euler.Y, out euler.Z);
-                Rotation.GetEulerAngles(out euler2.X, out euler2.Y, out euler2.Z);
+                VallaDor.Math.QuatUtils.GetEulerAngles(newQ, out euler.X, out euler.Y, out euler.Z);
+                VallaDor.Math.QuatUtils.GetEulerAngles(Rotation, out euler2.X, out euler2.Y, out euler2.Z);
                 Rotation = Quaternion.CreateFromYawPitchRoll(euler2.X, MathHelper.Lerp(euler2.Y, euler.Z, oriLerpSpeed * (float)DeltaTime.TotalSeconds), euler2.Z);
 
                 m_fLastValueY = MathHelper.Lerp(m_fLastValueY, m_vFloorNormal.Y, (float)DeltaTime.TotalSeconds * Engine.Instance.InvTimeDilatation * 2f);

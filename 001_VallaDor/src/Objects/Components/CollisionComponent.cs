@@ -3,7 +3,6 @@ namespace VallaDor.Objects.Components
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using VallaDor.Math;
-    using VallaDor.Renderer;
 
     /// <summary>
     /// Base collision shape; every trace here reports no hit with time 1.0, meaning the full

@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor.Core;
-using VallaDor.Core.Data;
-using VallaDor.Core.Debug;
 
 namespace VallaDor.Objects.Components
 {

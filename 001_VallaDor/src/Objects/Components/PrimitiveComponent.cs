@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor.Core;
 using VallaDor.Materials;
-using VallaDor.Rendering;
 
 namespace VallaDor.Objects.Components
 {

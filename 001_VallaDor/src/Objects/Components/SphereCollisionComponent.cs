@@ -4,7 +4,6 @@ namespace VallaDor.Objects.Components
     using Microsoft.Xna.Framework.Graphics;
     using VallaDor.Core;
     using VallaDor.Math;
-    using VallaDor.Renderer;
     
     /// <summary>
     /// Collision shape that is a sphere centred at the component's world position.

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 
 using VallaDor.Core;
 using VallaDor.Shaders;
-using VallaDor.Physics;
 
 #endregion Using Directives
 

@@ -120,7 +120,7 @@ namespace VallaDor.Materials
             {
                 //. Lerp color
                 m_fPulseSinOffset += 0.5f * fDeltaSeconds;
-                float fSin = (float)Math.Sin(m_fPulseSinOffset);
+                float fSin = (float)System.Math.Sin(m_fPulseSinOffset);
 
                 // Sin goes 0 → 1 → 0 over the pulse, so the colour goes grey → orange at its peak
                 // → grey.

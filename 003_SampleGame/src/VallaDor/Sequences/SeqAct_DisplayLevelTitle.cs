@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 
 using VallaDor.UI;
 using VallaDor.Core;
-using VallaDor.Rendering;
 using VallaDor.Sequences;
 using VallaDor.Objects;
 
@@ -108,7 +107,7 @@ namespace VallaDor.Sequences
 
 
                         Engine.Instance.AudioMgr.StopSound(m_SoundId);
-                        m_SoundId = Engine.Instance.AudioMgr.PlayActorCue("Texto_02");
+                        m_SoundId = Engine.Instance.AudioMgr.PlayActorCue("Texto_02", null);
                     }
                 }
 
@@ -194,7 +193,7 @@ namespace VallaDor.Sequences
                     m_fPauseSound -= fDeltaSeconds * Engine.Instance.InvTimeDilatation;
                     if (m_fPauseSound <= 0.0f)
                     {
-                        m_SoundId = Engine.Instance.AudioMgr.PlayActorCue("Texto_02");
+                        m_SoundId = Engine.Instance.AudioMgr.PlayActorCue("Texto_02", null);
                     }
                 }
             }

@@ -143,7 +143,7 @@ namespace VallaDor.Sequences
 					Quaternion rotation = m_RobotPawn.Rotation;
 					// Negated arguments make the yaw face along the displacement with forward as
 					// -Z.
-					Quaternion rotationYaw = Quaternion.CreateFromAxisAngle(Vector3.Up, (float)Math.Atan2(-displacement.X, -displacement.Z));
+					Quaternion rotationYaw = Quaternion.CreateFromAxisAngle(Vector3.Up, (float)System.Math.Atan2(-displacement.X, -displacement.Z));
 					// The lerp factor grows with turn speed and delta time; it is not clamped to
 					// 1.
 					m_RobotPawn.Rotation = Quaternion.Lerp(rotation, rotationYaw, m_RobotPawn.RobotTurnSpeed * fDeltaSeconds);

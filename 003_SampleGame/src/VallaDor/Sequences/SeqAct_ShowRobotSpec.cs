@@ -174,7 +174,7 @@ namespace VallaDor.Sequences
 
                         // Play sound
                         Engine.Instance.AudioMgr.StopSound(m_SoundId);
-                        m_SoundId = Engine.Instance.AudioMgr.PlayActorCue("Texto_02");
+                        m_SoundId = Engine.Instance.AudioMgr.PlayActorCue("Texto_02", null);
                     }
                 }
                 m_fElapsedSecs = 0f;
@@ -229,15 +229,15 @@ namespace VallaDor.Sequences
             // Each bar swings around a width of 64 by its own amplitude. Speed ranges from 32 to
             // 96, weight from 48 to 80 and jump from 16 to 112 pixels. Weight uses cosine so it is
             // out of phase with the other two.
-            float fSpeedOffset = m_fSpeedValue * (float)Math.Sin(m_fSpeedSinOffset);
+            float fSpeedOffset = m_fSpeedValue * (float)System.Math.Sin(m_fSpeedSinOffset);
             m_Quad1.Rectangle = new Rectangle(m_Quad1.Rectangle.X, m_Quad1.Rectangle.Y, 64 + (int)fSpeedOffset, 14);
 
             m_fWeightSinOffset += 3f * fDeltaSeconds;
-            float fWeightOffset = m_fWeightValue * (float)Math.Cos(m_fWeightSinOffset);
+            float fWeightOffset = m_fWeightValue * (float)System.Math.Cos(m_fWeightSinOffset);
             m_Quad2.Rectangle = new Rectangle(m_Quad2.Rectangle.X, m_Quad2.Rectangle.Y, 64 + (int)fWeightOffset, 14);
 
             m_fJumpSinOffset += 3f * fDeltaSeconds;
-            float fJumpOffset = m_fJumpValue * (float)Math.Sin(m_fJumpSinOffset);
+            float fJumpOffset = m_fJumpValue * (float)System.Math.Sin(m_fJumpSinOffset);
             m_Quad3.Rectangle = new Rectangle(m_Quad3.Rectangle.X, m_Quad3.Rectangle.Y, 64 + (int)fJumpOffset, 14);
 
             // Typing continues until all three strings are complete, and stops as soon as a close
@@ -300,7 +300,7 @@ namespace VallaDor.Sequences
                     if (m_fPauseSound <= 0f)
                     {
                         // Start sound
-                        m_SoundId = Engine.Instance.AudioMgr.PlayActorCue("Texto_02");
+                        m_SoundId = Engine.Instance.AudioMgr.PlayActorCue("Texto_02", null);
                     }
                 }
             }

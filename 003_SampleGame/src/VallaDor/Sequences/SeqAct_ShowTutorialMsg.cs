@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
 using VallaDor.Core;
-using VallaDor.Core.Archives;
 using VallaDor.UI;
 using Microsoft.Xna.Framework;
 using VallaDor.Game;

@@ -1,4 +1,3 @@
-using VallaDor.Gfx;
 using VallaDor.Objects;
 using VallaDor.Sequences;
 

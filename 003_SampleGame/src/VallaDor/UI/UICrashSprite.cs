@@ -52,7 +52,7 @@ namespace VallaDor.UI
 				int xPos = (int)SgLocation.X;
 				int yPos = (int)SgLocation.Y;
 			
-				spriteBatch.Draw(m_Texture.XnaTexture, new Vector2(xPos, yPos), null, m_Color, -(m_fElapsedTime / m_fLifeTime) * (float)Math.PI, new Vector2(xTexOff, yTexOff), m_fScale, SpriteEffects.None, 0f);
+				spriteBatch.Draw(m_Texture.XnaTexture, new Vector2(xPos, yPos), null, m_Color, -(m_fElapsedTime / m_fLifeTime) * (float)System.Math.PI, new Vector2(xTexOff, yTexOff), m_fScale, SpriteEffects.None, 0f);
 			}
 		}
 	}

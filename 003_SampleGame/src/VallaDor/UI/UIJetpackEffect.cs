@@ -4,8 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using VallaDor.Core;
-using VallaDor.Rendering;
-using VallaDor.Resources;
 using VallaDor.Objects;
 
 namespace VallaDor.UI

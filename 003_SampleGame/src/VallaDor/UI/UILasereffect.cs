@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 
 using VallaDor.Core;
-using VallaDor.Runtime.Rendering;
 
 namespace VallaDor.UI
 {
@@ -179,7 +178,7 @@ namespace VallaDor.UI
 				// The flash turns half a revolution over its lifetime while its scale shrinks to
 				// zero.
 				spriteBatch.Draw(m_Texture.XnaTexture, new Vector2((int)location.X, (int)location.Y), null,
-					m_Color, -(m_fElapsedTime / m_fLifeTime) * (float)Math.PI, new Vector2(w, h), m_fScale, SpriteEffects.None, 0);
+					m_Color, -(m_fElapsedTime / m_fLifeTime) * (float)System.Math.PI, new Vector2(w, h), m_fScale, SpriteEffects.None, 0);
 			}
 		}
 	}

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 
 using VallaDor.Core;
-using VallaDor.Runtime.BaseTypes;
 
 namespace VallaDor.UI
 {
@@ -206,7 +205,7 @@ namespace VallaDor.UI
 
 				// The sway grows as amplitude increases, and it accumulates into offset.X each
 				// frame, so the drift depends on frame rate.
-				p.offset.X += p.amplitude * (float)Math.Sin(p.sinOffset);
+				p.offset.X += p.amplitude * (float)System.Math.Sin(p.sinOffset);
 
 				m_Particles1[x] = p;
 			}
@@ -220,7 +219,7 @@ namespace VallaDor.UI
 				p.amplitude += 2.5f * fDeltaSeconds;
 				p.sinOffset += 6 * fDeltaSeconds;
 
-				p.offset.X += p.amplitude * (float)Math.Sin(p.sinOffset);
+				p.offset.X += p.amplitude * (float)System.Math.Sin(p.sinOffset);
 
 				m_Particles2[x] = p;
 			}

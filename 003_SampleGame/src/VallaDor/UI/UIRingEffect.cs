@@ -3,7 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using VallaDor.Core.XMLIO;
 using VallaDor.Core;
 
 namespace VallaDor.UI
@@ -82,7 +81,7 @@ namespace VallaDor.UI
 				// Rotation is not clamped and grows to minus half a turn at LifeTime; drawing
 				// around the texture centre keeps the ring centred on the projected point.
 				spriteBatch.Draw(m_Texture.XnaTexture, new Vector2(iPosX, iPosY),
-					null, m_Color, -(m_fElapsedTime / m_fLifeTime) * ((float)Math.PI) * 1.0f, new Vector2(iOriginX, iOriginY), m_fScale, SpriteEffects.None, 0.0f);
+					null, m_Color, -(m_fElapsedTime / m_fLifeTime) * ((float)System.Math.PI) * 1.0f, new Vector2(iOriginX, iOriginY), m_fScale, SpriteEffects.None, 0.0f);
 			}
 		}
 
