@@ -1,6 +1,5 @@
 // Stand-in for XNA Framework 3.1: BoundingSphere.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace Microsoft.Xna.Framework

@@ -1,4 +1,4 @@
-// Stand-in for XNA Framework 3.1: MathHelper, ContainmentType, PlaneIntersectionType.
+// Stand-in for XNA Framework 3.1: MathHelper.
 using System;
 
 namespace Microsoft.Xna.Framework
@@ -35,19 +35,5 @@ namespace Microsoft.Xna.Framework
 		{
 			return Math.Min(value1, value2);
 		}
-	}
-
-	public enum ContainmentType
-	{
-		Disjoint,
-		Contains,
-		Intersects
-	}
-
-	public enum PlaneIntersectionType
-	{
-		Front,
-		Back,
-		Intersecting
 	}
 }
