@@ -343,6 +343,65 @@ namespace VallaDor.AnimTree
         {
             AnimTree tree = null;
 
+            // Reads back what WriteToFile writes, in its order: the tree's properties, the preview
+            // sets, the nodes, the root index, then each node's children, as ReadData does.
+            XmlDocument xmlIn = new XmlDocument();
+            xmlIn.Load(filename);
+            tree = new AnimTree();
+            foreach (XmlElement elem in xmlIn.DocumentElement.ChildNodes)
+            {
+                if (elem.Name == "PreviewAnimSets")
+                {
+                    foreach (XmlElement animSet in elem.ChildNodes)
+                    {
+                        tree.m_PreviewAnimSets.Add(new ResourceName(animSet.GetAttribute("Value")));
+                    }
+                }
+                else if (elem.Name == "AnimNodes")
+                {
+                    foreach (XmlElement nodeElem in elem.ChildNodes)
+                    {
+                        AnimNode animNode = (AnimNode)Activator.CreateInstance(Type.GetType(nodeElem.GetAttribute("Type")));
+                        foreach (XmlElement prop in nodeElem.ChildNodes)
+                        {
+                            Serialization.AssignObjectProperty(animNode, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
+                        }
+                        tree.AddNode(animNode);
+                    }
+                }
+                else if (elem.Name == "RootNode")
+                {
+                    int index = Convert.ToInt32(elem.GetAttribute("Index"));
+                    if (index != -1)
+                    {
+                        tree.SetRootNode(tree.m_Nodes[index]);
+                    }
+                }
+                else if (elem.Name == "NodeChilds")
+                {
+                    AnimNode node = tree.m_Nodes[Convert.ToInt32(elem.GetAttribute("Index"))];
+                    node.Childs.Clear();
+                    foreach (XmlElement childElem in elem.ChildNodes)
+                    {
+                        AnimNode.AnimNodeChildData data = (AnimNode.AnimNodeChildData)Activator.CreateInstance(node.AnimNodeChildDatatype);
+                        int nodeIndex = Convert.ToInt32(childElem.GetAttribute("NodeIndex"));
+                        if (nodeIndex != -1)
+                        {
+                            data.SetNode(tree.m_Nodes[nodeIndex]);
+                        }
+                        node.Childs.Add(data);
+                        foreach (XmlElement prop in childElem.ChildNodes)
+                        {
+                            Serialization.AssignObjectProperty(data, prop.GetAttribute("Name"), prop.GetAttribute("Type"), prop.InnerText);
+                        }
+                    }
+                }
+                else
+                {
+                    Serialization.AssignObjectProperty(tree, elem.Name, elem.GetAttribute("Type"), elem.InnerText);
+                }
+            }
+
             return tree;
         }
 
@@ -594,9 +653,9 @@ namespace VallaDor.AnimTree
          */
         static public  string GetResourceDataPath(ResourceName resname)
 	    {
-            // Gives the data directory, a backslash, the load path and the "eat" extension, so a
-            // load path of a\b becomes <data dir>\a\b.eat.
-            return Directories.DataDirectory + "\\" + resname.LoadPath + "." + FileExtension;
+            // Gives the data directory, a directory separator, the load path and the "eat"
+            // extension, so a load path of a/b becomes <data dir>/a/b.eat.
+            return Directories.DataDirectory + Path.DirectorySeparatorChar + resname.LoadPath + "." + FileExtension;
 	    }
     }
 }

@@ -383,8 +383,93 @@ namespace VallaDor.Level
             xmlOut.Close();
         }
 
+        /// <summary>
+        /// Builds the level from the XML that SaveToFile writes, the way ReadData builds it from
+        /// the compiled content.
+        /// </summary>
         public void LoadFromFile(string filename)
         {
+            LevelData data = ReadFromFile(filename);
+
+            m_TypeIdentifiers = new Dictionary<Type, int>(data.TypeIdentifiers);
+
+            foreach (LevelData.ActorData actorData in data.Actors)
+            {
+                lastActorName = actorData.ActorName;
+
+                Actor actor = (Actor)Activator.CreateInstance(Type.GetType(actorData.ActorClass));
+                actor.SetName(actorData.ActorName);
+                actor.SetLevel(this, false);
+                m_Actors.Add(actor);
+                AssignProperties(actor, actorData.ActorProperties);
+
+                foreach (LevelData.ComponentData compData in actorData.ActorComponents)
+                {
+                    if (CheckComponentCoherence(compData.ComponentIndex, Type.GetType(compData.ComponentType), actor))
+                    {
+                        ActorComponent component = actor.Components[compData.ComponentIndex];
+                        component.SetName(compData.ComponentName);
+                        AssignProperties(component, compData.ComponentProperties);
+                    }
+                }
+            }
+
+            foreach (LevelData.SequenceData seqData in data.Sequences)
+            {
+                LevelSequence sequence = new LevelSequence();
+                AddSequence(sequence);
+
+                foreach (LevelData.SequenceObjectData objData in seqData.SequenceObjects)
+                {
+                    SequenceObject seqObj = (SequenceObject)Activator.CreateInstance(Type.GetType(objData.ObjectClass));
+                    sequence.AddSequenceObject(seqObj);
+                    AssignProperties(seqObj, objData.ObjectProperties);
+                }
+
+                // Connect sequence objects
+                for (int o = 0; o < seqData.SequenceObjects.Count; o++)
+                {
+                    SequenceObject seqObj = sequence.SequenceObjects[o];
+
+                    foreach (KeyValuePair<int, LevelData.OutputLinksData> output in seqData.SequenceObjects[o].OutputLinks)
+                    {
+                        foreach (LevelData.ConnectionData conn in output.Value.Connections)
+                        {
+                            SequenceAction seqAction = (SequenceAction)sequence.SequenceObjects[conn.ObjectIndex];
+                            sequence.ConnectInputOutput(seqAction, conn.LinkIndex, seqObj, output.Key);
+                        }
+                    }
+
+                    List<int> variableLinks = seqData.SequenceObjects[o].VariableLinks;
+                    for (int varIndex = 0; varIndex < variableLinks.Count; varIndex++)
+                    {
+                        if (variableLinks[varIndex] != -1)
+                        {
+                            SequenceVariable seqVariable = (SequenceVariable)sequence.SequenceObjects[variableLinks[varIndex]];
+                            sequence.ConnectVariable(seqObj, varIndex, seqVariable);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sets the properties that ReadFromFile read: generic ones from their deserialized object,
+        /// the others from their text.
+        /// </summary>
+        private static void AssignProperties(object target, List<LevelData.PropertyData> properties)
+        {
+            foreach (LevelData.PropertyData propData in properties)
+            {
+                if (Serialization.GetTypeFromString(propData.PropertyType).IsGenericType)
+                {
+                    Serialization.AssignObjectProperty(target, propData.PropertyName, propData.PropertyObject);
+                }
+                else
+                {
+                    Serialization.AssignObjectProperty(target, propData.PropertyName, propData.PropertyType, propData.PropertyValue);
+                }
+            }
         }
 
         /// <summary>

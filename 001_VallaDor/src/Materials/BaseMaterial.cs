@@ -73,6 +73,19 @@ namespace VallaDor.Materials
         {
             BaseMaterial material = null;
 
+            // Reads back what WriteToFile writes: the material class, then one element per
+            // property, named after it, with its type name and its text.
+            XmlDocument xmlIn = new XmlDocument();
+            xmlIn.Load(filename);
+            material = (BaseMaterial)Activator.CreateInstance(Type.GetType(xmlIn.DocumentElement["MaterialClass"].InnerText));
+            foreach (XmlElement prop in xmlIn.DocumentElement.ChildNodes)
+            {
+                if (prop.Name != "MaterialClass")
+                {
+                    Serialization.AssignObjectProperty(material, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
+                }
+            }
+
             return material;
         }
 
@@ -145,8 +158,8 @@ namespace VallaDor.Materials
         /// </summary>
         public static string GetResourceDataPath(ResourceName resname)
         {
-            // For example, LoadPath "A.B" gives DataDirectory\A.B.mat.
-            return Directories.DataDirectory + "\\" + resname.LoadPath + "." + FileExtension;
+            // For example, LoadPath "Packages/A/B" gives DataDirectory/Packages/A/B.mat.
+            return Directories.DataDirectory + System.IO.Path.DirectorySeparatorChar + resname.LoadPath + "." + FileExtension;
         }
     }
 }

@@ -449,7 +449,7 @@ namespace VallaDor.Models
 
         public static string GetResourceDataPath(ResourceName resname)
         {
-            return VallaDor.Core.Directories.DataDirectory + "\\" + resname.LoadPath + "." + FileExtension;
+            return VallaDor.Core.Directories.DataDirectory + System.IO.Path.DirectorySeparatorChar + resname.LoadPath + "." + FileExtension;
         }
     }
 }

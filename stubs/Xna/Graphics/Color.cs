@@ -75,21 +75,25 @@ namespace Microsoft.Xna.Framework.Graphics
 		public byte R
 		{
 			get { return (byte)(m_PackedValue >> 16); }
+			set { m_PackedValue = (m_PackedValue & ~(0xFFu << 16)) | ((uint)value << 16); }
 		}
 
 		public byte G
 		{
 			get { return (byte)(m_PackedValue >> 8); }
+			set { m_PackedValue = (m_PackedValue & ~(0xFFu << 8)) | ((uint)value << 8); }
 		}
 
 		public byte B
 		{
 			get { return (byte)m_PackedValue; }
+			set { m_PackedValue = (m_PackedValue & ~0xFFu) | value; }
 		}
 
 		public byte A
 		{
 			get { return (byte)(m_PackedValue >> 24); }
+			set { m_PackedValue = (m_PackedValue & ~(0xFFu << 24)) | ((uint)value << 24); }
 		}
 
 		public uint PackedValue
