@@ -74,16 +74,25 @@ namespace VallaDor.Materials
             BaseMaterial material = null;
 
             // Reads back what WriteToFile writes: the material class, then one element per
-            // property, named after it, with its type name and its text.
-            XmlDocument xmlIn = new XmlDocument();
-            xmlIn.Load(filename);
-            material = (BaseMaterial)Activator.CreateInstance(Type.GetType(xmlIn.DocumentElement["MaterialClass"].InnerText));
-            foreach (XmlElement prop in xmlIn.DocumentElement.ChildNodes)
+            // property, named after it, with its type name and its text. As with compiled content,
+            // a file that cannot be read is logged and gives no material.
+            try
             {
-                if (prop.Name != "MaterialClass")
+                XmlDocument xmlIn = new XmlDocument();
+                xmlIn.Load(filename);
+                material = (BaseMaterial)Activator.CreateInstance(Type.GetType(xmlIn.DocumentElement["MaterialClass"].InnerText));
+                foreach (XmlElement prop in xmlIn.DocumentElement.ChildNodes)
                 {
-                    Serialization.AssignObjectProperty(material, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
+                    if (prop.Name != "MaterialClass")
+                    {
+                        Serialization.AssignObjectProperty(material, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                Log.LogError("Material loading failed -> " + filename + " - " + ex.Message);
+                material = null;
             }
 
             return material;

@@ -155,106 +155,115 @@ namespace VallaDor.Models
         public static StaticMeshData ReadFromFile(string filename)
         {
             StaticMeshData Data = new StaticMeshData();
-            // Reads the layout WriteToFile writes, in the same order.
-            BinaryReader In = new BinaryReader(File.OpenRead(filename));
-            In.ReadInt32();
-
-            // Read general info.
-            Data.Offset = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
-            Vector3 Center = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
-            Data.BoundingSphere = new BoundingSphere(Center, In.ReadSingle());
-            Vector3 Min = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
-            Vector3 Max = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
-            Data.BoundingBox = new BoundingBox(Min, Max);
-
-            // Read model parts info.
-            int PartsCount = In.ReadInt32();
-            for (int p = 0; p < PartsCount; ++p)
+            // Reads the layout WriteToFile writes, in the same order. As with compiled content, a
+            // file that cannot be read is logged and gives an empty mesh.
+            try
             {
-                StaticMeshPartData Part = new StaticMeshPartData();
-                Part.Name = In.ReadString();
-                Part.TriangleCount = In.ReadInt32();
-                Part.VertexCount = In.ReadInt32();
-                Part.VertexStride = In.ReadInt32();
-                Part.MaterialName = In.ReadString();
-
-                int Streams = In.ReadInt32();
-                for (int i = 0; i < Streams; ++i)
+                using (BinaryReader In = new BinaryReader(File.OpenRead(filename)))
                 {
-                    short Stream = In.ReadInt16();
-                    short Offset = In.ReadInt16();
-                    VertexElementFormat Format = (VertexElementFormat)Enum.Parse(typeof(VertexElementFormat), In.ReadString());
-                    VertexElementMethod Method = (VertexElementMethod)Enum.Parse(typeof(VertexElementMethod), In.ReadString());
-                    VertexElementUsage Usage = (VertexElementUsage)Enum.Parse(typeof(VertexElementUsage), In.ReadString());
-                    Part.VertexElements.Add(new VertexElement(Stream, Offset, Format, Method, Usage, In.ReadByte()));
-                }
+                    In.ReadInt32();
 
-                // Vertex data: the positions first, then one channel per further element, named
-                // after its usage.
-                List<Vector3> Positions = new List<Vector3>();
-                for (int i = 0; i < Part.VertexCount; ++i)
-                    Positions.Add(new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle()));
-                Part.Channels["Position"] = Positions;
-                for (int i = 1; i < Streams; ++i)
-                {
-                    string Usage = In.ReadString();
-                    if (Part.VertexElements[i].VertexElementFormat == VertexElementFormat.Vector3)
+                    // Read general info.
+                    Data.Offset = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
+                    Vector3 Center = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
+                    Data.BoundingSphere = new BoundingSphere(Center, In.ReadSingle());
+                    Vector3 Min = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
+                    Vector3 Max = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
+                    Data.BoundingBox = new BoundingBox(Min, Max);
+
+                    // Read model parts info.
+                    int PartsCount = In.ReadInt32();
+                    for (int p = 0; p < PartsCount; ++p)
                     {
-                        List<Vector3> Channel = new List<Vector3>();
-                        for (int j = 0; j < Part.VertexCount; ++j)
-                            Channel.Add(new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle()));
-                        Part.Channels[Usage] = Channel;
-                    }
-                    else
-                    {
-                        List<Vector2> Channel = new List<Vector2>();
-                        for (int j = 0; j < Part.VertexCount; ++j)
-                            Channel.Add(new Vector2(In.ReadSingle(), In.ReadSingle()));
-                        Part.Channels[Usage] = Channel;
-                    }
-                }
+                        StaticMeshPartData Part = new StaticMeshPartData();
+                        Part.Name = In.ReadString();
+                        Part.TriangleCount = In.ReadInt32();
+                        Part.VertexCount = In.ReadInt32();
+                        Part.VertexStride = In.ReadInt32();
+                        Part.MaterialName = In.ReadString();
 
-                // Index data.
-                Part.IndexSize = In.ReadInt32();
-                if (Part.IndexSize == 16)
-                {
-                    List<Int16> Inds = new List<Int16>();
-                    for (int i = 0; i < Part.TriangleCount * 3; ++i)
-                        Inds.Add(In.ReadInt16());
-                    Part.Channels["Indices"] = Inds;
+                        int Streams = In.ReadInt32();
+                        for (int i = 0; i < Streams; ++i)
+                        {
+                            short Stream = In.ReadInt16();
+                            short Offset = In.ReadInt16();
+                            VertexElementFormat Format = (VertexElementFormat)Enum.Parse(typeof(VertexElementFormat), In.ReadString());
+                            VertexElementMethod Method = (VertexElementMethod)Enum.Parse(typeof(VertexElementMethod), In.ReadString());
+                            VertexElementUsage Usage = (VertexElementUsage)Enum.Parse(typeof(VertexElementUsage), In.ReadString());
+                            Part.VertexElements.Add(new VertexElement(Stream, Offset, Format, Method, Usage, In.ReadByte()));
+                        }
+
+                        // Vertex data: the positions first, then one channel per further element,
+                        // named after its usage.
+                        List<Vector3> Positions = new List<Vector3>();
+                        for (int i = 0; i < Part.VertexCount; ++i)
+                            Positions.Add(new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle()));
+                        Part.Channels["Position"] = Positions;
+                        for (int i = 1; i < Streams; ++i)
+                        {
+                            string Usage = In.ReadString();
+                            if (Part.VertexElements[i].VertexElementFormat == VertexElementFormat.Vector3)
+                            {
+                                List<Vector3> Channel = new List<Vector3>();
+                                for (int j = 0; j < Part.VertexCount; ++j)
+                                    Channel.Add(new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle()));
+                                Part.Channels[Usage] = Channel;
+                            }
+                            else
+                            {
+                                List<Vector2> Channel = new List<Vector2>();
+                                for (int j = 0; j < Part.VertexCount; ++j)
+                                    Channel.Add(new Vector2(In.ReadSingle(), In.ReadSingle()));
+                                Part.Channels[Usage] = Channel;
+                            }
+                        }
+
+                        // Index data.
+                        Part.IndexSize = In.ReadInt32();
+                        if (Part.IndexSize == 16)
+                        {
+                            List<Int16> Inds = new List<Int16>();
+                            for (int i = 0; i < Part.TriangleCount * 3; ++i)
+                                Inds.Add(In.ReadInt16());
+                            Part.Channels["Indices"] = Inds;
+                        }
+                        else
+                        {
+                            List<Int32> Inds = new List<Int32>();
+                            for (int i = 0; i < Part.TriangleCount * 3; ++i)
+                                Inds.Add(In.ReadInt32());
+                            Part.Channels["Indices"] = Inds;
+                        }
+                        Data.AddPart(Part);
+                    }
+
+                    // Read colliders.
+                    int CollidersCount = In.ReadInt32();
+                    for (int i = 0; i < CollidersCount; ++i)
+                    {
+                        string typeName = In.ReadString();
+                        Type type = Type.GetType(typeName);
+                        if (type == null)
+                            throw new System.ApplicationException("Collision shape class: " + typeName + " not found.");
+                        VallaDor.Collision.CollisionShape Shape = (VallaDor.Collision.CollisionShape)Activator.CreateInstance(type);
+
+                        int PropertiesCount = In.ReadInt32();
+                        for (int j = 0; j < PropertiesCount; ++j)
+                        {
+                            string propName = In.ReadString();
+                            string propTypeName = In.ReadString();
+                            string valStr = In.ReadString();
+                            VallaDor.Core.Serialization.AssignObjectProperty(Shape, propName, propTypeName, valStr);
+                        }
+                        Data.CollisionShapes.Add(Shape);
+                    }
                 }
-                else
-                {
-                    List<Int32> Inds = new List<Int32>();
-                    for (int i = 0; i < Part.TriangleCount * 3; ++i)
-                        Inds.Add(In.ReadInt32());
-                    Part.Channels["Indices"] = Inds;
-                }
-                Data.AddPart(Part);
             }
-
-            // Read colliders.
-            int CollidersCount = In.ReadInt32();
-            for (int i = 0; i < CollidersCount; ++i)
+            catch (Exception ex)
             {
-                string typeName = In.ReadString();
-                Type type = Type.GetType(typeName);
-                if (type == null)
-                    throw new System.ApplicationException("Collision shape class: " + typeName + " not found.");
-                VallaDor.Collision.CollisionShape Shape = (VallaDor.Collision.CollisionShape)Activator.CreateInstance(type);
-
-                int PropertiesCount = In.ReadInt32();
-                for (int j = 0; j < PropertiesCount; ++j)
-                {
-                    string propName = In.ReadString();
-                    string propTypeName = In.ReadString();
-                    string valStr = In.ReadString();
-                    VallaDor.Core.Serialization.AssignObjectProperty(Shape, propName, propTypeName, valStr);
-                }
-                Data.CollisionShapes.Add(Shape);
+                Log.LogError("Static mesh loading failed -> " + filename + " - " + ex.Message);
+                Data = new StaticMeshData();
             }
-
-            In.Close();
             return Data;
         }
 

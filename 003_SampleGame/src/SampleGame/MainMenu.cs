@@ -1235,6 +1235,9 @@ namespace SampleGame
                     m_OptionsObjects[i].Visible = false;
                 }
 
+                m_BackLabel.Visible = false;
+                m_SpriteB.Visible = false;
+
                 m_OwnerView.FadeIn(Color.Black, 1f, 0.25f);
             }
         }

@@ -9,6 +9,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 	public static class Guide
 	{
 		private static bool m_bIsTrialMode = true;
+		private static int? m_MessageBoxResult = null;
 
 		/// <summary>
 		/// True (trial, unpaid) unless a test says otherwise.
@@ -29,6 +30,14 @@ namespace Microsoft.Xna.Framework.GamerServices
 		}
 
 		/// <summary>
+		/// Test-only: sets the button index that message boxes answer with (null: no choice).
+		/// </summary>
+		public static void SetMessageBoxResultForTest(int? result)
+		{
+			m_MessageBoxResult = result;
+		}
+
+		/// <summary>
 		/// Completes at once with a connected device.
 		/// </summary>
 		public static IAsyncResult BeginShowStorageDeviceSelector(PlayerIndex player, AsyncCallback callback, object state)
@@ -42,16 +51,16 @@ namespace Microsoft.Xna.Framework.GamerServices
 		}
 
 		/// <summary>
-		/// Completes at once, with no button chosen.
+		/// Completes at once, with no button chosen unless a test set a choice.
 		/// </summary>
 		public static IAsyncResult BeginShowMessageBox(string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
 		{
-			Console.WriteLine("[guide] message box \"" + title + "\": closed with no choice");
-			return new GuideAsyncResult(null, callback, state);
+			Console.WriteLine("[guide] message box \"" + title + "\": closed with " + (m_MessageBoxResult == null ? "no choice" : "choice " + m_MessageBoxResult));
+			return new GuideAsyncResult(m_MessageBoxResult, callback, state);
 		}
 
 		/// <summary>
-		/// The chosen button's index: always null (no choice).
+		/// The chosen button's index, or null (no choice).
 		/// </summary>
 		public static int? EndShowMessageBox(IAsyncResult result)
 		{

@@ -112,6 +112,8 @@ namespace VallaDor.Sequences
 
 			if (m_Scene != null)
 			{
+				if (m_Scene.OwnerView != null)
+					m_Scene.OwnerView.CloseUIScene(m_Scene);
 				m_Scene.Dispose();
 				m_Scene = null;
 			}
@@ -175,6 +177,8 @@ namespace VallaDor.Sequences
 			{
 				if (m_Scene != null)
 				{
+					if (m_Scene.OwnerView != null)
+						m_Scene.OwnerView.CloseUIScene(m_Scene);
 					m_Scene.Dispose();
 					m_Scene = null;
 				}
@@ -236,6 +240,8 @@ namespace VallaDor.Sequences
 
 							if (m_Scene != null)
 							{
+								if (m_Scene.OwnerView != null)
+									m_Scene.OwnerView.CloseUIScene(m_Scene);
 								m_Scene.Dispose();
 								m_Scene = null;
 							}

@@ -67,7 +67,9 @@ namespace VallaDor.Sequences
         public override void Activate()
         {
             base.Activate();
-            if (m_InputLinks[0].bHasImpulse)
+            // A latent action keeps its input impulses while it runs, so In is still set when Abort
+            // arrives: the credits are built only while none are shown.
+            if (m_InputLinks[0].bHasImpulse && m_Scene == null)
             {
                 LocalPlayer player;
                 player = new LocalPlayer();

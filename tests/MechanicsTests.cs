@@ -1,0 +1,272 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using SampleGame;
+using Tests.Support;
+using VallaDor;
+using VallaDor.Game;
+using VallaDor.Objects;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The level mechanics as the shipped maps place and wire them, played through the real Game1:
+    /// the level is picked on the level select, then the robot is driven with pad input.
+    /// </summary>
+    [Collection("Engine")]
+    public class MechanicsTests : IDisposable
+    {
+        private static readonly Vector2 Left = new Vector2(-1, 0);
+        private static readonly Vector2 Right = new Vector2(1, 0);
+
+        private GameDriver m_Driver;
+
+        public MechanicsTests()
+        {
+            // GameData is a process-wide singleton that a load replaces: every test starts from a
+            // fresh one, as a new process would.
+            ResetGameData();
+        }
+
+        public void Dispose()
+        {
+            if (m_Driver != null)
+                m_Driver.Dispose();
+            ResetGameData();
+            Guide.SetTrialModeForTest(true);
+        }
+
+        private static void ResetGameData()
+        {
+            typeof(GameData).GetField("m_DefaultInstance", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, Activator.CreateInstance(typeof(GameData), true));
+        }
+
+        private static World World { get { return BaseGame.Instance.World; } }
+
+        private static SamplePlayerController Player { get { return (SamplePlayerController)World.GetPlayer(0); } }
+
+        private static T Find<T>(string name) where T : Actor { return (T)World.FindActor(name); }
+
+        private static bool Played(string cue) { return SoundBank.PlayedCues.Contains(cue); }
+
+        /// <summary>Title, Start, then the level select moved to the level's index and A; the cues played while loading are dropped.</summary>
+        private void Play(string map)
+        {
+            m_Driver = new GameDriver();
+            Guide.SetTrialModeForTest(false);
+            int index = m_Driver.Info.GetLevelIndex(map);
+            m_Driver.Press(Buttons.Start);
+            m_Driver.Press(Buttons.A);
+            for (int i = 1; i < index; i++)
+                m_Driver.Press(Buttons.DPadRight);
+            m_Driver.Press(Buttons.A);
+            m_Driver.Ticks(3);
+            Assert.Equal(map, World.CurrentMap);
+            // Let the robot land and the level start sequence run.
+            m_Driver.Seconds(1f);
+            SoundBank.PlayedCues.Clear();
+        }
+
+        private bool Dying { get { return Player.IsInState(EName.NAME_DYING); } }
+
+        [Fact]
+        public void Doors_YOpensTheNearDoor_WhichClosesByItselfOnceNoPawnIsNear()
+        {
+            Play("Level_A02");
+            DoorActor door = Find<DoorActor>("Door");
+            Assert.True(door.IsInState(EName.NAME_CLOSED));
+
+            m_Driver.Press(Buttons.Y);
+            Assert.True(Played("Puerta_Open"));
+            m_Driver.Seconds(0.5f);
+            Assert.True(door.IsOpen());
+
+            // The robot stays near: the door stays open. Walking off beyond 448 closes it.
+            m_Driver.Seconds(1f);
+            Assert.True(door.IsOpen());
+            m_Driver.Hold(0, 110, Left);
+            m_Driver.Seconds(1f);
+            Assert.True(Played("Puerta_Close"));
+            Assert.True(door.IsInState(EName.NAME_CLOSED));
+        }
+
+        [Fact]
+        public void Switches_YTurnsTheSwitchOn_UnlockingTheFarDoorAndLights_AndTheZoneTurnsItOff()
+        {
+            Play("Level_A02");
+            SwitchActor lever = Find<SwitchActor>("Switch");
+            DoorActor farDoor = Find<DoorActor>("FarDoor");
+            PointLightActor lamp = Find<PointLightActor>("Lamp");
+            Assert.True(farDoor.IsLocked);
+            // The lamp's colour was animated at level start.
+            Assert.Equal(new Color(255, 160, 0), lamp.Light.Color);
+
+            m_Driver.Hold(0, 30, Left);
+            m_Driver.Press(Buttons.Y);
+            Assert.True(lever.IsOn);
+            Assert.True(Played("Switch_ON"));
+            Assert.Equal(2f, lamp.Light.Brightness);
+            m_Driver.Ticks(2);
+            Assert.False(farDoor.IsLocked);
+            Assert.True(farDoor.IsInState(EName.NAME_OPENING));
+            // Nobody is near the far door: once open it closes again by itself.
+            m_Driver.Seconds(1.5f);
+            Assert.True(Played("Puerta_Close"));
+            Assert.True(farDoor.IsInState(EName.NAME_CLOSED));
+
+            m_Driver.Hold(0, 150, Right);
+            Assert.False(lever.IsOn);
+            Assert.True(Played("Switch_OFF"));
+            m_Driver.Ticks(2);
+            Assert.True(farDoor.IsLocked);
+            Assert.Equal(0.2f, lamp.Light.Brightness);
+        }
+
+        [Fact]
+        public void FloorButton_TheR2RobotWalkingOntoItOpensTheGate()
+        {
+            Play("Level_A07");
+            GroundButtonActor button = Find<GroundButtonActor>("Button");
+            DoorActor gate = Find<DoorActor>("Gate");
+            Assert.True(button.IsInState(EName.NAME_IDLE));
+
+            m_Driver.Seconds(2.5f);
+            Assert.True(button.IsInState(EName.NAME_PRESSED));
+            Assert.True(Played("Compuerta_ON"));
+            Assert.True(gate.IsOpen());
+        }
+
+        [Fact]
+        public void Pistons_TheCrusherSwitchedOnAtStartCrushesTheRobotStandingUnderIt()
+        {
+            Play("Level_A04");
+            m_Driver.Seconds(2.5f);
+            Assert.True(Played("Piston_LOOP"));
+            Assert.True(Played("Piston_Impacto"));
+            Assert.True(Dying);
+        }
+
+        [Fact]
+        public void LaserCanons_TheCannonFiresAlongTheFloorAndItsLaserKillsTheRobot()
+        {
+            Play("Level_A06");
+            Assert.True(Find<LaserCanonActor>("Canon").CanonEnabled);
+            m_Driver.Seconds(2.5f);
+            Assert.True(Played("Laser_Shoot"));
+            Assert.True(Played("Laser_Impact"));
+            Assert.True(Dying);
+        }
+
+        [Fact]
+        public void Saws_TheSawOnItsRouteComesDownTheFloorAndCutsTheRobot()
+        {
+            Play("Level_A05");
+            SawActor saw = Find<SawActor>("Saw");
+            Assert.True(saw.IsInState(EName.NAME_DOINGROUTE));
+            m_Driver.Seconds(1f);
+            Assert.True(Dying);
+        }
+
+        [Fact]
+        public void PulseBombs_ArmedWithY_ChainToTheNextBombAndShortCircuitTheRobot()
+        {
+            Play("Level_A07");
+            PulseBombActor bomb1 = Find<PulseBombActor>("Bomb1");
+            PulseBombActor bomb2 = Find<PulseBombActor>("Bomb2");
+            BaseRobotPawn patrol = Find<BaseRobotPawn>("Patrol");
+            Assert.False(patrol.IsDeactivated());
+
+            m_Driver.Press(Buttons.Y);
+            Assert.True(bomb1.IsInState(EName.NAME_ON));
+            Assert.True(Played("Granada_Beep"));
+            m_Driver.Hold(0, 90, Left);
+            m_Driver.Seconds(4f);
+            Assert.True(Played("Granada_Explo"));
+            Assert.True(bomb1.IsInState(EName.NAME_DEAD));
+            Assert.True(bomb2.IsInState(EName.NAME_DEAD));
+            Assert.True(patrol.Controller.IsInState(EName.NAME_DEACTIVATED));
+            Assert.True(m_Driver.Info.CurrentScore > 0);
+            Assert.False(Dying);
+        }
+
+        [Fact]
+        public void Asteroids_TheFieldEmitsAtStartAndTheAsteroidKillsTheRobotUnderIt()
+        {
+            Play("Level_A08");
+            m_Driver.Seconds(1f);
+            Assert.True(Played("Granada_Explo"));
+            Assert.True(Dying);
+        }
+
+        [Fact]
+        public void Cart_ThePlayerDrivesIt_ItsBackCannonClearsTheRobot_AndTheObstacleWrecksIt()
+        {
+            Play("Level_A09");
+            VagonPawn cart = Find<VagonPawn>("Vagon");
+            Assert.Same(cart, Player.Pawn);
+            Assert.True(Player.IsInState(EName.NAME_PLAYERDRIVING));
+            float x = cart.Location.X;
+            m_Driver.Press(Buttons.A);
+            Assert.True(Played("Salto_Potente"));
+            m_Driver.Seconds(0.5f);
+            Assert.True(cart.Location.X > x + 200);
+            Assert.True(Played("Laser_Shoot"));
+            Assert.True(Find<BaseRobotPawn>("Guard").IsDead);
+            m_Driver.Seconds(2f);
+            Assert.True(cart.IsDead);
+            Assert.True(Dying);
+        }
+
+        [Fact]
+        public void Nuts_PickedOnTheWayToTheExit_AreSavedAtTheLevelsEnd()
+        {
+            Play("Level_A02");
+            m_Driver.Hold(0, 200, Right);
+            Assert.Equal(new[] { "Level_A02.Nut1", "Level_A02.Nut2", "Level_A02.Nut3", "Level_A02.Nut4" }, m_Driver.Info.PickedItems.OrderBy(s => s).ToArray());
+            Assert.True(Played("Checkpoint"));
+            m_Driver.Ticks(4);
+            Assert.Contains(Engine.Instance.Views[0].OpenedUIScenes, s => s is LevelCompletedMenu);
+            Assert.Equal(4, GameData.GetNutCount());
+            Assert.True(GameData.IsLevelLocked(m_Driver.Info.GetLevelIndex("Level_A14")));
+            Assert.True(File.Exists(Path.Combine(m_Driver.StorageRoot, "MechanoidsArmy", GameStaticData.DataFilename)));
+        }
+
+        [Fact]
+        public void GrabbableItems_HoldingRTCarriesTheCrate_LettingGoDropsIt()
+        {
+            Play("Level_A07");
+            GrabableItemActor crate = Find<GrabableItemActor>("Crate");
+            m_Driver.Hold(0, 95, Left);
+            m_Driver.Hold(Buttons.RightTrigger, 30);
+            Assert.True(Played("Item_Coger"));
+            m_Driver.Hold(Buttons.RightTrigger, 30);
+            Assert.Same(crate, Player.GrabbedActor);
+            m_Driver.Seconds(0.5f);
+            Assert.True(Played("Item_Soltar"));
+            Assert.Null(Player.GrabbedActor);
+        }
+
+        [Fact]
+        public void Movers_TheLiftFollowsItsRoute_AndTheZoneSendsThePlatformToItsNode()
+        {
+            Play("Level_A05");
+            Mover lift = Find<Mover>("Lift");
+            Mover bridge = Find<Mover>("Bridge");
+            Assert.True(lift.IsInState(EName.NAME_DOINGROUTE));
+            float y = lift.Location.Y;
+            m_Driver.Hold(0, 40, Left);
+            Assert.NotEqual(y, lift.Location.Y);
+            m_Driver.Seconds(2.5f);
+            Assert.True(bridge.IsInState(EName.NAME_IDLE));
+            Assert.Equal(Find<PathNode>("BridgeNode").Location, bridge.Location);
+        }
+    }
+}
