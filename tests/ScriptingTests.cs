@@ -1,0 +1,324 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using SampleGame;
+using Tests.Support;
+using VallaDor;
+using VallaDor.Core;
+using VallaDor.Game;
+using VallaDor.Objects;
+using VallaDor.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Enemy robots, the bomber and the level-script actions, each played through Game1 on the map
+    /// that places it (Level_A10..A15, Level_Robots).
+    /// </summary>
+    [Collection("Engine")]
+    public class ScriptingTests : IDisposable
+    {
+        private static readonly Vector2 Left = new Vector2(-1, 0);
+        private static readonly Vector2 Right = new Vector2(1, 0);
+
+        private GameDriver m_Driver;
+
+        public ScriptingTests()
+        {
+            ResetGameData();
+        }
+
+        public void Dispose()
+        {
+            if (m_Driver != null)
+                m_Driver.Dispose();
+            ResetGameData();
+            Guide.SetTrialModeForTest(true);
+        }
+
+        private static void ResetGameData()
+        {
+            typeof(GameData).GetField("m_DefaultInstance", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, Activator.CreateInstance(typeof(GameData), true));
+        }
+
+        private static World World { get { return BaseGame.Instance.World; } }
+
+        private static SamplePlayerController Player { get { return (SamplePlayerController)World.GetPlayer(0); } }
+
+        private static View View { get { return Engine.Instance.Views[0]; } }
+
+        private static T Find<T>(string name) where T : Actor { return (T)World.FindActor(name); }
+
+        private static List<UIObject> Objects(UIScene scene)
+        {
+            return (List<UIObject>)typeof(UIScene).GetField("m_UIObjects", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene);
+        }
+
+        /// <summary>Scenes opened besides the in-game HUD.</summary>
+        private static List<UIScene> OtherScenes(SampleGameInfo info)
+        {
+            return View.OpenedUIScenes.Where(s => s != info.GameHUD).ToList();
+        }
+
+        private bool Dying { get { return Player.IsInState(EName.NAME_DYING); } }
+
+        /// <summary>Title, Start, the level select moved to the level's index, A; then the first second of the level.</summary>
+        private void Play(string map)
+        {
+            m_Driver = new GameDriver();
+            Guide.SetTrialModeForTest(false);
+            int index = m_Driver.Info.GetLevelIndex(map);
+            m_Driver.Press(Buttons.Start);
+            m_Driver.Press(Buttons.A);
+            for (int i = 1; i < index; i++)
+                m_Driver.Press(Buttons.DPadRight);
+            m_Driver.Press(Buttons.A);
+            m_Driver.Ticks(3);
+            Assert.Equal(map, World.CurrentMap);
+            m_Driver.Seconds(1f);
+            SoundBank.PlayedCues.Clear();
+        }
+
+        [Fact]
+        public void EnemyRobot_SleepsUntilItsRouteIsSet_FollowsTheNodes_AndIdlesHarmlessAtTheEnd()
+        {
+            Play("Level_A15");
+            R1RobotPawn guard = Find<R1RobotPawn>("Guard");
+            Assert.True(guard.Controller.IsInState(EName.NAME_DEACTIVATED));
+            Assert.Equal(450f, guard.Location.X, 1);
+
+            // The WakeZone sets its route: GuardPath1 (X 420) -> GuardPath2 (X 100) -> GuardPath3 (X -200, Z -200).
+            while (guard.Controller.IsInState(EName.NAME_DEACTIVATED))
+                m_Driver.Hold(0, 1, Right);
+            Assert.True(guard.Controller.IsInState(EName.NAME_DOINGROUTE));
+            Assert.False(guard.IsDeactivated());
+
+            // Back off faster than it walks, and wait for it at the west end.
+            m_Driver.Hold(0, 110, Left);
+            m_Driver.Seconds(1f);
+            Assert.True(guard.Location.X < 100f);
+            m_Driver.Seconds(3f);
+            Assert.True(guard.Controller.IsInState(EName.NAME_IDLE));
+            Assert.InRange(guard.Location.X, -216f, -168f);
+            Assert.InRange(guard.Location.Z, -232f, -168f);
+
+            // Idle, it no longer kills: the player walks past it.
+            Assert.True(guard.IsDeactivated());
+            m_Driver.Hold(0, 90, Right);
+            Assert.False(Dying);
+            Assert.True(Player.Pawn.Location.X > 0f);
+        }
+
+        [Fact]
+        public void EnemyRobot_OnItsRoute_KillsThePlayerItRunsInto_AndItsDeathEventLogs()
+        {
+            Play("Level_A15");
+            R1RobotPawn guard = Find<R1RobotPawn>("Guard");
+            while (guard.Controller.IsInState(EName.NAME_DEACTIVATED))
+                m_Driver.Hold(0, 1, Right);
+
+            // The player stands still: the Guard walks into it.
+            m_Driver.Seconds(3f);
+            Assert.True(Dying);
+            Assert.True(SoundBank.PlayedCues.Contains("Muerte_Toque"));
+            Assert.False(guard.IsDead);
+        }
+
+        [Fact]
+        public void Bomber_HoversOverThePlayer_DropsABombThatGoesOff_AndHoldsItsBombsUnderTheShelter()
+        {
+            Play("Level_A10");
+            BomberRobotPawn bomber = Find<BomberRobotPawn>("Bomber");
+            // SeqAct_BomberRobotControl "Enable Bombs" ran at level start (the map places it with bombs off).
+            Assert.True(bomber.CanThrowBombs);
+            Assert.InRange(bomber.Location.Y - Player.Pawn.Location.Y, 270f, 340f);
+            Assert.True(Math.Abs(bomber.Location.X - Player.Pawn.Location.X) < 250f);
+
+            // The first bomb falls at least 5 s into the level, and goes off 5 s later.
+            m_Driver.Seconds(4.5f);
+            BomberPulseBombActor bomb = World.Actors.Values.OfType<BomberPulseBombActor>().Single();
+            Assert.True(bomb.IsInState(EName.NAME_ON));
+            Assert.True(SoundBank.PlayedCues.Contains("Granada_Beep"));
+            m_Driver.Seconds(5.5f);
+            Assert.True(SoundBank.PlayedCues.Contains("Granada_Explo"));
+            Assert.True(bomb.IsInState(EName.NAME_DEAD));
+
+            // Under the Shelter (X 480..640) the bomber holds its bombs; out of it, it throws again.
+            m_Driver.Hold(0, 150, Right);
+            Assert.InRange(Player.Pawn.Location.X, 480f, 640f);
+            Assert.False(bomber.CanThrowBombs);
+            m_Driver.Hold(0, 90, Left);
+            Assert.True(bomber.CanThrowBombs);
+        }
+
+        [Fact]
+        public void LowGravity_SlowMotionZone_AndAmbientLoop()
+        {
+            Play("Level_A11");
+            // SeqAct_Rand2 picked one of the two SeqAct_GravityFactor values.
+            Assert.Contains(Engine.Instance.GravityFactor, new float[] { 0.5f, 0.75f });
+            Assert.Equal(1f, Engine.Instance.TimeDilatation);
+
+            // SlowZone (X 200..400): time at half speed inside, normal again on leaving.
+            m_Driver.Hold(0, 70, Right);
+            Assert.InRange(Player.Pawn.Location.X, 200f, 400f);
+            Assert.Equal(0.5f, Engine.Instance.TimeDilatation);
+            m_Driver.Hold(0, 140, Left);
+            Assert.True(Player.Pawn.Location.X < 200f);
+            Assert.Equal(1f, Engine.Instance.TimeDilatation);
+
+            // Loading another map puts gravity back.
+            World.RequestOpenMap = "Level_A10";
+            m_Driver.Ticks(3);
+            Assert.Equal(1f, Engine.Instance.GravityFactor);
+        }
+
+        [Fact]
+        public void Intro_TextsAndCameraMoveWithInputOff_ThenTheRobotWalksIn_AndTheCameraKeepsToItsRange()
+        {
+            m_Driver = new GameDriver();
+            Guide.SetTrialModeForTest(false);
+            m_Driver.Press(Buttons.Start);
+            m_Driver.Press(Buttons.A);
+            for (int i = 1; i < m_Driver.Info.GetLevelIndex("Level_A13"); i++)
+                m_Driver.Press(Buttons.DPadRight);
+            m_Driver.Press(Buttons.A);
+            m_Driver.Ticks(3);
+            Assert.Equal("Level_A13", World.CurrentMap);
+
+            // Intro: no robot yet, input off, the intro HUD with its three lines, the camera from CamStart.
+            UISceneIntroHUD intro = m_Driver.Info.IntroHUD;
+            Assert.Contains(intro, View.OpenedUIScenes);
+            Assert.Null(Player.Pawn);
+            Assert.False(Player.IsInputEnabled());
+            Assert.Equal(new[] { "ASTEROID ALERT!", "Meteors are falling on sector A13.", "Reach the exit before it is too late." },
+                Objects(intro).OfType<UITextureFontLabel>().Select(l => l.Caption).ToArray());
+            Vector3 start = Player.Location;
+            m_Driver.Seconds(2.6f);
+            Assert.NotEqual(start, Player.Location);
+            Assert.Equal(new Vector3(0, 400, 1100), Player.Location);
+
+            // The text fades out, the HUD goes, the robot is possessed and walks in to WalkNode (X 128).
+            m_Driver.Seconds(1.2f);
+            Assert.DoesNotContain(intro, View.OpenedUIScenes);
+            Assert.Same(Find<R1RobotPawn>("Robot"), Player.Pawn);
+            Assert.False(Player.IsInputEnabled());
+            m_Driver.Seconds(1.5f);
+            Assert.InRange(Player.Pawn.Location.X, 100f, 160f);
+            Assert.True(Player.IsInputEnabled());
+
+            Assert.True(Player.CameraXRangeEnabled);
+            Assert.Equal(new Vector2(-300, 700), Player.CameraXRange);
+            Assert.Equal(Vector3.Zero, Player.CameraOffset);
+            // LookUpZone (X 336..464): the camera looks higher, and back on leaving.
+            m_Driver.Hold(0, 60, Right);
+            Assert.Equal(new Vector3(0, 200, 0), Player.CameraOffset);
+            m_Driver.Hold(0, 80, Left);
+            Assert.Equal(Vector3.Zero, Player.CameraOffset);
+        }
+
+        [Fact]
+        public void LevelTitle_TutorialMessage_RobotSpecNearTheShowcase_AndTheTurningFan()
+        {
+            m_Driver = new GameDriver();
+            Guide.SetTrialModeForTest(false);
+            m_Driver.Press(Buttons.Start);
+            m_Driver.Press(Buttons.A);
+            for (int i = 1; i < m_Driver.Info.GetLevelIndex("Level_A12"); i++)
+                m_Driver.Press(Buttons.DPadRight);
+            m_Driver.Press(Buttons.A);
+            m_Driver.Ticks(3);
+            SampleGameInfo info = m_Driver.Info;
+            StaticMeshActor fan = Find<StaticMeshActor>("Fan");
+            Quaternion fanStart = fan.Rotation;
+
+            // The title types "Level 13" and the level description.
+            m_Driver.Seconds(1.5f);
+            UIScene title = OtherScenes(info).Single();
+            Assert.Equal(new[] { "Level 13", "Jump master" }, Objects(title).OfType<UITextureFontLabel>().Select(l => l.Caption).ToArray());
+            Assert.True(SoundBank.PlayedCues.Contains("Texto_02"));
+            Assert.NotEqual(fanStart, fan.Rotation);
+
+            // It closes by itself, and the tutorial message shows in the HUD.
+            m_Driver.Seconds(2.5f);
+            Assert.Empty(OtherScenes(info));
+            Assert.Single(Objects(info.GameHUD).OfType<UITutorialMsg>());
+
+            // Next to the Showcase robot (SpecZone X 186..314) its spec types out, and goes on leaving.
+            m_Driver.Hold(0, 60, Right);
+            m_Driver.Seconds(2f);
+            UIScene spec = OtherScenes(info).Single();
+            Assert.Equal("VT-J", Objects(spec).OfType<UITextureFontLabel>().First().Caption);
+            m_Driver.Hold(0, 80, Left);
+            m_Driver.Seconds(1f);
+            Assert.Empty(OtherScenes(info));
+        }
+
+        [Fact]
+        public void TeleporterPad_MovesTheRobotNearTheExit_AndThePitKillsIt()
+        {
+            Play("Level_A15");
+            // Teleporter (X -664..-536) -> TeleportTarget (X 560).
+            for (int i = 0; i < 300 && Player.Pawn.Location.X < 400f; i++)
+                m_Driver.Hold(0, 1, Left);
+            Assert.InRange(Player.Pawn.Location.X, 500f, 600f);
+            Assert.False(Dying);
+
+            // Off the west end of the floor (X -700) into the Pit: SeqAct_KillPawn.
+            m_Driver.Hold(0, 120, Left);
+            m_Driver.Hold(0, 220, Left);
+            Assert.True(Dying);
+            Assert.True(Player.Pawn.Location.Y > -1000f);
+        }
+
+        [Fact]
+        public void AutosaveWarning_OncePerSession_AndTheAbyssIsGameOver()
+        {
+            Play("Level_A14");
+            UIScene warning = OtherScenes(m_Driver.Info).Single();
+            Assert.False(m_Driver.Info.ShowAutosaveWarning);
+            Assert.Equal(2, Objects(warning).OfType<UISprite>().Count());
+            // Logo 4 s, message 6 s (with their fades), then the scene closes.
+            m_Driver.Seconds(11f);
+            Assert.Empty(OtherScenes(m_Driver.Info));
+
+            // Walking off the west end (X -700) into the Abyss: SeqAct_GameOver, then the game-over menu.
+            m_Driver.Hold(0, 240, Left);
+            m_Driver.Seconds(1f);
+            Assert.True(Dying);
+            Assert.Contains(View.OpenedUIScenes, s => s is UISceneGameOverMenu);
+            Assert.True(Player.Pawn.Location.Y > -1000f);
+        }
+
+        [Fact]
+        public void EndCredits_RollInTheLastLevel_BSkipsThem_AndTheGameGoesBackToTheMainMenu()
+        {
+            // Level_Robots is reached from Level_A14's exit (X 672), Continue on the level-completed menu.
+            Play("Level_A14");
+            m_Driver.Hold(0, 200, Right);
+            m_Driver.Seconds(0.5f);
+            Assert.Contains(View.OpenedUIScenes, s => s is LevelCompletedMenu);
+            m_Driver.Press(Buttons.A);
+            m_Driver.Ticks(3);
+            Assert.Equal("Level_Robots", World.CurrentMap);
+
+            m_Driver.Seconds(1f);
+            UIScene credits = OtherScenes(m_Driver.Info).Single();
+            Assert.Contains(Objects(credits).OfType<UITextureFontLabel>(), l => l.Caption == "Special Thanks");
+
+            // B: Abort closes the credits (no second roll is left behind) and OpenLevel goes to MainMenu.
+            m_Driver.Hold(Buttons.B, 2);
+            m_Driver.Ticks(4);
+            Assert.Equal("MainMenu", World.CurrentMap);
+            Assert.DoesNotContain(credits, View.OpenedUIScenes);
+            Assert.DoesNotContain(View.OpenedUIScenes, s => s.GetType() == typeof(UIScene));
+        }
+    }
+}
