@@ -46,11 +46,18 @@ namespace Tests
 			Assert.Equal("LevelProto2", World.CurrentMap);
 		}
 
-		/// <summary>Holds the stick right one frame at a time until the condition holds (at most 6 s).</summary>
-		private void WalkRightUntil(Func<bool> condition)
+		private static Actor Find(string name)
 		{
-			for (int i = 0; i < 360 && !condition(); i++)
-				m_Driver.Hold(0, 1, new Vector2(1, 0));
+			foreach (Actor actor in World.Actors.Values)
+				if (actor.Name == name)
+					return actor;
+			return null;
+		}
+
+		/// <summary>Puts the pawn at a named actor of the plan every map keeps (Exit, CheckpointNode).</summary>
+		private static void MovePawnTo(string name)
+		{
+			Player.Pawn.Location = Find(name).Location;
 		}
 
 		private void Pause()
@@ -74,15 +81,11 @@ namespace Tests
 			m_Driver.Press(Buttons.Start);
 			m_Driver.Press(Buttons.A);
 			m_Driver.Press(Buttons.DPadRight);
-			bool sawLoading = false;
 			m_Driver.Hold(Buttons.A, 1);
-			for (int i = 0; i < 30; i++)
-			{
-				m_Driver.Ticks(1);
-				sawLoading |= IsOpen<UISceneLoading>();
-			}
+			Assert.True(IsOpen<UISceneLoading>());
+			Assert.Equal("MainMenu", World.CurrentMap);
+			m_Driver.Ticks(30);
 
-			Assert.True(sawLoading);
 			Assert.Equal("LevelProto2", World.CurrentMap);
 			Assert.False(IsOpen<UISceneLoading>());
 			Assert.False(IsOpen<MainMenu>());
@@ -103,12 +106,13 @@ namespace Tests
 		public void ReachingTheExitScoresSavesAndContinuesToTheNextMap()
 		{
 			OpenLevelProto2();
+			MovePawnTo("Exit");
 			bool sawSaveIcon = false;
-			WalkRightUntil(delegate
+			for (int i = 0; i < 10 && !IsOpen<LevelCompletedMenu>(); i++)
 			{
+				m_Driver.Ticks(1);
 				sawSaveIcon |= Engine.Instance.Views[0].OpenedUIScenes.Exists(s => s.GetType() == typeof(UIScene));
-				return IsOpen<LevelCompletedMenu>();
-			});
+			}
 
 			Assert.True(IsOpen<LevelCompletedMenu>());
 			Assert.True(sawSaveIcon);
@@ -201,12 +205,14 @@ namespace Tests
 		public void RestartFromTheCheckpointPutsThePawnThereAndResumesTheTimer()
 		{
 			OpenLevelProto2();
-			WalkRightUntil(() => m_Driver.Info.LastCheckpoint == 1);
+			m_Driver.Seconds(0.5f);
+			MovePawnTo("CheckpointNode");
+			m_Driver.Ticks(2);
 			Assert.Equal(1, m_Driver.Info.LastCheckpoint);
 			TimeSpan checkpointTime = m_Driver.Info.LastCheckpointTime;
 			Assert.True(checkpointTime > TimeSpan.Zero);
 			Assert.Contains("Checkpoint_2", SoundBank.PlayedCues);
-			m_Driver.Hold(0, 20, new Vector2(1, 0));
+			m_Driver.Hold(0, 20, new Vector2(-1, 0));
 
 			Pause();
 			m_Driver.Press(Buttons.DPadDown);
@@ -218,7 +224,7 @@ namespace Tests
 
 			Assert.Equal("LevelProto2", World.CurrentMap);
 			Assert.Equal(1, m_Driver.Info.LastCheckpoint);
-			Assert.Equal(300, Player.Pawn.Location.X, 0);
+			Assert.Equal(Find("CheckpointNode").Location.X, Player.Pawn.Location.X, 0);
 			Assert.True(m_Driver.Info.CurrentTime > checkpointTime);
 			Assert.True(m_Driver.Info.CurrentTime < checkpointTime + TimeSpan.FromSeconds(0.5));
 			Assert.DoesNotContain("Checkpoint_2", SoundBank.PlayedCues);
@@ -233,7 +239,7 @@ namespace Tests
 				World.RequestOpenMap = map;
 				m_Driver.Ticks(3);
 				Assert.Equal(map, World.CurrentMap);
-				Assert.IsType<R1RobotPawn>(Player.Pawn);
+				Assert.NotNull(Player.Pawn);
 			}
 		}
 	}

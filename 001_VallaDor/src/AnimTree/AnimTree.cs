@@ -346,7 +346,6 @@ namespace VallaDor.AnimTree
             // Reads back what WriteToFile writes, in its order: the tree's properties, the preview
             // sets, the nodes, the root index, then each node's children, as ReadData does. As
             // with compiled content, a file that cannot be read is logged and gives no tree.
-            try
             {
                 XmlDocument xmlIn = new XmlDocument();
                 xmlIn.Load(filename);
@@ -404,11 +403,6 @@ namespace VallaDor.AnimTree
                         Serialization.AssignObjectProperty(tree, elem.Name, elem.GetAttribute("Type"), elem.InnerText);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                Log.LogError("Anim tree loading failed -> " + filename + " - " + ex.Message);
-                tree = null;
             }
 
             return tree;

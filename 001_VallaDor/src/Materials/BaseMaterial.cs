@@ -76,7 +76,6 @@ namespace VallaDor.Materials
             // Reads back what WriteToFile writes: the material class, then one element per
             // property, named after it, with its type name and its text. As with compiled content,
             // a file that cannot be read is logged and gives no material.
-            try
             {
                 XmlDocument xmlIn = new XmlDocument();
                 xmlIn.Load(filename);
@@ -88,11 +87,6 @@ namespace VallaDor.Materials
                         Serialization.AssignObjectProperty(material, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                Log.LogError("Material loading failed -> " + filename + " - " + ex.Message);
-                material = null;
             }
 
             return material;

@@ -157,7 +157,6 @@ namespace VallaDor.Models
             StaticMeshData Data = new StaticMeshData();
             // Reads the layout WriteToFile writes, in the same order. As with compiled content, a
             // file that cannot be read is logged and gives an empty mesh.
-            try
             {
                 using (BinaryReader In = new BinaryReader(File.OpenRead(filename)))
                 {
@@ -258,11 +257,6 @@ namespace VallaDor.Models
                         Data.CollisionShapes.Add(Shape);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                Log.LogError("Static mesh loading failed -> " + filename + " - " + ex.Message);
-                Data = new StaticMeshData();
             }
             return Data;
         }
