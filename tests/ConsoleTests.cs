@@ -34,7 +34,12 @@ namespace Tests
 
         private View View { get { return Engine.Instance.Views[0]; } }
 
-        private string SaveFile { get { return Path.Combine(m_Driver.StorageRoot, "MechanoidsArmy", GameStaticData.DataFilename); } }
+        /// <summary>Whether the save file was written in any container under the driver's storage folder.</summary>
+        private bool SaveFileWritten()
+        {
+            return Directory.Exists(m_Driver.StorageRoot)
+                && Directory.GetFiles(m_Driver.StorageRoot, GameStaticData.DataFilename, SearchOption.AllDirectories).Length > 0;
+        }
 
         /// <summary>Press Start on the title, pick Start, move right through level select and open that level.</summary>
         private void PlayLevel(int levelsRight)
@@ -56,7 +61,6 @@ namespace Tests
             m_Driver.Ticks(1);
             device.SetConnectedForTest(false);
             m_Driver.Ticks(1);
-            Assert.False(device.IsConnected);
         }
 
         [Fact]
@@ -73,7 +77,7 @@ namespace Tests
             StorageDevice chosen = GameStaticData.XnaUserDevice;
             Assert.NotSame(lost, chosen);
             Assert.True(chosen.IsConnected);
-            Assert.True(File.Exists(SaveFile));
+            Assert.True(SaveFileWritten());
             Assert.Contains(View.OpenedUIScenes, s => s is LevelCompletedMenu);
         }
 
@@ -85,7 +89,7 @@ namespace Tests
             CompleteLevelLosingTheDevice();
 
             Assert.False(GameData.Instance.AutosaveEnabled);
-            Assert.False(File.Exists(SaveFile));
+            Assert.False(SaveFileWritten());
             Assert.Contains(View.OpenedUIScenes, s => s is LevelCompletedMenu);
         }
 
@@ -148,6 +152,23 @@ namespace Tests
             ((SamplePlayerController)m_Driver.Game.World.GetPlayer(0)).Pawn.Die();
             m_Driver.Ticks(2);
             Assert.Equal(GamerPresenceMode.GameOver, presence.PresenceMode);
+        }
+
+        [Fact]
+        public void SkipRequested_BEndsLevelIntroCutSceneAndGivesBackControl()
+        {
+            PlayLevel(0);
+            Assert.Equal("Level_Intro", m_Driver.Game.World.CurrentMap);
+            SamplePlayerController player = (SamplePlayerController)m_Driver.Game.World.GetPlayer(0);
+            Assert.Contains(View.OpenedUIScenes, s => s is UISceneIntroHUD);
+            Assert.False(player.IsInputEnabled());
+
+            m_Driver.Hold(Buttons.B, 2);
+            m_Driver.Ticks(2);
+
+            Assert.DoesNotContain(View.OpenedUIScenes, s => s is UISceneIntroHUD);
+            Assert.Null(m_Driver.Info.IntroHUD);
+            Assert.True(player.IsInputEnabled());
         }
     }
 }

@@ -126,7 +126,10 @@ namespace Tests
 			GameData.Load();
 			Assert.NotSame(before, GameData.Instance);
 			Assert.Equal(m_Driver.Info.TimeBonusA, GameData.GetLevelBestScore(2));
+			Assert.DoesNotContain(Engine.Instance.Views[0].OpenedUIScenes, s => s.GetType() == typeof(UIScene));
 
+			// The menu takes input after 0.25 s; Continue is selected.
+			m_Driver.Seconds(0.3f);
 			m_Driver.Press(Buttons.A);
 			m_Driver.Seconds(0.5f);
 			Assert.Equal("Level_A03", World.CurrentMap);
@@ -187,7 +190,8 @@ namespace Tests
 		{
 			OpenLevelProto2();
 			Kill();
-			m_Driver.Press(Buttons.A);
+			// One frame of A: a press still held when the new map starts also makes the new robot jump.
+			m_Driver.Hold(Buttons.A, 1);
 			m_Driver.Seconds(0.3f);
 			Assert.Equal("LevelProto2", World.CurrentMap);
 			Assert.False(IsOpen<UISceneGameOverMenu>());
@@ -239,7 +243,7 @@ namespace Tests
 				World.RequestOpenMap = map;
 				m_Driver.Ticks(3);
 				Assert.Equal(map, World.CurrentMap);
-				Assert.NotNull(Player.Pawn);
+				Assert.IsType<R1RobotPawn>(Find("Robot"));
 			}
 		}
 	}

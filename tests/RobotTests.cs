@@ -74,7 +74,7 @@ namespace Tests
             // Left: past the switch (no collision) into the wall at X -500; the robot turns to face
             // where it walks.
             m_Driver.Hold(0, 150, StickLeft);
-            Assert.InRange(robot.Location.X, -500f - 36f - 2f, -500f - 36f + 1f);
+            Assert.InRange(robot.Location.X, -500f + 36f - 1f, -500f + 36f + 1f);
             Assert.InRange(robot.Location.Y, 0f, 1f);
             Assert.True(QuatUtils.GetVectorBaseForward(robot.Rotation).X < -0.95f);
 
@@ -184,16 +184,17 @@ namespace Tests
 
             // Carried along while RT stays down.
             float startX = robot.Location.X;
-            m_Driver.Hold(Buttons.RightTrigger, 40, StickRight);
-            Assert.True(robot.Location.X > startX + 50f);
-            Assert.Equal(robot.Location, crate.Location);
+            m_Driver.Hold(Buttons.RightTrigger, 40, StickLeft);
+            Assert.True(robot.Location.X < startX - 50f);
+            // Placed on the robot before this frame's move.
+            Assert.True(Vector3.Distance(robot.Location, crate.Location) < 10f, "crate " + crate.Location + " robot " + robot.Location);
 
-            // Let go: set down in front (the robot faces +X now) and blocking again.
+            // Let go: set down in front (the robot faces -X) and blocking again.
             m_Driver.Ticks(30);
             Assert.Null(player.GrabbedActor);
             Assert.Null(crate.Mesh.BaseComponent);
             Assert.Equal(CollisionComponent.ECollisionType.BlockAll, crate.CollisionComponent.CollisionType);
-            Assert.InRange(crate.Location.X - robot.Location.X, 60f, 75f);
+            Assert.InRange(robot.Location.X - crate.Location.X, 60f, 75f);
             Assert.InRange(crate.Location.Y, 0f, 1f);
             Assert.Contains("Item_Soltar", SoundBank.PlayedCues);
         }
@@ -264,6 +265,8 @@ namespace Tests
             {
                 m_Driver.Hold(0, 1, StickRight);
             }
+            // Positioned cues start on the next audio update.
+            m_Driver.Ticks(2);
 
             Assert.True(robot.IsDead);
             Assert.Equal(EName.NAME_DYING, player.CurrentStateName);
@@ -282,10 +285,11 @@ namespace Tests
 
             // 1000 back along the level's side axis (+Z), pitched 6 degrees down, looking at a
             // point 150 above the robot.
-            Vector3 offset = Vector3.Up * 150f + new Vector3(0f, (float)System.Math.Sin(MathHelper.ToRadians(6f)), (float)System.Math.Cos(MathHelper.ToRadians(6f))) * 1000f;
+            Vector3 back = new Vector3(0f, (float)System.Math.Sin(MathHelper.ToRadians(6f)), (float)System.Math.Cos(MathHelper.ToRadians(6f)));
+            Vector3 offset = Vector3.Up * 150f + back * 1000f;
             Assert.True(Vector3.Distance(robot.Location + offset, player.CameraLocation) < 1f, "camera " + player.CameraLocation + " robot " + robot.Location);
             Vector3 look = Vector3.Transform(Vector3.Forward, player.CameraRotation);
-            Assert.True(Vector3.Dot(look, Vector3.Normalize(-offset)) > 0.999f, "look " + look);
+            Assert.True(Vector3.Dot(look, -back) > 0.9999f, "look " + look);
             Assert.Equal(player.CameraLocation, m_Driver.Game.World.LocalPlayers[player].View.Camera.Location);
 
             // It trails a walk along the level, then catches up.

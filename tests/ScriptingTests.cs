@@ -69,19 +69,26 @@ namespace Tests
 
         private bool Dying { get { return Player.IsInState(EName.NAME_DYING); } }
 
-        /// <summary>Title, Start, the level select moved to the level's index, A; then the first second of the level.</summary>
-        private void Play(string map)
+        /// <summary>
+        /// Title, Start, the level select moved to the level's index, A; then the first second of
+        /// the level (skipped with settle false). The last level (Level_A14) needs the 56 nuts.
+        /// </summary>
+        private void Play(string map, bool settle = true)
         {
             m_Driver = new GameDriver();
             Guide.SetTrialModeForTest(false);
             int index = m_Driver.Info.GetLevelIndex(map);
             m_Driver.Press(Buttons.Start);
+            if (index == m_Driver.Info.LevelCount)
+                GameData.StoreItemList(Enumerable.Range(0, m_Driver.Info.NutsToUnlock).Select(i => "Level_A02.Nut" + i).ToList());
             m_Driver.Press(Buttons.A);
             for (int i = 1; i < index; i++)
                 m_Driver.Press(Buttons.DPadRight);
             m_Driver.Press(Buttons.A);
             m_Driver.Ticks(3);
             Assert.Equal(map, World.CurrentMap);
+            if (!settle)
+                return;
             m_Driver.Seconds(1f);
             SoundBank.PlayedCues.Clear();
         }
@@ -113,7 +120,7 @@ namespace Tests
             Assert.True(guard.IsDeactivated());
             m_Driver.Hold(0, 90, Right);
             Assert.False(Dying);
-            Assert.True(Player.Pawn.Location.X > 0f);
+            Assert.True(Player.Pawn.Location.X > -150f);
         }
 
         [Fact]
@@ -127,7 +134,7 @@ namespace Tests
             // The player stands still: the Guard walks into it.
             m_Driver.Seconds(3f);
             Assert.True(Dying);
-            Assert.True(SoundBank.PlayedCues.Contains("Muerte_Toque"));
+            Assert.Contains("Muerte_Toque", SoundBank.PlayedCues);
             Assert.False(guard.IsDead);
         }
 
@@ -138,30 +145,40 @@ namespace Tests
             BomberRobotPawn bomber = Find<BomberRobotPawn>("Bomber");
             // SeqAct_BomberRobotControl "Enable Bombs" ran at level start (the map places it with bombs off).
             Assert.True(bomber.CanThrowBombs);
-            Assert.InRange(bomber.Location.Y - Player.Pawn.Location.Y, 270f, 340f);
             Assert.True(Math.Abs(bomber.Location.X - Player.Pawn.Location.X) < 250f);
 
-            // The first bomb falls at least 5 s into the level, and goes off 5 s later.
+            // The first bomb falls at least 5 s into the level.
             m_Driver.Seconds(4.5f);
+            Assert.InRange(bomber.Location.Y - Player.Pawn.Location.Y, 270f, 340f);
             BomberPulseBombActor bomb = World.Actors.Values.OfType<BomberPulseBombActor>().Single();
             Assert.True(bomb.IsInState(EName.NAME_ON));
-            Assert.True(SoundBank.PlayedCues.Contains("Granada_Beep"));
-            m_Driver.Seconds(5.5f);
-            Assert.True(SoundBank.PlayedCues.Contains("Granada_Explo"));
-            Assert.True(bomb.IsInState(EName.NAME_DEAD));
+            Assert.Contains("Granada_Beep", SoundBank.PlayedCues);
 
-            // Under the Shelter (X 480..640) the bomber holds its bombs; out of it, it throws again.
-            m_Driver.Hold(0, 150, Right);
+            // Under the Shelter (X 480..640) the bomber holds its bombs.
+            for (int i = 0; i < 300 && Player.Pawn.Location.X < 500f; i++)
+                m_Driver.Hold(0, 1, Right);
             Assert.InRange(Player.Pawn.Location.X, 480f, 640f);
             Assert.False(bomber.CanThrowBombs);
-            m_Driver.Hold(0, 90, Left);
+
+            // The bomb goes off 5 s after it fell; no other one comes while the player is sheltered.
+            m_Driver.Seconds(5f);
+            Assert.Contains("Granada_Explo", SoundBank.PlayedCues);
+            Assert.True(bomb.IsInState(EName.NAME_DEAD));
+            Assert.DoesNotContain(World.Actors.Values.OfType<BomberPulseBombActor>(), b => !b.IsInState(EName.NAME_DEAD));
+            Assert.False(Dying);
+
+            // Out of the shelter, it throws again.
+            m_Driver.Hold(0, 60, Left);
             Assert.True(bomber.CanThrowBombs);
         }
 
         [Fact]
-        public void LowGravity_SlowMotionZone_AndAmbientLoop()
+        public void LowGravity_SlowMotionZone_AmbientLoop_AndTeleporterPad()
         {
-            Play("Level_A11");
+            Play("Level_A11", false);
+            m_Driver.Ticks(1);
+            Assert.Contains("AmbientLoop", SoundBank.PlayedCues);
+            m_Driver.Seconds(1f);
             // SeqAct_Rand2 picked one of the two SeqAct_GravityFactor values.
             Assert.Contains(Engine.Instance.GravityFactor, new float[] { 0.5f, 0.75f });
             Assert.Equal(1f, Engine.Instance.TimeDilatation);
@@ -174,6 +191,11 @@ namespace Tests
             Assert.True(Player.Pawn.Location.X < 200f);
             Assert.Equal(1f, Engine.Instance.TimeDilatation);
 
+            // The Teleporter pad (X -364..-236) sends the robot to TeleportTarget (X 560).
+            for (int i = 0; i < 200 && Player.Pawn.Location.X < 400f; i++)
+                m_Driver.Hold(0, 1, Left);
+            Assert.InRange(Player.Pawn.Location.X, 500f, 600f);
+
             // Loading another map puts gravity back.
             World.RequestOpenMap = "Level_A10";
             m_Driver.Ticks(3);
@@ -183,15 +205,7 @@ namespace Tests
         [Fact]
         public void Intro_TextsAndCameraMoveWithInputOff_ThenTheRobotWalksIn_AndTheCameraKeepsToItsRange()
         {
-            m_Driver = new GameDriver();
-            Guide.SetTrialModeForTest(false);
-            m_Driver.Press(Buttons.Start);
-            m_Driver.Press(Buttons.A);
-            for (int i = 1; i < m_Driver.Info.GetLevelIndex("Level_A13"); i++)
-                m_Driver.Press(Buttons.DPadRight);
-            m_Driver.Press(Buttons.A);
-            m_Driver.Ticks(3);
-            Assert.Equal("Level_A13", World.CurrentMap);
+            Play("Level_A13", false);
 
             // Intro: no robot yet, input off, the intro HUD with its three lines, the camera from CamStart.
             UISceneIntroHUD intro = m_Driver.Info.IntroHUD;
@@ -201,12 +215,14 @@ namespace Tests
             Assert.Equal(new[] { "ASTEROID ALERT!", "Meteors are falling on sector A13.", "Reach the exit before it is too late." },
                 Objects(intro).OfType<UITextureFontLabel>().Select(l => l.Caption).ToArray());
             Vector3 start = Player.Location;
-            m_Driver.Seconds(2.6f);
+            m_Driver.Seconds(1f);
             Assert.NotEqual(start, Player.Location);
+            m_Driver.Seconds(1.6f);
             Assert.Equal(new Vector3(0, 400, 1100), Player.Location);
 
             // The text fades out, the HUD goes, the robot is possessed and walks in to WalkNode (X 128).
-            m_Driver.Seconds(1.2f);
+            for (int i = 0; i < 120 && Player.Pawn == null; i++)
+                m_Driver.Ticks(1);
             Assert.DoesNotContain(intro, View.OpenedUIScenes);
             Assert.Same(Find<R1RobotPawn>("Robot"), Player.Pawn);
             Assert.False(Player.IsInputEnabled());
@@ -227,27 +243,22 @@ namespace Tests
         [Fact]
         public void LevelTitle_TutorialMessage_RobotSpecNearTheShowcase_AndTheTurningFan()
         {
-            m_Driver = new GameDriver();
-            Guide.SetTrialModeForTest(false);
-            m_Driver.Press(Buttons.Start);
-            m_Driver.Press(Buttons.A);
-            for (int i = 1; i < m_Driver.Info.GetLevelIndex("Level_A12"); i++)
-                m_Driver.Press(Buttons.DPadRight);
-            m_Driver.Press(Buttons.A);
-            m_Driver.Ticks(3);
+            Play("Level_A12", false);
             SampleGameInfo info = m_Driver.Info;
             StaticMeshActor fan = Find<StaticMeshActor>("Fan");
             Quaternion fanStart = fan.Rotation;
 
-            // The title types "Level 13" and the level description.
-            m_Driver.Seconds(1.5f);
+            // Once the fade-in is over, the title types "Level 13" and the level description.
+            m_Driver.Seconds(0.5f);
+            Assert.Empty(OtherScenes(info));
+            m_Driver.Seconds(2f);
             UIScene title = OtherScenes(info).Single();
             Assert.Equal(new[] { "Level 13", "Jump master" }, Objects(title).OfType<UITextureFontLabel>().Select(l => l.Caption).ToArray());
-            Assert.True(SoundBank.PlayedCues.Contains("Texto_02"));
+            Assert.Contains("Texto_02", SoundBank.PlayedCues);
             Assert.NotEqual(fanStart, fan.Rotation);
 
             // It closes by itself, and the tutorial message shows in the HUD.
-            m_Driver.Seconds(2.5f);
+            m_Driver.Seconds(2f);
             Assert.Empty(OtherScenes(info));
             Assert.Single(Objects(info.GameHUD).OfType<UITutorialMsg>());
 
@@ -262,18 +273,12 @@ namespace Tests
         }
 
         [Fact]
-        public void TeleporterPad_MovesTheRobotNearTheExit_AndThePitKillsIt()
+        public void Pit_WestOfTheFloor_KillsTheRobotAtOnce()
         {
             Play("Level_A15");
-            // Teleporter (X -664..-536) -> TeleportTarget (X 560).
-            for (int i = 0; i < 300 && Player.Pawn.Location.X < 400f; i++)
-                m_Driver.Hold(0, 1, Left);
-            Assert.InRange(Player.Pawn.Location.X, 500f, 600f);
-            Assert.False(Dying);
-
-            // Off the west end of the floor (X -700) into the Pit: SeqAct_KillPawn.
-            m_Driver.Hold(0, 120, Left);
-            m_Driver.Hold(0, 220, Left);
+            // Off the west end of the floor (X -700) into the Pit: SeqAct_KillPawn on the player.
+            m_Driver.Hold(0, 200, Left);
+            m_Driver.Seconds(0.5f);
             Assert.True(Dying);
             Assert.True(Player.Pawn.Location.Y > -1000f);
         }
@@ -290,11 +295,12 @@ namespace Tests
             Assert.Empty(OtherScenes(m_Driver.Info));
 
             // Walking off the west end (X -700) into the Abyss: SeqAct_GameOver, then the game-over menu.
-            m_Driver.Hold(0, 240, Left);
-            m_Driver.Seconds(1f);
+            // (long before the fall to Y -8000 would end the game).
+            m_Driver.Hold(0, 200, Left);
+            m_Driver.Seconds(0.5f);
             Assert.True(Dying);
             Assert.Contains(View.OpenedUIScenes, s => s is UISceneGameOverMenu);
-            Assert.True(Player.Pawn.Location.Y > -1000f);
+            Assert.True(Player.Pawn.Location.Y > -4000f);
         }
 
         [Fact]

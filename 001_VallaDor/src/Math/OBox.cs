@@ -81,9 +81,9 @@ namespace VallaDor.Math
         /// and the nine cross products of one axis from each. On a hit, time is the first contact
         /// time and hitNormal the unit contact normal, pointing from box1 towards box0 (against
         /// the motion: a box falling onto a floor gets +Y). Boxes that already overlap at time 0
-        /// give a hit at time 0, with the normal of the axis of least penetration. Boxes that only
-        /// touch count as a hit only while moving into each other. Without a hit, time is tMax and
-        /// the normal is zero.
+        /// give a hit at time 0, with the normal of the axis of least penetration, unless box0 moves
+        /// out along that normal. Boxes that only touch count as a hit only while moving into each
+        /// other. Without a hit, time is tMax and the normal is zero.
         /// </summary>
         public static bool FindBoxBoxIntersection(OBox box0, Vector3 vel0, OBox box1, Vector3 vel1, float tMax,
             out float time, out Vector3 hitNormal)
@@ -210,6 +210,11 @@ namespace VallaDor.Math
 
             if (!bSeparatedAtStart)
             {
+                // Moving out along the normal leaves the overlap: nothing blocks that move.
+                if (Vector3.Dot(velocity, penetrationNormal) > 0.0f)
+                {
+                    return false;
+                }
                 time = 0.0f;
                 hitNormal = penetrationNormal;
                 return true;

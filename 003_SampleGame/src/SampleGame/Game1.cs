@@ -644,7 +644,7 @@ namespace SampleGame
             m_bBeginSave = true;
             if (object.ReferenceEquals(m_SaveScene, null) == false)
             {
-                m_SaveScene.Close();
+                m_View.CloseUIScene(m_SaveScene);
                 m_SaveScene.Dispose();
                 m_SaveScene = null;
             }
@@ -678,7 +678,7 @@ namespace SampleGame
             m_bBeginSave = false;
             if (object.ReferenceEquals( m_SaveScene, null) == false)
             {
-                m_SaveScene.Close();
+                m_View.CloseUIScene(m_SaveScene);
                 m_SaveScene.Dispose();
                 m_SaveScene = null;
             }
