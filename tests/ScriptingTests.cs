@@ -319,7 +319,7 @@ namespace Tests
             UIScene credits = OtherScenes(m_Driver.Info).Single();
             Assert.Contains(Objects(credits).OfType<UITextureFontLabel>(), l => l.Caption == "Special Thanks");
 
-            // B: Abort closes the credits (no second roll is left behind) and OpenLevel goes to MainMenu.
+            // B (SeqEvent_SkipRequested): Abort closes the credits, Finished opens MainMenu (SeqAct_OpenLevel).
             m_Driver.Hold(Buttons.B, 2);
             m_Driver.Ticks(4);
             Assert.Equal("MainMenu", World.CurrentMap);
