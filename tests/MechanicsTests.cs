@@ -214,12 +214,12 @@ namespace Tests
             Assert.Same(cart, Player.Pawn);
             Assert.True(Player.IsInState(EName.NAME_PLAYERDRIVING));
             float x = cart.Location.X;
-            m_Driver.Press(Buttons.A);
-            Assert.True(Played("Salto_Potente"));
-            m_Driver.Seconds(0.5f);
+            m_Driver.Seconds(0.8f);
             Assert.True(cart.Location.X > x + 200);
             Assert.True(Played("Laser_Shoot"));
             Assert.True(Find<BaseRobotPawn>("Guard").IsDead);
+            m_Driver.Press(Buttons.A);
+            Assert.True(Played("Salto_Potente"));
             m_Driver.Seconds(2f);
             Assert.True(cart.IsDead);
             Assert.True(Dying);
