@@ -26,8 +26,8 @@
 //   "Microsoft.Xna.Framework.Content.Int32Reader"
 //   "Microsoft.Xna.Framework.Content.ListReader`1[[System.String, mscorlib]]"
 // Version, Culture and PublicKeyToken parts are ignored; mscorlib and System.Private.CoreLib mean
-// the runtime's core library; other types are searched in the loaded assemblies, the named one first,
-// then loaded by their simple assembly name.
+// the runtime's core library; other types are searched in the named assembly (loaded by its simple
+// name when it is not loaded yet), then in every loaded assembly.
 // The table must name, besides the reader of the primary asset, every reader that any ReadObject in
 // the payload refers to by index, and the reader of every value type that is read raw (list or array
 // elements, Nullable values) unless it is one of the built-in primitive or math readers, which are

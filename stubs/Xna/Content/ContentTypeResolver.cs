@@ -58,6 +58,10 @@ namespace Microsoft.Xna.Framework.Content
 			return (ContentTypeReader)Activator.CreateInstance(readerType, true);
 		}
 
+		/// <summary>
+		/// The runtime parses the name (generic arguments, arrays, nested classes); the assembly and
+		/// type callbacks below look the parts up.
+		/// </summary>
 		public static Type ResolveType(string typeName)
 		{
 			lock (s_ResolvedTypes)
@@ -67,8 +71,14 @@ namespace Microsoft.Xna.Framework.Content
 				{
 					return type;
 				}
-				int pos = 0;
-				type = ParseType(typeName, ref pos, 0);
+				try
+				{
+					type = Type.GetType(typeName, FindAssembly, FindType, false);
+				}
+				catch (Exception)
+				{
+					type = null;
+				}
 				if (type != null)
 				{
 					s_ResolvedTypes[typeName] = type;
@@ -78,171 +88,54 @@ namespace Microsoft.Xna.Framework.Content
 		}
 
 		/// <summary>
-		/// Parses one type name from pos. mode 0: the whole string (an assembly name may follow up to the
-		/// end); 1: a generic argument inside its own brackets (an assembly name may follow up to ']');
-		/// 2: a bare generic argument (ends at ',' or ']').
+		/// mscorlib names mean the core library; else the loaded assembly with that simple name, else
+		/// the named assembly loaded. One that cannot be found is answered with the core library, so
+		/// that FindType still searches every loaded assembly.
 		/// </summary>
-		private static Type ParseType(string s, ref int pos, int mode)
+		private static Assembly FindAssembly(AssemblyName assemblyName)
 		{
-			SkipSpaces(s, ref pos);
-			int start = pos;
-			while (pos < s.Length && s[pos] != '[' && s[pos] != ',' && s[pos] != ']')
+			if (string.Equals(assemblyName.Name, "mscorlib", StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(assemblyName.Name, "System.Private.CoreLib", StringComparison.OrdinalIgnoreCase))
 			{
-				pos++;
+				return typeof(object).Assembly;
 			}
-			string fullName = s.Substring(start, pos - start).Trim();
-
-			List<Type> genericArguments = new List<Type>();
-			if (pos + 1 < s.Length && s[pos] == '[' && s[pos + 1] != ']')
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				pos++;
-				while (true)
+				if (string.Equals(assembly.GetName().Name, assemblyName.Name, StringComparison.OrdinalIgnoreCase))
 				{
-					SkipSpaces(s, ref pos);
-					Type argument;
-					if (pos < s.Length && s[pos] == '[')
-					{
-						pos++;
-						argument = ParseType(s, ref pos, 1);
-						Expect(s, ref pos, ']');
-					}
-					else
-					{
-						argument = ParseType(s, ref pos, 2);
-					}
-					genericArguments.Add(argument);
-					SkipSpaces(s, ref pos);
-					if (pos < s.Length && s[pos] == ',')
-					{
-						pos++;
-						continue;
-					}
-					Expect(s, ref pos, ']');
-					break;
+					return assembly;
 				}
 			}
-
-			int arrayRanks = 0;
-			while (pos + 1 < s.Length && s[pos] == '[' && s[pos + 1] == ']')
+			try
 			{
-				arrayRanks++;
-				pos += 2;
+				return Assembly.Load(new AssemblyName(assemblyName.Name));
 			}
-
-			string assemblyName = null;
-			SkipSpaces(s, ref pos);
-			if (mode != 2 && pos < s.Length && s[pos] == ',')
+			catch (Exception)
 			{
-				pos++;
-				int assemblyStart = pos;
-				if (mode == 0)
-				{
-					pos = s.Length;
-				}
-				else
-				{
-					while (pos < s.Length && s[pos] != ']')
-					{
-						pos++;
-					}
-				}
-				string assemblySpec = s.Substring(assemblyStart, pos - assemblyStart);
-				int comma = assemblySpec.IndexOf(',');
-				assemblyName = (comma >= 0 ? assemblySpec.Substring(0, comma) : assemblySpec).Trim();
+				return typeof(object).Assembly;
 			}
-
-			Type type = FindType(fullName, assemblyName);
-			if (type == null)
-			{
-				return null;
-			}
-			if (genericArguments.Count > 0)
-			{
-				if (genericArguments.Contains(null))
-				{
-					return null;
-				}
-				type = type.MakeGenericType(genericArguments.ToArray());
-			}
-			for (int i = 0; i < arrayRanks; i++)
-			{
-				type = type.MakeArrayType();
-			}
-			return type;
-		}
-
-		private static void SkipSpaces(string s, ref int pos)
-		{
-			while (pos < s.Length && char.IsWhiteSpace(s[pos]))
-			{
-				pos++;
-			}
-		}
-
-		private static void Expect(string s, ref int pos, char c)
-		{
-			SkipSpaces(s, ref pos);
-			if (pos >= s.Length || s[pos] != c)
-			{
-				throw new ContentLoadException("Bad type name \"" + s + "\": expected '" + c + "' at " + pos + ".");
-			}
-			pos++;
 		}
 
 		/// <summary>
-		/// Finds a non-generic-instance type by full name: mscorlib names mean the core library; then the
-		/// loaded assembly with the given simple name, any loaded assembly, and the named assembly loaded.
+		/// A non-generic-instance type by full name: in the given assembly (the core library when none
+		/// is named), else in any loaded assembly.
 		/// </summary>
-		private static Type FindType(string fullName, string assemblyName)
+		private static Type FindType(Assembly assembly, string fullName, bool ignoreCase)
 		{
-			Type type = null;
-			bool isCoreLibrary = assemblyName == null
-				|| string.Equals(assemblyName, "mscorlib", StringComparison.OrdinalIgnoreCase)
-				|| string.Equals(assemblyName, "System.Private.CoreLib", StringComparison.OrdinalIgnoreCase);
-			if (isCoreLibrary)
+			Type type = (assembly ?? typeof(object).Assembly).GetType(fullName, false, ignoreCase);
+			if (type != null)
 			{
-				type = typeof(object).Assembly.GetType(fullName);
+				return type;
+			}
+			foreach (Assembly loaded in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				type = loaded.GetType(fullName, false, ignoreCase);
 				if (type != null)
 				{
 					return type;
 				}
 			}
-
-			Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-			if (assemblyName != null)
-			{
-				foreach (Assembly assembly in assemblies)
-				{
-					if (string.Equals(assembly.GetName().Name, assemblyName, StringComparison.OrdinalIgnoreCase))
-					{
-						type = assembly.GetType(fullName);
-						if (type != null)
-						{
-							return type;
-						}
-					}
-				}
-			}
-			foreach (Assembly assembly in assemblies)
-			{
-				type = assembly.GetType(fullName);
-				if (type != null)
-				{
-					return type;
-				}
-			}
-
-			if (!isCoreLibrary)
-			{
-				try
-				{
-					type = Assembly.Load(new AssemblyName(assemblyName)).GetType(fullName);
-				}
-				catch (Exception)
-				{
-				}
-			}
-			return type;
+			return null;
 		}
 	}
 }

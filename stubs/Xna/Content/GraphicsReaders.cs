@@ -174,8 +174,8 @@ namespace Microsoft.Xna.Framework.Content
 			for (int i = 0; i < glyphCount; i++)
 			{
 				characters.Add(input.ReadChar());
-				glyphs.Add(ReadRectangle(input));
-				cropping.Add(ReadRectangle(input));
+				glyphs.Add(input.ReadRawObject<Rectangle>());
+				cropping.Add(input.ReadRawObject<Rectangle>());
 				kerning.Add(input.ReadVector3());
 			}
 			int lineSpacing = input.ReadInt32();
@@ -186,15 +186,6 @@ namespace Microsoft.Xna.Framework.Content
 				defaultCharacter = input.ReadChar();
 			}
 			return new SpriteFont(texture, glyphs, cropping, characters, lineSpacing, spacing, kerning, defaultCharacter);
-		}
-
-		private static Rectangle ReadRectangle(ContentReader input)
-		{
-			int x = input.ReadInt32();
-			int y = input.ReadInt32();
-			int width = input.ReadInt32();
-			int height = input.ReadInt32();
-			return new Rectangle(x, y, width, height);
 		}
 	}
 
