@@ -344,64 +344,61 @@ namespace VallaDor.AnimTree
             AnimTree tree = null;
 
             // Reads back what WriteToFile writes, in its order: the tree's properties, the preview
-            // sets, the nodes, the root index, then each node's children, as ReadData does. As
-            // with compiled content, a file that cannot be read is logged and gives no tree.
+            // sets, the nodes, the root index, then each node's children, as ReadData does.
+            XmlDocument xmlIn = new XmlDocument();
+            xmlIn.Load(filename);
+            tree = new AnimTree();
+            foreach (XmlElement elem in xmlIn.DocumentElement.ChildNodes)
             {
-                XmlDocument xmlIn = new XmlDocument();
-                xmlIn.Load(filename);
-                tree = new AnimTree();
-                foreach (XmlElement elem in xmlIn.DocumentElement.ChildNodes)
+                if (elem.Name == "PreviewAnimSets")
                 {
-                    if (elem.Name == "PreviewAnimSets")
+                    foreach (XmlElement animSet in elem.ChildNodes)
                     {
-                        foreach (XmlElement animSet in elem.ChildNodes)
+                        tree.m_PreviewAnimSets.Add(new ResourceName(animSet.GetAttribute("Value")));
+                    }
+                }
+                else if (elem.Name == "AnimNodes")
+                {
+                    foreach (XmlElement nodeElem in elem.ChildNodes)
+                    {
+                        AnimNode animNode = (AnimNode)Activator.CreateInstance(Type.GetType(nodeElem.GetAttribute("Type")));
+                        foreach (XmlElement prop in nodeElem.ChildNodes)
                         {
-                            tree.m_PreviewAnimSets.Add(new ResourceName(animSet.GetAttribute("Value")));
+                            Serialization.AssignObjectProperty(animNode, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
+                        }
+                        tree.AddNode(animNode);
+                    }
+                }
+                else if (elem.Name == "RootNode")
+                {
+                    int index = Convert.ToInt32(elem.GetAttribute("Index"));
+                    if (index != -1)
+                    {
+                        tree.SetRootNode(tree.m_Nodes[index]);
+                    }
+                }
+                else if (elem.Name == "NodeChilds")
+                {
+                    AnimNode node = tree.m_Nodes[Convert.ToInt32(elem.GetAttribute("Index"))];
+                    node.Childs.Clear();
+                    foreach (XmlElement childElem in elem.ChildNodes)
+                    {
+                        AnimNode.AnimNodeChildData data = (AnimNode.AnimNodeChildData)Activator.CreateInstance(node.AnimNodeChildDatatype);
+                        int nodeIndex = Convert.ToInt32(childElem.GetAttribute("NodeIndex"));
+                        if (nodeIndex != -1)
+                        {
+                            data.SetNode(tree.m_Nodes[nodeIndex]);
+                        }
+                        node.Childs.Add(data);
+                        foreach (XmlElement prop in childElem.ChildNodes)
+                        {
+                            Serialization.AssignObjectProperty(data, prop.GetAttribute("Name"), prop.GetAttribute("Type"), prop.InnerText);
                         }
                     }
-                    else if (elem.Name == "AnimNodes")
-                    {
-                        foreach (XmlElement nodeElem in elem.ChildNodes)
-                        {
-                            AnimNode animNode = (AnimNode)Activator.CreateInstance(Type.GetType(nodeElem.GetAttribute("Type")));
-                            foreach (XmlElement prop in nodeElem.ChildNodes)
-                            {
-                                Serialization.AssignObjectProperty(animNode, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
-                            }
-                            tree.AddNode(animNode);
-                        }
-                    }
-                    else if (elem.Name == "RootNode")
-                    {
-                        int index = Convert.ToInt32(elem.GetAttribute("Index"));
-                        if (index != -1)
-                        {
-                            tree.SetRootNode(tree.m_Nodes[index]);
-                        }
-                    }
-                    else if (elem.Name == "NodeChilds")
-                    {
-                        AnimNode node = tree.m_Nodes[Convert.ToInt32(elem.GetAttribute("Index"))];
-                        node.Childs.Clear();
-                        foreach (XmlElement childElem in elem.ChildNodes)
-                        {
-                            AnimNode.AnimNodeChildData data = (AnimNode.AnimNodeChildData)Activator.CreateInstance(node.AnimNodeChildDatatype);
-                            int nodeIndex = Convert.ToInt32(childElem.GetAttribute("NodeIndex"));
-                            if (nodeIndex != -1)
-                            {
-                                data.SetNode(tree.m_Nodes[nodeIndex]);
-                            }
-                            node.Childs.Add(data);
-                            foreach (XmlElement prop in childElem.ChildNodes)
-                            {
-                                Serialization.AssignObjectProperty(data, prop.GetAttribute("Name"), prop.GetAttribute("Type"), prop.InnerText);
-                            }
-                        }
-                    }
-                    else
-                    {
-                        Serialization.AssignObjectProperty(tree, elem.Name, elem.GetAttribute("Type"), elem.InnerText);
-                    }
+                }
+                else
+                {
+                    Serialization.AssignObjectProperty(tree, elem.Name, elem.GetAttribute("Type"), elem.InnerText);
                 }
             }
 

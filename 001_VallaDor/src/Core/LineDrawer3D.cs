@@ -63,28 +63,35 @@ namespace VallaDor.Core
         {
             if (m_Vertices.Count > 0)
             {
-                VertexPositionColor[] vertices = m_Vertices.ToArray();
-
-                // The points are already in world space.
-                Engine.Instance.WorldMatrix = Matrix.Identity;
-                Engine.Instance.Device.VertexDeclaration = m_Decl;
-
-                Shaders.Shader shader = Engine.Instance.ResourceMgr.RenderGBufferUnlitShader;
-                shader.Effect.Parameters["WorldViewProj"].SetValue(Engine.Instance.WorldViewProjectionMatrix);
-                shader.Effect.Parameters["ViewDistance"].SetValue(Engine.Instance.RenderView.Camera.FarClipPlane - Engine.Instance.RenderView.Camera.NearClipPlane);
-                shader.Effect.Parameters["EmissiveColor"].SetValue(Color.White.ToVector3());
-                shader.Effect.Parameters["EmissiveMap"].SetValue(Engine.Instance.ResourceMgr.DefaultTextureDiffuse.XnaTexture);
-
-                shader.Render("VertexColor", delegate()
-                {
-                    Engine.Instance.Device.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.LineList, vertices, 0, vertices.Length / 2);
-                }, null);
-
-                // Restores the shared shader's default technique for later draws.
-                shader.Effect.CurrentTechnique = shader.Effect.Techniques["Default"];
+                RenderLineList(m_Decl, m_Vertices.ToArray());
             }
 
             m_Vertices.Clear();
+        }
+
+        /// <summary>
+        /// Draws a line list of world-space points with the render view's camera, unlit and
+        /// vertex-coloured.
+        /// </summary>
+        internal static void RenderLineList(VertexDeclaration decl, VertexPositionColor[] vertices)
+        {
+            // The points are already in world space.
+            Engine.Instance.WorldMatrix = Matrix.Identity;
+            Engine.Instance.Device.VertexDeclaration = decl;
+
+            Shaders.Shader shader = Engine.Instance.ResourceMgr.RenderGBufferUnlitShader;
+            shader.Effect.Parameters["WorldViewProj"].SetValue(Engine.Instance.WorldViewProjectionMatrix);
+            shader.Effect.Parameters["ViewDistance"].SetValue(Engine.Instance.RenderView.Camera.FarClipPlane - Engine.Instance.RenderView.Camera.NearClipPlane);
+            shader.Effect.Parameters["EmissiveColor"].SetValue(Color.White.ToVector3());
+            shader.Effect.Parameters["EmissiveMap"].SetValue(Engine.Instance.ResourceMgr.DefaultTextureDiffuse.XnaTexture);
+
+            shader.Render("VertexColor", delegate()
+            {
+                Engine.Instance.Device.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.LineList, vertices, 0, vertices.Length / 2);
+            }, null);
+
+            // Restores the shared shader's default technique for later draws.
+            shader.Effect.CurrentTechnique = shader.Effect.Techniques["Default"];
         }
     }
 }

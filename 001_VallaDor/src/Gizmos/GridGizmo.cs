@@ -48,26 +48,8 @@ namespace VallaDor.Gizmos
         {
             base.Render();
 
-            Engine.Instance.WorldMatrix = Matrix.Identity;
-
-            // Set current vertex declaration
-            Engine.Instance.Device.VertexDeclaration = m_Decl;
-
             // Render the grid
-            Shaders.Shader shader = Engine.Instance.ResourceMgr.RenderGBufferUnlitShader;
-            shader.Effect.Parameters["WorldViewProj"].SetValue(Engine.Instance.WorldViewProjectionMatrix);
-            shader.Effect.Parameters["ViewDistance"].SetValue(Engine.Instance.RenderView.Camera.FarClipPlane - Engine.Instance.RenderView.Camera.NearClipPlane);
-            shader.Effect.Parameters["EmissiveColor"].SetValue(Color.White.ToVector3());
-            shader.Effect.Parameters["EmissiveMap"].SetValue(Engine.Instance.ResourceMgr.DefaultTextureDiffuse.XnaTexture);
-
-            shader.Render("VertexColor", delegate()
-            {
-                Engine.Instance.Device.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.LineList, m_Lines, 0, m_Lines.Length / 2);
-            }, null);
-
-            // Restores the shader's default technique so later draws using this shared shader do
-            // not keep the vertex-colour one.
-            shader.Effect.CurrentTechnique = shader.Effect.Techniques["Default"];
+            LineDrawer3D.RenderLineList(m_Decl, m_Lines);
         }
 
         // Build grid geometry

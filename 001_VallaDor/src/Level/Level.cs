@@ -793,21 +793,7 @@ namespace VallaDor.Level
                 int propertyCount = input.ReadInt32();
                 for (int p = 0; p < propertyCount; p++)
                 {
-                    string propertyName = input.ReadString();
-                    string propertyType = input.ReadString();
-
-                    Type type = Serialization.GetTypeFromString(propertyType);
-                    if (type.IsGenericType)
-                    {
-                        object existingInstance = null;
-                        object propertyObject = input.ReadObject<object>(existingInstance);
-                        Serialization.AssignObjectProperty(actor, propertyName, propertyObject);
-                    }
-                    else
-                    {
-                        string propertyValue = input.ReadString();
-                        Serialization.AssignObjectProperty(actor, propertyName, propertyType, propertyValue);
-                    }
+                    Serialization.ReadObjectProperty(input, actor);
 
                     if (LevelLoadProgressUpdate != null)
                     {
@@ -849,21 +835,7 @@ namespace VallaDor.Level
                         propertyCount = input.ReadInt32();
                         for (int p = 0; p < propertyCount; p++)
                         {
-                            string propertyName = input.ReadString();
-                            string propertyType = input.ReadString();
-
-                            Type type = Serialization.GetTypeFromString(propertyType);
-                            if (type.IsGenericType)
-                            {
-                                object existingInstance = null;
-                                object propertyObject = input.ReadObject<object>(existingInstance);
-                                Serialization.AssignObjectProperty(component, propertyName, propertyObject);
-                            }
-                            else
-                            {
-                                string propertyValue = input.ReadString();
-                                Serialization.AssignObjectProperty(component, propertyName, propertyType, propertyValue);
-                            }
+                            Serialization.ReadObjectProperty(input, component);
                         }
                     }
                 }
@@ -901,21 +873,7 @@ namespace VallaDor.Level
 
                     for (int p = 0; p < propertyCount; p++)
                     {
-                        string propertyName = input.ReadString();
-                        string propertyType = input.ReadString();
-
-                        Type type = Serialization.GetTypeFromString(propertyType);
-                        if (type.IsGenericType)
-                        {
-                            object existingInstance = null;
-                            object propertyObject = input.ReadObject<object>(existingInstance);
-                            Serialization.AssignObjectProperty(seqObj, propertyName, propertyObject);
-                        }
-                        else
-                        {
-                            string propertyValue = input.ReadString();
-                            Serialization.AssignObjectProperty(seqObj, propertyName, propertyType, propertyValue);
-                        }
+                        Serialization.ReadObjectProperty(input, seqObj);
                     }
 
                     if (LevelLoadProgressUpdate != null)

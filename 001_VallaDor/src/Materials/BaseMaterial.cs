@@ -74,18 +74,15 @@ namespace VallaDor.Materials
             BaseMaterial material = null;
 
             // Reads back what WriteToFile writes: the material class, then one element per
-            // property, named after it, with its type name and its text. As with compiled content,
-            // a file that cannot be read is logged and gives no material.
+            // property, named after it, with its type name and its text.
+            XmlDocument xmlIn = new XmlDocument();
+            xmlIn.Load(filename);
+            material = (BaseMaterial)Activator.CreateInstance(Type.GetType(xmlIn.DocumentElement["MaterialClass"].InnerText));
+            foreach (XmlElement prop in xmlIn.DocumentElement.ChildNodes)
             {
-                XmlDocument xmlIn = new XmlDocument();
-                xmlIn.Load(filename);
-                material = (BaseMaterial)Activator.CreateInstance(Type.GetType(xmlIn.DocumentElement["MaterialClass"].InnerText));
-                foreach (XmlElement prop in xmlIn.DocumentElement.ChildNodes)
+                if (prop.Name != "MaterialClass")
                 {
-                    if (prop.Name != "MaterialClass")
-                    {
-                        Serialization.AssignObjectProperty(material, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
-                    }
+                    Serialization.AssignObjectProperty(material, prop.Name, prop.GetAttribute("Type"), prop.InnerText);
                 }
             }
 

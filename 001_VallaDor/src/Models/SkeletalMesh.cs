@@ -224,26 +224,7 @@ namespace VallaDor.Models
             }
 
             // Read collision shapes.
-            int CollisionShapesCount = input.ReadInt32();
-            for (int i = 0; i < CollisionShapesCount; ++i)
-            {
-                string typeName = input.ReadString();
-                Type type = Type.GetType(typeName);
-                if (type == null)
-                    throw new System.ApplicationException("Collision shape class: " + typeName + " not found.");
-                VallaDor.Collision.CollisionShape Shape = (VallaDor.Collision.CollisionShape)Activator.CreateInstance(type);
-
-                int PropertiesCount = input.ReadInt32();
-                for (int j = 0; j < PropertiesCount; ++j)
-                {
-                    string propName = input.ReadString();
-                    string propTypeName = input.ReadString();
-                    string valStr = input.ReadString();
-
-                    VallaDor.Core.Serialization.AssignObjectProperty(Shape, propName, propTypeName, valStr);
-                }
-                m_CollisionShapes.Add(Shape);
-            }
+            StaticMesh.ReadCollisionShapes(input, m_CollisionShapes);
         }
 
         /// <summary>

@@ -155,108 +155,87 @@ namespace VallaDor.Models
         public static StaticMeshData ReadFromFile(string filename)
         {
             StaticMeshData Data = new StaticMeshData();
-            // Reads the layout WriteToFile writes, in the same order. As with compiled content, a
-            // file that cannot be read is logged and gives an empty mesh.
+            // Reads the layout WriteToFile writes, in the same order.
+            using (BinaryReader In = new BinaryReader(File.OpenRead(filename)))
             {
-                using (BinaryReader In = new BinaryReader(File.OpenRead(filename)))
+                In.ReadInt32();
+
+                // Read general info.
+                Data.Offset = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
+                Vector3 Center = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
+                Data.BoundingSphere = new BoundingSphere(Center, In.ReadSingle());
+                Vector3 Min = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
+                Vector3 Max = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
+                Data.BoundingBox = new BoundingBox(Min, Max);
+
+                // Read model parts info.
+                int PartsCount = In.ReadInt32();
+                for (int p = 0; p < PartsCount; ++p)
                 {
-                    In.ReadInt32();
+                    StaticMeshPartData Part = new StaticMeshPartData();
+                    Part.Name = In.ReadString();
+                    Part.TriangleCount = In.ReadInt32();
+                    Part.VertexCount = In.ReadInt32();
+                    Part.VertexStride = In.ReadInt32();
+                    Part.MaterialName = In.ReadString();
 
-                    // Read general info.
-                    Data.Offset = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
-                    Vector3 Center = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
-                    Data.BoundingSphere = new BoundingSphere(Center, In.ReadSingle());
-                    Vector3 Min = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
-                    Vector3 Max = new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle());
-                    Data.BoundingBox = new BoundingBox(Min, Max);
-
-                    // Read model parts info.
-                    int PartsCount = In.ReadInt32();
-                    for (int p = 0; p < PartsCount; ++p)
+                    int Streams = In.ReadInt32();
+                    for (int i = 0; i < Streams; ++i)
                     {
-                        StaticMeshPartData Part = new StaticMeshPartData();
-                        Part.Name = In.ReadString();
-                        Part.TriangleCount = In.ReadInt32();
-                        Part.VertexCount = In.ReadInt32();
-                        Part.VertexStride = In.ReadInt32();
-                        Part.MaterialName = In.ReadString();
+                        short Stream = In.ReadInt16();
+                        short Offset = In.ReadInt16();
+                        VertexElementFormat Format = (VertexElementFormat)Enum.Parse(typeof(VertexElementFormat), In.ReadString());
+                        VertexElementMethod Method = (VertexElementMethod)Enum.Parse(typeof(VertexElementMethod), In.ReadString());
+                        VertexElementUsage Usage = (VertexElementUsage)Enum.Parse(typeof(VertexElementUsage), In.ReadString());
+                        Part.VertexElements.Add(new VertexElement(Stream, Offset, Format, Method, Usage, In.ReadByte()));
+                    }
 
-                        int Streams = In.ReadInt32();
-                        for (int i = 0; i < Streams; ++i)
+                    // Vertex data: the positions first, then one channel per further element,
+                    // named after its usage.
+                    List<Vector3> Positions = new List<Vector3>();
+                    for (int i = 0; i < Part.VertexCount; ++i)
+                        Positions.Add(new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle()));
+                    Part.Channels["Position"] = Positions;
+                    for (int i = 1; i < Streams; ++i)
+                    {
+                        string Usage = In.ReadString();
+                        if (Part.VertexElements[i].VertexElementFormat == VertexElementFormat.Vector3)
                         {
-                            short Stream = In.ReadInt16();
-                            short Offset = In.ReadInt16();
-                            VertexElementFormat Format = (VertexElementFormat)Enum.Parse(typeof(VertexElementFormat), In.ReadString());
-                            VertexElementMethod Method = (VertexElementMethod)Enum.Parse(typeof(VertexElementMethod), In.ReadString());
-                            VertexElementUsage Usage = (VertexElementUsage)Enum.Parse(typeof(VertexElementUsage), In.ReadString());
-                            Part.VertexElements.Add(new VertexElement(Stream, Offset, Format, Method, Usage, In.ReadByte()));
-                        }
-
-                        // Vertex data: the positions first, then one channel per further element,
-                        // named after its usage.
-                        List<Vector3> Positions = new List<Vector3>();
-                        for (int i = 0; i < Part.VertexCount; ++i)
-                            Positions.Add(new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle()));
-                        Part.Channels["Position"] = Positions;
-                        for (int i = 1; i < Streams; ++i)
-                        {
-                            string Usage = In.ReadString();
-                            if (Part.VertexElements[i].VertexElementFormat == VertexElementFormat.Vector3)
-                            {
-                                List<Vector3> Channel = new List<Vector3>();
-                                for (int j = 0; j < Part.VertexCount; ++j)
-                                    Channel.Add(new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle()));
-                                Part.Channels[Usage] = Channel;
-                            }
-                            else
-                            {
-                                List<Vector2> Channel = new List<Vector2>();
-                                for (int j = 0; j < Part.VertexCount; ++j)
-                                    Channel.Add(new Vector2(In.ReadSingle(), In.ReadSingle()));
-                                Part.Channels[Usage] = Channel;
-                            }
-                        }
-
-                        // Index data.
-                        Part.IndexSize = In.ReadInt32();
-                        if (Part.IndexSize == 16)
-                        {
-                            List<Int16> Inds = new List<Int16>();
-                            for (int i = 0; i < Part.TriangleCount * 3; ++i)
-                                Inds.Add(In.ReadInt16());
-                            Part.Channels["Indices"] = Inds;
+                            List<Vector3> Channel = new List<Vector3>();
+                            for (int j = 0; j < Part.VertexCount; ++j)
+                                Channel.Add(new Vector3(In.ReadSingle(), In.ReadSingle(), In.ReadSingle()));
+                            Part.Channels[Usage] = Channel;
                         }
                         else
                         {
-                            List<Int32> Inds = new List<Int32>();
-                            for (int i = 0; i < Part.TriangleCount * 3; ++i)
-                                Inds.Add(In.ReadInt32());
-                            Part.Channels["Indices"] = Inds;
+                            List<Vector2> Channel = new List<Vector2>();
+                            for (int j = 0; j < Part.VertexCount; ++j)
+                                Channel.Add(new Vector2(In.ReadSingle(), In.ReadSingle()));
+                            Part.Channels[Usage] = Channel;
                         }
-                        Data.AddPart(Part);
                     }
 
-                    // Read colliders.
-                    int CollidersCount = In.ReadInt32();
-                    for (int i = 0; i < CollidersCount; ++i)
+                    // Index data.
+                    Part.IndexSize = In.ReadInt32();
+                    if (Part.IndexSize == 16)
                     {
-                        string typeName = In.ReadString();
-                        Type type = Type.GetType(typeName);
-                        if (type == null)
-                            throw new System.ApplicationException("Collision shape class: " + typeName + " not found.");
-                        VallaDor.Collision.CollisionShape Shape = (VallaDor.Collision.CollisionShape)Activator.CreateInstance(type);
-
-                        int PropertiesCount = In.ReadInt32();
-                        for (int j = 0; j < PropertiesCount; ++j)
-                        {
-                            string propName = In.ReadString();
-                            string propTypeName = In.ReadString();
-                            string valStr = In.ReadString();
-                            VallaDor.Core.Serialization.AssignObjectProperty(Shape, propName, propTypeName, valStr);
-                        }
-                        Data.CollisionShapes.Add(Shape);
+                        List<Int16> Inds = new List<Int16>();
+                        for (int i = 0; i < Part.TriangleCount * 3; ++i)
+                            Inds.Add(In.ReadInt16());
+                        Part.Channels["Indices"] = Inds;
                     }
+                    else
+                    {
+                        List<Int32> Inds = new List<Int32>();
+                        for (int i = 0; i < Part.TriangleCount * 3; ++i)
+                            Inds.Add(In.ReadInt32());
+                        Part.Channels["Indices"] = Inds;
+                    }
+                    Data.AddPart(Part);
                 }
+
+                // Read colliders.
+                ReadCollisionShapes(In, Data.CollisionShapes);
             }
             return Data;
         }
@@ -466,6 +445,15 @@ namespace VallaDor.Models
             }
 
             // Read collision shapes.
+            ReadCollisionShapes(input, m_CollisionShapes);
+        }
+
+        /// <summary>
+        /// Reads a count of collision shapes, then each shape's type name and its properties
+        /// (name, type name, value text), and adds the shapes to the list.
+        /// </summary>
+        internal static void ReadCollisionShapes(BinaryReader input, List<VallaDor.Collision.CollisionShape> shapes)
+        {
             int CollisionShapesCount = input.ReadInt32();
             for (int i = 0; i < CollisionShapesCount; ++i)
             {
@@ -489,7 +477,7 @@ namespace VallaDor.Models
                     // Each property is set from its stored type name and string value.
                     VallaDor.Core.Serialization.AssignObjectProperty(Shape, propName, propTypeName, valStr);
                 }
-                m_CollisionShapes.Add(Shape);
+                shapes.Add(Shape);
             }
         }
 

@@ -855,7 +855,7 @@ namespace VallaDor.Objects
 					// sweep.
 					if (collision.Owner == owner || collision.CollisionType != CollisionComponent.ECollisionType.BlockAll)
 						continue;
-					if (ignoredTypes != null && Array.Exists(ignoredTypes, t => t.IsInstanceOfType(collision.Owner)))
+					if (ignoredTypes != null && IsOfAnyType(collision.Owner, ignoredTypes))
 						continue;
 
 					// Sweep bounding spheres
@@ -930,6 +930,15 @@ namespace VallaDor.Objects
 				}
 			}
 			return hitComp;
+		}
+
+		/// <summary>
+		/// Whether the actor is an instance of one of the types. Kept out of TraceCylinder's loop,
+		/// whose per-component scope would otherwise allocate the lambda's closure every pass.
+		/// </summary>
+		private static bool IsOfAnyType(Actor actor, Type[] types)
+		{
+			return Array.Exists(types, t => t.IsInstanceOfType(actor));
 		}
 
 		/// <summary>
