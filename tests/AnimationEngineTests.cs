@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ContentPipeline;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Tests.Support;
@@ -75,7 +76,7 @@ namespace Tests
             mesh.Writer.Write(0);
             mesh.Vector3(Vector3.Zero);
             mesh.Vector3(new Vector3(0f, 30f, 0f));
-            mesh.Object(XnbFile.SingleReader);
+            mesh.Object(XnbWriter.SingleReader);
             mesh.Writer.Write(40f);
             mesh.Vector3(new Vector3(-10f, 0f, -10f));
             mesh.Vector3(new Vector3(10f, 60f, 10f));
@@ -98,18 +99,18 @@ namespace Tests
             anims.Writer.Write(1);
             anims.Object("VallaDor.Animation.AnimationClipReader, VallaDor");
             anims.Writer.Write("Step");
-            anims.Object(XnbFile.TimeSpanReader);
+            anims.Object(XnbWriter.TimeSpanReader);
             anims.Writer.Write(TimeSpan.FromSeconds(0.5).Ticks);
             anims.Object("Microsoft.Xna.Framework.Content.ListReader`1[[VallaDor.Animation.Keyframe, VallaDor]]");
             anims.Writer.Write(2);
             foreach (float seconds in new float[] { 0f, 0.5f })
             {
                 anims.Object("VallaDor.Animation.KeyframeReader, VallaDor");
-                anims.Object(XnbFile.Int32Reader);
+                anims.Object(XnbWriter.Int32Reader);
                 anims.Writer.Write(2);
-                anims.Object(XnbFile.TimeSpanReader);
+                anims.Object(XnbWriter.TimeSpanReader);
                 anims.Writer.Write(TimeSpan.FromSeconds(seconds).Ticks);
-                anims.Object(XnbFile.MatrixReader);
+                anims.Object(XnbWriter.MatrixReader);
                 anims.Matrix(Matrix.CreateTranslation(BindOffsets[2] + new Vector3(0f, 0f, 40f * seconds)));
             }
             anims.Writer.Write(1);

@@ -41,17 +41,6 @@ namespace Tests
                 && Directory.GetFiles(m_Driver.StorageRoot, GameStaticData.DataFilename, SearchOption.AllDirectories).Length > 0;
         }
 
-        /// <summary>Press Start on the title, pick Start, move right through level select and open that level.</summary>
-        private void PlayLevel(int levelsRight)
-        {
-            m_Driver.Press(Buttons.Start);
-            m_Driver.Press(Buttons.A);
-            for (int i = 0; i < levelsRight; i++)
-                m_Driver.Press(Buttons.DPadRight);
-            m_Driver.Press(Buttons.A);
-            m_Driver.Seconds(0.5f);
-        }
-
         /// <summary>The level reaches its exit (as SeqAct_OpenNextLevel does), and the device is
         /// unplugged between the save icon's frame and the save's.</summary>
         private void CompleteLevelLosingTheDevice()
@@ -66,7 +55,7 @@ namespace Tests
         [Fact]
         public void StorageDeviceLost_ChoosingADeviceAgain_KeepsAutosaveAndWritesTheLevelSave()
         {
-            PlayLevel(1);
+            m_Driver.OpenLevel(2);
             Assert.Equal("LevelProto2", m_Driver.Game.World.CurrentMap);
             StorageDevice lost = GameStaticData.XnaUserDevice;
             Guide.SetMessageBoxResultForTest(0);
@@ -84,7 +73,7 @@ namespace Tests
         [Fact]
         public void StorageDeviceLost_NoChoice_TurnsAutosaveOffAndWritesNothing()
         {
-            PlayLevel(1);
+            m_Driver.OpenLevel(2);
 
             CompleteLevelLosingTheDevice();
 
@@ -96,7 +85,7 @@ namespace Tests
         [Fact]
         public void ControllingGamerSigningOut_ClosesAllScenesAndBringsBackTheTitle()
         {
-            PlayLevel(1);
+            m_Driver.OpenLevel(2);
             m_Driver.Press(Buttons.Start);
             Assert.True(BaseGame.GamePaused);
             Assert.Contains(View.OpenedUIScenes, s => s is UISceneInGameMenu);
@@ -122,7 +111,7 @@ namespace Tests
             Assert.Same(title, m_Driver.Game.World);
             Assert.Same(menu, View.OpenedUIScenes.Single());
 
-            PlayLevel(0);
+            m_Driver.OpenLevel(1);
             Assert.Equal("Level_Intro", m_Driver.Game.World.CurrentMap);
             SignedInGamer.RaiseSignedInForTest(PlayerIndex.One);
             m_Driver.Ticks(4);
@@ -139,7 +128,7 @@ namespace Tests
             GamerPresence presence = Gamer.SignedInGamers[PlayerIndex.One].Presence;
             Assert.Equal(GamerPresenceMode.AtMenu, presence.PresenceMode);
 
-            PlayLevel(1);
+            m_Driver.OpenLevel(2);
             Assert.Equal(GamerPresenceMode.Level, presence.PresenceMode);
             Assert.Equal(1, presence.PresenceValue);
 
@@ -149,7 +138,7 @@ namespace Tests
             m_Driver.Seconds(0.5f);
             Assert.Equal(GamerPresenceMode.Level, presence.PresenceMode);
 
-            ((SamplePlayerController)m_Driver.Game.World.GetPlayer(0)).Pawn.Die();
+            m_Driver.Player.Pawn.Die();
             m_Driver.Ticks(2);
             Assert.Equal(GamerPresenceMode.GameOver, presence.PresenceMode);
         }
@@ -157,9 +146,9 @@ namespace Tests
         [Fact]
         public void SkipRequested_BEndsLevelIntroCutSceneAndGivesBackControl()
         {
-            PlayLevel(0);
+            m_Driver.OpenLevel(1);
             Assert.Equal("Level_Intro", m_Driver.Game.World.CurrentMap);
-            SamplePlayerController player = (SamplePlayerController)m_Driver.Game.World.GetPlayer(0);
+            SamplePlayerController player = m_Driver.Player;
             Assert.Contains(View.OpenedUIScenes, s => s is UISceneIntroHUD);
             Assert.False(player.IsInputEnabled());
 

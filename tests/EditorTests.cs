@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Tests.Support;
 using VallaDor;
 using VallaDor.AnimTree;
 using VallaDor.Collision;
@@ -26,28 +27,11 @@ namespace Tests
     [Collection("Engine")]
     public class EditorTests : IDisposable
     {
-        private sealed class EditorHost : Game
-        {
-            public readonly GraphicsDeviceManager Graphics;
-
-            public EditorHost()
-            {
-                Graphics = new GraphicsDeviceManager(this);
-            }
-        }
-
-        private readonly EditorHost m_Host = new EditorHost();
+        private readonly EngineHost m_Host = new EngineHost(true);
         private readonly string m_Temp = Directory.CreateTempSubdirectory("vallador-editor-").FullName;
-
-        public EditorTests()
-        {
-            m_Host.Tick();
-            Engine.Init(m_Host.Graphics.GraphicsDevice, m_Host.Services, true, typeof(GameInfo));
-        }
 
         public void Dispose()
         {
-            Engine.Shutdown();
             m_Host.Dispose();
             Directory.Delete(m_Temp, true);
         }

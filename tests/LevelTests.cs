@@ -28,7 +28,6 @@ namespace Tests
 		}
 
 		private static World World { get { return BaseGame.Instance.World; } }
-		private static SamplePlayerController Player { get { return (SamplePlayerController)World.GetPlayer(0); } }
 
 		private static bool IsOpen<T>()
 		{
@@ -38,26 +37,14 @@ namespace Tests
 		/// <summary>Title Start, main list Start, DPadRight once (LevelProto2, index 2), A.</summary>
 		private void OpenLevelProto2()
 		{
-			m_Driver.Press(Buttons.Start);
-			m_Driver.Press(Buttons.A);
-			m_Driver.Press(Buttons.DPadRight);
-			m_Driver.Press(Buttons.A);
-			m_Driver.Seconds(0.5f);
+			m_Driver.OpenLevel(2);
 			Assert.Equal("LevelProto2", World.CurrentMap);
 		}
 
-		private static Actor Find(string name)
-		{
-			foreach (Actor actor in World.Actors.Values)
-				if (actor.Name == name)
-					return actor;
-			return null;
-		}
-
 		/// <summary>Puts the pawn at a named actor of the plan every map keeps (Exit, CheckpointNode).</summary>
-		private static void MovePawnTo(string name)
+		private void MovePawnTo(string name)
 		{
-			Player.Pawn.Location = Find(name).Location;
+			m_Driver.Player.Pawn.Location = m_Driver.Find<Actor>(name).Location;
 		}
 
 		private void Pause()
@@ -69,18 +56,16 @@ namespace Tests
 
 		private void Kill()
 		{
-			Player.Pawn.Location = new Vector3(Player.Pawn.Location.X, -7990, 0);
+			m_Driver.Player.Pawn.Location = new Vector3(m_Driver.Player.Pawn.Location.X, -7990, 0);
 			m_Driver.Seconds(2.5f);
-			Assert.True(Player.IsInState(EName.NAME_DYING));
+			Assert.True(m_Driver.Dying);
 			Assert.True(IsOpen<UISceneGameOverMenu>());
 		}
 
 		[Fact]
 		public void LevelSelectOpensTheLevelWithMusicHudTimerAndTheRobotUnderControl()
 		{
-			m_Driver.Press(Buttons.Start);
-			m_Driver.Press(Buttons.A);
-			m_Driver.Press(Buttons.DPadRight);
+			m_Driver.ToLevelSelect(2);
 			m_Driver.Hold(Buttons.A, 1);
 			Assert.True(IsOpen<UISceneLoading>());
 			Assert.Equal("MainMenu", World.CurrentMap);
@@ -91,14 +76,14 @@ namespace Tests
 			Assert.False(IsOpen<MainMenu>());
 			Assert.True(IsOpen<UISceneInGameHUD>());
 			Assert.Contains("Ingame1", SoundBank.PlayedCues);
-			Assert.IsType<R1RobotPawn>(Player.Pawn);
-			Assert.True(Player.IsInState(EName.NAME_PLAYERWALKING));
+			Assert.IsType<R1RobotPawn>(m_Driver.Player.Pawn);
+			Assert.True(m_Driver.Player.IsInState(EName.NAME_PLAYERWALKING));
 
 			TimeSpan time = m_Driver.Info.CurrentTime;
-			float x = Player.Pawn.Location.X;
+			float x = m_Driver.Player.Pawn.Location.X;
 			m_Driver.Hold(0, 30, new Vector2(1, 0));
-			Assert.True(Player.Pawn.Location.X > x + 50);
-			Assert.True(Math.Abs(Player.Pawn.Location.Y) < 1);
+			Assert.True(m_Driver.Player.Pawn.Location.X > x + 50);
+			Assert.True(Math.Abs(m_Driver.Player.Pawn.Location.Y) < 1);
 			Assert.True(m_Driver.Info.CurrentTime > time);
 		}
 
@@ -195,8 +180,8 @@ namespace Tests
 			m_Driver.Seconds(0.3f);
 			Assert.Equal("LevelProto2", World.CurrentMap);
 			Assert.False(IsOpen<UISceneGameOverMenu>());
-			Assert.True(Player.IsInState(EName.NAME_PLAYERWALKING));
-			Assert.True(Math.Abs(Player.Pawn.Location.Y) < 1);
+			Assert.True(m_Driver.Player.IsInState(EName.NAME_PLAYERWALKING));
+			Assert.True(Math.Abs(m_Driver.Player.Pawn.Location.Y) < 1);
 
 			Kill();
 			m_Driver.Press(Buttons.B);
@@ -228,7 +213,7 @@ namespace Tests
 
 			Assert.Equal("LevelProto2", World.CurrentMap);
 			Assert.Equal(1, m_Driver.Info.LastCheckpoint);
-			Assert.Equal(Find("CheckpointNode").Location.X, Player.Pawn.Location.X, 0);
+			Assert.Equal(m_Driver.Find<Actor>("CheckpointNode").Location.X, m_Driver.Player.Pawn.Location.X, 0);
 			Assert.True(m_Driver.Info.CurrentTime > checkpointTime);
 			Assert.True(m_Driver.Info.CurrentTime < checkpointTime + TimeSpan.FromSeconds(0.5));
 			Assert.DoesNotContain("Checkpoint_2", SoundBank.PlayedCues);
@@ -243,7 +228,7 @@ namespace Tests
 				World.RequestOpenMap = map;
 				m_Driver.Ticks(3);
 				Assert.Equal(map, World.CurrentMap);
-				Assert.IsType<R1RobotPawn>(Find("Robot"));
+				Assert.IsType<R1RobotPawn>(m_Driver.Find<Actor>("Robot"));
 			}
 		}
 	}

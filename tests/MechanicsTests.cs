@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
@@ -26,62 +25,28 @@ namespace Tests
         private static readonly Vector2 Left = new Vector2(-1, 0);
         private static readonly Vector2 Right = new Vector2(1, 0);
 
-        private GameDriver m_Driver;
+        private readonly GameDriver m_Driver;
 
         public MechanicsTests()
         {
-            // GameData is a process-wide singleton that a load replaces: every test starts from a
-            // fresh one, as a new process would.
-            ResetGameData();
+            GameDriver.ResetGameData();
+            m_Driver = new GameDriver();
         }
 
         public void Dispose()
         {
-            if (m_Driver != null)
-                m_Driver.Dispose();
-            ResetGameData();
+            m_Driver.Dispose();
+            GameDriver.ResetGameData();
             Guide.SetTrialModeForTest(true);
         }
 
-        private static void ResetGameData()
-        {
-            typeof(GameData).GetField("m_DefaultInstance", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, Activator.CreateInstance(typeof(GameData), true));
-        }
-
-        private static World World { get { return BaseGame.Instance.World; } }
-
-        private static SamplePlayerController Player { get { return (SamplePlayerController)World.GetPlayer(0); } }
-
-        private static T Find<T>(string name) where T : Actor { return (T)World.FindActor(name); }
-
         private static bool Played(string cue) { return SoundBank.PlayedCues.Contains(cue); }
-
-        /// <summary>Title, Start, then the level select moved to the level's index and A; the cues played while loading are dropped.</summary>
-        private void Play(string map)
-        {
-            m_Driver = new GameDriver();
-            Guide.SetTrialModeForTest(false);
-            int index = m_Driver.Info.GetLevelIndex(map);
-            m_Driver.Press(Buttons.Start);
-            m_Driver.Press(Buttons.A);
-            for (int i = 1; i < index; i++)
-                m_Driver.Press(Buttons.DPadRight);
-            m_Driver.Press(Buttons.A);
-            m_Driver.Ticks(3);
-            Assert.Equal(map, World.CurrentMap);
-            // Let the robot land and the level start sequence run.
-            m_Driver.Seconds(1f);
-            SoundBank.PlayedCues.Clear();
-        }
-
-        private bool Dying { get { return Player.IsInState(EName.NAME_DYING); } }
 
         [Fact]
         public void Doors_YOpensTheNearDoor_WhichClosesByItselfOnceNoPawnIsNear()
         {
-            Play("Level_A02");
-            DoorActor door = Find<DoorActor>("Door");
+            m_Driver.Play("Level_A02");
+            DoorActor door = m_Driver.Find<DoorActor>("Door");
             Assert.True(door.IsInState(EName.NAME_CLOSED));
 
             m_Driver.Press(Buttons.Y);
@@ -101,10 +66,10 @@ namespace Tests
         [Fact]
         public void Switches_YTurnsTheSwitchOn_UnlockingTheFarDoorAndLights_AndTheZoneTurnsItOff()
         {
-            Play("Level_A02");
-            SwitchActor lever = Find<SwitchActor>("Switch");
-            DoorActor farDoor = Find<DoorActor>("FarDoor");
-            PointLightActor lamp = Find<PointLightActor>("Lamp");
+            m_Driver.Play("Level_A02");
+            SwitchActor lever = m_Driver.Find<SwitchActor>("Switch");
+            DoorActor farDoor = m_Driver.Find<DoorActor>("FarDoor");
+            PointLightActor lamp = m_Driver.Find<PointLightActor>("Lamp");
             Assert.True(farDoor.IsLocked);
             // The lamp's colour was animated at level start.
             Assert.Equal(new Color(255, 160, 0), lamp.Light.Color);
@@ -133,9 +98,9 @@ namespace Tests
         [Fact]
         public void FloorButton_TheR2RobotWalkingOntoItOpensTheGate()
         {
-            Play("Level_A07");
-            GroundButtonActor button = Find<GroundButtonActor>("Button");
-            DoorActor gate = Find<DoorActor>("Gate");
+            m_Driver.Play("Level_A07");
+            GroundButtonActor button = m_Driver.Find<GroundButtonActor>("Button");
+            DoorActor gate = m_Driver.Find<DoorActor>("Gate");
             Assert.True(button.IsInState(EName.NAME_IDLE));
 
             m_Driver.Seconds(2.5f);
@@ -147,41 +112,41 @@ namespace Tests
         [Fact]
         public void Pistons_TheCrusherSwitchedOnAtStartCrushesTheRobotStandingUnderIt()
         {
-            Play("Level_A04");
+            m_Driver.Play("Level_A04");
             m_Driver.Seconds(2.5f);
             Assert.True(Played("Piston_LOOP"));
             Assert.True(Played("Piston_Impacto"));
-            Assert.True(Dying);
+            Assert.True(m_Driver.Dying);
         }
 
         [Fact]
         public void LaserCanons_TheCannonFiresAlongTheFloorAndItsLaserKillsTheRobot()
         {
-            Play("Level_A06");
-            Assert.True(Find<LaserCanonActor>("Canon").CanonEnabled);
+            m_Driver.Play("Level_A06");
+            Assert.True(m_Driver.Find<LaserCanonActor>("Canon").CanonEnabled);
             m_Driver.Seconds(2.5f);
             Assert.True(Played("Laser_Shoot"));
             Assert.True(Played("Laser_Impact"));
-            Assert.True(Dying);
+            Assert.True(m_Driver.Dying);
         }
 
         [Fact]
         public void Saws_TheSawOnItsRouteComesDownTheFloorAndCutsTheRobot()
         {
-            Play("Level_A05");
-            SawActor saw = Find<SawActor>("Saw");
+            m_Driver.Play("Level_A05");
+            SawActor saw = m_Driver.Find<SawActor>("Saw");
             Assert.True(saw.IsInState(EName.NAME_DOINGROUTE));
             m_Driver.Seconds(1f);
-            Assert.True(Dying);
+            Assert.True(m_Driver.Dying);
         }
 
         [Fact]
         public void PulseBombs_ArmedWithY_ChainToTheNextBombAndShortCircuitTheRobot()
         {
-            Play("Level_A07");
-            PulseBombActor bomb1 = Find<PulseBombActor>("Bomb1");
-            PulseBombActor bomb2 = Find<PulseBombActor>("Bomb2");
-            BaseRobotPawn patrol = Find<BaseRobotPawn>("Patrol");
+            m_Driver.Play("Level_A07");
+            PulseBombActor bomb1 = m_Driver.Find<PulseBombActor>("Bomb1");
+            PulseBombActor bomb2 = m_Driver.Find<PulseBombActor>("Bomb2");
+            BaseRobotPawn patrol = m_Driver.Find<BaseRobotPawn>("Patrol");
             Assert.False(patrol.IsDeactivated());
 
             m_Driver.Press(Buttons.Y);
@@ -194,41 +159,41 @@ namespace Tests
             Assert.True(bomb2.IsInState(EName.NAME_DEAD));
             Assert.True(patrol.Controller.IsInState(EName.NAME_DEACTIVATED));
             Assert.True(m_Driver.Info.CurrentScore > 0);
-            Assert.False(Dying);
+            Assert.False(m_Driver.Dying);
         }
 
         [Fact]
         public void Asteroids_TheFieldEmitsAtStartAndTheAsteroidKillsTheRobotUnderIt()
         {
-            Play("Level_A08");
+            m_Driver.Play("Level_A08");
             m_Driver.Seconds(1f);
             Assert.True(Played("Granada_Explo"));
-            Assert.True(Dying);
+            Assert.True(m_Driver.Dying);
         }
 
         [Fact]
         public void Cart_ThePlayerDrivesIt_ItsBackCannonClearsTheRobot_AndTheObstacleWrecksIt()
         {
-            Play("Level_A09");
-            VagonPawn cart = Find<VagonPawn>("Vagon");
-            Assert.Same(cart, Player.Pawn);
-            Assert.True(Player.IsInState(EName.NAME_PLAYERDRIVING));
+            m_Driver.Play("Level_A09");
+            VagonPawn cart = m_Driver.Find<VagonPawn>("Vagon");
+            Assert.Same(cart, m_Driver.Player.Pawn);
+            Assert.True(m_Driver.Player.IsInState(EName.NAME_PLAYERDRIVING));
             float x = cart.Location.X;
             m_Driver.Seconds(0.8f);
             Assert.True(cart.Location.X > x + 200);
             Assert.True(Played("Laser_Shoot"));
-            Assert.True(Find<BaseRobotPawn>("Guard").IsDead);
+            Assert.True(m_Driver.Find<BaseRobotPawn>("Guard").IsDead);
             m_Driver.Press(Buttons.A);
             Assert.True(Played("Salto_Potente"));
             m_Driver.Seconds(2f);
             Assert.True(cart.IsDead);
-            Assert.True(Dying);
+            Assert.True(m_Driver.Dying);
         }
 
         [Fact]
         public void Nuts_PickedOnTheWayToTheExit_AreSavedAtTheLevelsEnd()
         {
-            Play("Level_A02");
+            m_Driver.Play("Level_A02");
             m_Driver.Hold(0, 200, Right);
             Assert.Equal(new[] { "Level_A02.Nut1", "Level_A02.Nut2", "Level_A02.Nut3", "Level_A02.Nut4" }, m_Driver.Info.PickedItems.OrderBy(s => s).ToArray());
             Assert.True(Played("Checkpoint"));
@@ -242,31 +207,31 @@ namespace Tests
         [Fact]
         public void GrabbableItems_HoldingRTCarriesTheCrate_LettingGoDropsIt()
         {
-            Play("Level_A07");
-            GrabableItemActor crate = Find<GrabableItemActor>("Crate");
+            m_Driver.Play("Level_A07");
+            GrabableItemActor crate = m_Driver.Find<GrabableItemActor>("Crate");
             m_Driver.Hold(0, 95, Left);
             m_Driver.Hold(Buttons.RightTrigger, 30);
             Assert.True(Played("Item_Coger"));
             m_Driver.Hold(Buttons.RightTrigger, 30);
-            Assert.Same(crate, Player.GrabbedActor);
+            Assert.Same(crate, m_Driver.Player.GrabbedActor);
             m_Driver.Seconds(0.5f);
             Assert.True(Played("Item_Soltar"));
-            Assert.Null(Player.GrabbedActor);
+            Assert.Null(m_Driver.Player.GrabbedActor);
         }
 
         [Fact]
         public void Movers_TheLiftFollowsItsRoute_AndTheZoneSendsThePlatformToItsNode()
         {
-            Play("Level_A05");
-            Mover lift = Find<Mover>("Lift");
-            Mover bridge = Find<Mover>("Bridge");
+            m_Driver.Play("Level_A05");
+            Mover lift = m_Driver.Find<Mover>("Lift");
+            Mover bridge = m_Driver.Find<Mover>("Bridge");
             Assert.True(lift.IsInState(EName.NAME_DOINGROUTE));
             float y = lift.Location.Y;
             m_Driver.Hold(0, 40, Left);
             Assert.NotEqual(y, lift.Location.Y);
             m_Driver.Seconds(2.5f);
             Assert.True(bridge.IsInState(EName.NAME_IDLE));
-            Assert.Equal(Find<PathNode>("BridgeNode").Location, bridge.Location);
+            Assert.Equal(m_Driver.Find<PathNode>("BridgeNode").Location, bridge.Location);
         }
     }
 }

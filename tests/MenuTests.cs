@@ -31,23 +31,15 @@ namespace Tests
 
         public MenuTests()
         {
-            // GameData is a process-wide singleton that a load replaces: every test starts from a
-            // fresh one, as a new process would.
-            ResetGameData();
+            GameDriver.ResetGameData();
             m_Driver = new GameDriver();
         }
 
         public void Dispose()
         {
             m_Driver.Dispose();
-            ResetGameData();
+            GameDriver.ResetGameData();
             Guide.SetTrialModeForTest(true);
-        }
-
-        private static void ResetGameData()
-        {
-            typeof(GameData).GetField("m_DefaultInstance", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, Activator.CreateInstance(typeof(GameData), true));
         }
 
         private static T Field<T>(object target, string name)
@@ -74,17 +66,11 @@ namespace Tests
             m_Driver.Press(Buttons.A);
         }
 
-        private static void SetPad(PlayerIndex pad, Buttons buttons)
-        {
-            GamePad.SetState(pad, new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(buttons),
-                new GamePadDPad(ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released)));
-        }
-
         private void PressOn(PlayerIndex pad, Buttons buttons)
         {
-            SetPad(pad, buttons);
+            GameDriver.SetPad(pad, buttons);
             m_Driver.Ticks(3);
-            SetPad(pad, 0);
+            GameDriver.SetPad(pad, 0);
             m_Driver.Seconds(0.3f);
         }
 
@@ -294,7 +280,7 @@ namespace Tests
             m_Driver.Press(Buttons.DPadLeft);
             Assert.Equal("Level 0", Caption("m_CurrentLevelTitle"));
 
-            SetPad(PlayerIndex.One, Buttons.A);
+            GameDriver.SetPad(PlayerIndex.One, Buttons.A);
             m_Driver.Ticks(1);
             Assert.Equal("Level_Intro", BaseGame.Instance.World.RequestOpenMap);
             Assert.Null(Menu);
@@ -361,7 +347,7 @@ namespace Tests
             Assert.Null(BaseGame.Instance.World.RequestOpenMap);
 
             m_Driver.Press(Buttons.DPadLeft);
-            SetPad(PlayerIndex.One, Buttons.A);
+            GameDriver.SetPad(PlayerIndex.One, Buttons.A);
             m_Driver.Ticks(1);
             Assert.Equal(m_Driver.Info.GetMapName(last - 1), BaseGame.Instance.World.RequestOpenMap);
         }

@@ -36,21 +36,11 @@ namespace Tests
         /// </summary>
         private SamplePlayerController OpenLevel(int levelIndex)
         {
-            m_Driver.Press(Buttons.Start);
-            m_Driver.Press(Buttons.A);
-            for (int i = 1; i < levelIndex; i++)
-            {
-                m_Driver.Press(Buttons.DPadRight);
-            }
+            m_Driver.ToLevelSelect(levelIndex);
             m_Driver.Hold(Buttons.A, 1);
             m_Driver.Seconds(0.5f);
             Assert.Equal(m_Driver.Info.GetMapName(levelIndex), m_Driver.Game.World.CurrentMap);
-            return (SamplePlayerController)m_Driver.Game.World.GetPlayer(0);
-        }
-
-        private T Find<T>(string name) where T : Actor
-        {
-            return (T)m_Driver.Game.World.PersistentLevel.FindActor(name);
+            return m_Driver.Player;
         }
 
         /// <summary>Walks with the left stick until the pawn passes x (or gives up after 10 s).</summary>
@@ -122,7 +112,7 @@ namespace Tests
         {
             SamplePlayerController player = OpenLevel(3);
             BaseRobotPawn first = (BaseRobotPawn)player.Pawn;
-            BaseRobotPawn r3 = Find<BaseRobotPawn>("RobotR3");
+            BaseRobotPawn r3 = m_Driver.Find<BaseRobotPawn>("RobotR3");
             Assert.Null(player.TransferCandidate);
 
             // Face left (the crate stops the walk); the deactivated R3 is within reach in front.
@@ -171,7 +161,7 @@ namespace Tests
         {
             SamplePlayerController player = OpenLevel(3);
             Pawn robot = player.Pawn;
-            GrabableItemActor crate = Find<GrabableItemActor>("Crate");
+            GrabableItemActor crate = m_Driver.Find<GrabableItemActor>("Crate");
             m_Driver.Hold(0, 40, StickLeft);
             Assert.Same(crate, player.GrabCandidate);
 
@@ -203,7 +193,7 @@ namespace Tests
         public void ContextualAction_TogglesTheSwitchInReach_AndRefusesWithNothingInReach()
         {
             SamplePlayerController player = OpenLevel(2);
-            SwitchActor lever = Find<SwitchActor>("Switch");
+            SwitchActor lever = m_Driver.Find<SwitchActor>("Switch");
 
             // The switch is 300 away: out of reach (256).
             Assert.Null(player.ContextualTarget);
@@ -228,7 +218,7 @@ namespace Tests
         {
             SamplePlayerController player = OpenLevel(3);
             BaseRobotPawn robot = (BaseRobotPawn)player.Pawn;
-            BaseRobotPawn enemy = Find<BaseRobotPawn>("Enemy");
+            BaseRobotPawn enemy = m_Driver.Find<BaseRobotPawn>("Enemy");
             Assert.False(enemy.IsDeactivated());
 
             // Wait ahead of the enemy walking its route toward the start, and jump as it comes.
@@ -259,7 +249,7 @@ namespace Tests
         {
             SamplePlayerController player = OpenLevel(3);
             BaseRobotPawn robot = (BaseRobotPawn)player.Pawn;
-            BaseRobotPawn enemy = Find<BaseRobotPawn>("Enemy");
+            BaseRobotPawn enemy = m_Driver.Find<BaseRobotPawn>("Enemy");
 
             for (int i = 0; i < 300 && !robot.IsDead; i++)
             {

@@ -27,34 +27,24 @@ namespace Tests
         private static readonly Vector2 Left = new Vector2(-1, 0);
         private static readonly Vector2 Right = new Vector2(1, 0);
 
-        private GameDriver m_Driver;
+        private readonly GameDriver m_Driver;
 
         public ScriptingTests()
         {
-            ResetGameData();
+            GameDriver.ResetGameData();
+            m_Driver = new GameDriver();
         }
 
         public void Dispose()
         {
-            if (m_Driver != null)
-                m_Driver.Dispose();
-            ResetGameData();
+            m_Driver.Dispose();
+            GameDriver.ResetGameData();
             Guide.SetTrialModeForTest(true);
-        }
-
-        private static void ResetGameData()
-        {
-            typeof(GameData).GetField("m_DefaultInstance", BindingFlags.NonPublic | BindingFlags.Static)
-                .SetValue(null, Activator.CreateInstance(typeof(GameData), true));
         }
 
         private static World World { get { return BaseGame.Instance.World; } }
 
-        private static SamplePlayerController Player { get { return (SamplePlayerController)World.GetPlayer(0); } }
-
         private static View View { get { return Engine.Instance.Views[0]; } }
-
-        private static T Find<T>(string name) where T : Actor { return (T)World.FindActor(name); }
 
         private static List<UIObject> Objects(UIScene scene)
         {
@@ -67,37 +57,11 @@ namespace Tests
             return View.OpenedUIScenes.Where(s => s != info.GameHUD).ToList();
         }
 
-        private bool Dying { get { return Player.IsInState(EName.NAME_DYING); } }
-
-        /// <summary>
-        /// Title, Start, the level select moved to the level's index, A; then the first second of
-        /// the level (skipped with settle false). The last level (Level_A14) needs the 56 nuts.
-        /// </summary>
-        private void Play(string map, bool settle = true)
-        {
-            m_Driver = new GameDriver();
-            Guide.SetTrialModeForTest(false);
-            int index = m_Driver.Info.GetLevelIndex(map);
-            m_Driver.Press(Buttons.Start);
-            if (index == m_Driver.Info.LevelCount)
-                GameData.StoreItemList(Enumerable.Range(0, m_Driver.Info.NutsToUnlock).Select(i => "Level_A02.Nut" + i).ToList());
-            m_Driver.Press(Buttons.A);
-            for (int i = 1; i < index; i++)
-                m_Driver.Press(Buttons.DPadRight);
-            m_Driver.Press(Buttons.A);
-            m_Driver.Ticks(3);
-            Assert.Equal(map, World.CurrentMap);
-            if (!settle)
-                return;
-            m_Driver.Seconds(1f);
-            SoundBank.PlayedCues.Clear();
-        }
-
         [Fact]
         public void EnemyRobot_SleepsUntilItsRouteIsSet_FollowsTheNodes_AndIdlesHarmlessAtTheEnd()
         {
-            Play("Level_A15");
-            R1RobotPawn guard = Find<R1RobotPawn>("Guard");
+            m_Driver.Play("Level_A15");
+            R1RobotPawn guard = m_Driver.Find<R1RobotPawn>("Guard");
             Assert.True(guard.Controller.IsInState(EName.NAME_DEACTIVATED));
             Assert.Equal(450f, guard.Location.X, 1);
 
@@ -119,21 +83,21 @@ namespace Tests
             // Idle, it no longer kills: the player walks past it.
             Assert.True(guard.IsDeactivated());
             m_Driver.Hold(0, 90, Right);
-            Assert.False(Dying);
-            Assert.True(Player.Pawn.Location.X > -150f);
+            Assert.False(m_Driver.Dying);
+            Assert.True(m_Driver.Player.Pawn.Location.X > -150f);
         }
 
         [Fact]
         public void EnemyRobot_OnItsRoute_KillsThePlayerItRunsInto_AndItsDeathEventLogs()
         {
-            Play("Level_A15");
-            R1RobotPawn guard = Find<R1RobotPawn>("Guard");
+            m_Driver.Play("Level_A15");
+            R1RobotPawn guard = m_Driver.Find<R1RobotPawn>("Guard");
             while (guard.Controller.IsInState(EName.NAME_DEACTIVATED))
                 m_Driver.Hold(0, 1, Right);
 
             // The player stands still: the Guard walks into it.
             m_Driver.Seconds(3f);
-            Assert.True(Dying);
+            Assert.True(m_Driver.Dying);
             Assert.Contains("Muerte_Toque", SoundBank.PlayedCues);
             Assert.False(guard.IsDead);
         }
@@ -141,23 +105,23 @@ namespace Tests
         [Fact]
         public void Bomber_HoversOverThePlayer_DropsABombThatGoesOff_AndHoldsItsBombsUnderTheShelter()
         {
-            Play("Level_A10");
-            BomberRobotPawn bomber = Find<BomberRobotPawn>("Bomber");
+            m_Driver.Play("Level_A10");
+            BomberRobotPawn bomber = m_Driver.Find<BomberRobotPawn>("Bomber");
             // SeqAct_BomberRobotControl "Enable Bombs" ran at level start (the map places it with bombs off).
             Assert.True(bomber.CanThrowBombs);
-            Assert.True(Math.Abs(bomber.Location.X - Player.Pawn.Location.X) < 250f);
+            Assert.True(Math.Abs(bomber.Location.X - m_Driver.Player.Pawn.Location.X) < 250f);
 
             // The first bomb falls at least 5 s into the level.
             m_Driver.Seconds(4.5f);
-            Assert.InRange(bomber.Location.Y - Player.Pawn.Location.Y, 270f, 340f);
+            Assert.InRange(bomber.Location.Y - m_Driver.Player.Pawn.Location.Y, 270f, 340f);
             BomberPulseBombActor bomb = World.Actors.Values.OfType<BomberPulseBombActor>().Single();
             Assert.True(bomb.IsInState(EName.NAME_ON));
             Assert.Contains("Granada_Beep", SoundBank.PlayedCues);
 
             // Under the Shelter (X 480..640) the bomber holds its bombs.
-            for (int i = 0; i < 300 && Player.Pawn.Location.X < 500f; i++)
+            for (int i = 0; i < 300 && m_Driver.Player.Pawn.Location.X < 500f; i++)
                 m_Driver.Hold(0, 1, Right);
-            Assert.InRange(Player.Pawn.Location.X, 480f, 640f);
+            Assert.InRange(m_Driver.Player.Pawn.Location.X, 480f, 640f);
             Assert.False(bomber.CanThrowBombs);
 
             // The bomb goes off 5 s after it fell; no other one comes while the player is sheltered.
@@ -165,7 +129,7 @@ namespace Tests
             Assert.Contains("Granada_Explo", SoundBank.PlayedCues);
             Assert.True(bomb.IsInState(EName.NAME_DEAD));
             Assert.DoesNotContain(World.Actors.Values.OfType<BomberPulseBombActor>(), b => !b.IsInState(EName.NAME_DEAD));
-            Assert.False(Dying);
+            Assert.False(m_Driver.Dying);
 
             // Out of the shelter, it throws again.
             m_Driver.Hold(0, 60, Left);
@@ -175,7 +139,7 @@ namespace Tests
         [Fact]
         public void LowGravity_SlowMotionZone_AmbientLoop_AndTeleporterPad()
         {
-            Play("Level_A11", false);
+            m_Driver.Play("Level_A11", false);
             m_Driver.Ticks(1);
             Assert.Contains("AmbientLoop", SoundBank.PlayedCues);
             m_Driver.Seconds(1f);
@@ -185,16 +149,16 @@ namespace Tests
 
             // SlowZone (X 200..400): time at half speed inside, normal again on leaving.
             m_Driver.Hold(0, 70, Right);
-            Assert.InRange(Player.Pawn.Location.X, 200f, 400f);
+            Assert.InRange(m_Driver.Player.Pawn.Location.X, 200f, 400f);
             Assert.Equal(0.5f, Engine.Instance.TimeDilatation);
             m_Driver.Hold(0, 140, Left);
-            Assert.True(Player.Pawn.Location.X < 200f);
+            Assert.True(m_Driver.Player.Pawn.Location.X < 200f);
             Assert.Equal(1f, Engine.Instance.TimeDilatation);
 
             // The Teleporter pad (X -364..-236) sends the robot to TeleportTarget (X 560).
-            for (int i = 0; i < 200 && Player.Pawn.Location.X < 400f; i++)
+            for (int i = 0; i < 200 && m_Driver.Player.Pawn.Location.X < 400f; i++)
                 m_Driver.Hold(0, 1, Left);
-            Assert.InRange(Player.Pawn.Location.X, 500f, 600f);
+            Assert.InRange(m_Driver.Player.Pawn.Location.X, 500f, 600f);
 
             // Loading another map puts gravity back.
             World.RequestOpenMap = "Level_A10";
@@ -205,47 +169,47 @@ namespace Tests
         [Fact]
         public void Intro_TextsAndCameraMoveWithInputOff_ThenTheRobotWalksIn_AndTheCameraKeepsToItsRange()
         {
-            Play("Level_A13", false);
+            m_Driver.Play("Level_A13", false);
 
             // Intro: no robot yet, input off, the intro HUD with its three lines, the camera from CamStart.
             UISceneIntroHUD intro = m_Driver.Info.IntroHUD;
             Assert.Contains(intro, View.OpenedUIScenes);
-            Assert.Null(Player.Pawn);
-            Assert.False(Player.IsInputEnabled());
+            Assert.Null(m_Driver.Player.Pawn);
+            Assert.False(m_Driver.Player.IsInputEnabled());
             Assert.Equal(new[] { "ASTEROID ALERT!", "Meteors are falling on sector A13.", "Reach the exit before it is too late." },
                 Objects(intro).OfType<UITextureFontLabel>().Select(l => l.Caption).ToArray());
-            Vector3 start = Player.Location;
+            Vector3 start = m_Driver.Player.Location;
             m_Driver.Seconds(1f);
-            Assert.NotEqual(start, Player.Location);
+            Assert.NotEqual(start, m_Driver.Player.Location);
             m_Driver.Seconds(1.6f);
-            Assert.Equal(new Vector3(0, 400, 1100), Player.Location);
+            Assert.Equal(new Vector3(0, 400, 1100), m_Driver.Player.Location);
 
             // The text fades out, the HUD goes, the robot is possessed and walks in to WalkNode (X 128).
-            for (int i = 0; i < 120 && Player.Pawn == null; i++)
+            for (int i = 0; i < 120 && m_Driver.Player.Pawn == null; i++)
                 m_Driver.Ticks(1);
             Assert.DoesNotContain(intro, View.OpenedUIScenes);
-            Assert.Same(Find<R1RobotPawn>("Robot"), Player.Pawn);
-            Assert.False(Player.IsInputEnabled());
+            Assert.Same(m_Driver.Find<R1RobotPawn>("Robot"), m_Driver.Player.Pawn);
+            Assert.False(m_Driver.Player.IsInputEnabled());
             m_Driver.Seconds(1.5f);
-            Assert.InRange(Player.Pawn.Location.X, 100f, 160f);
-            Assert.True(Player.IsInputEnabled());
+            Assert.InRange(m_Driver.Player.Pawn.Location.X, 100f, 160f);
+            Assert.True(m_Driver.Player.IsInputEnabled());
 
-            Assert.True(Player.CameraXRangeEnabled);
-            Assert.Equal(new Vector2(-300, 700), Player.CameraXRange);
-            Assert.Equal(Vector3.Zero, Player.CameraOffset);
+            Assert.True(m_Driver.Player.CameraXRangeEnabled);
+            Assert.Equal(new Vector2(-300, 700), m_Driver.Player.CameraXRange);
+            Assert.Equal(Vector3.Zero, m_Driver.Player.CameraOffset);
             // LookUpZone (X 336..464): the camera looks higher, and back on leaving.
             m_Driver.Hold(0, 60, Right);
-            Assert.Equal(new Vector3(0, 200, 0), Player.CameraOffset);
+            Assert.Equal(new Vector3(0, 200, 0), m_Driver.Player.CameraOffset);
             m_Driver.Hold(0, 80, Left);
-            Assert.Equal(Vector3.Zero, Player.CameraOffset);
+            Assert.Equal(Vector3.Zero, m_Driver.Player.CameraOffset);
         }
 
         [Fact]
         public void LevelTitle_TutorialMessage_RobotSpecNearTheShowcase_AndTheTurningFan()
         {
-            Play("Level_A12", false);
+            m_Driver.Play("Level_A12", false);
             SampleGameInfo info = m_Driver.Info;
-            StaticMeshActor fan = Find<StaticMeshActor>("Fan");
+            StaticMeshActor fan = m_Driver.Find<StaticMeshActor>("Fan");
             Quaternion fanStart = fan.Rotation;
 
             // Once the fade-in is over, the title types "Level 13" and the level description.
@@ -275,18 +239,18 @@ namespace Tests
         [Fact]
         public void Pit_WestOfTheFloor_KillsTheRobotAtOnce()
         {
-            Play("Level_A15");
+            m_Driver.Play("Level_A15");
             // Off the west end of the floor (X -700) into the Pit: SeqAct_KillPawn on the player.
             m_Driver.Hold(0, 200, Left);
             m_Driver.Seconds(0.5f);
-            Assert.True(Dying);
-            Assert.True(Player.Pawn.Location.Y > -1000f);
+            Assert.True(m_Driver.Dying);
+            Assert.True(m_Driver.Player.Pawn.Location.Y > -1000f);
         }
 
         [Fact]
         public void AutosaveWarning_OncePerSession_AndTheAbyssIsGameOver()
         {
-            Play("Level_A14");
+            m_Driver.Play("Level_A14");
             UIScene warning = OtherScenes(m_Driver.Info).Single();
             Assert.False(m_Driver.Info.ShowAutosaveWarning);
             Assert.Equal(2, Objects(warning).OfType<UISprite>().Count());
@@ -298,16 +262,16 @@ namespace Tests
             // (long before the fall to Y -8000 would end the game).
             m_Driver.Hold(0, 200, Left);
             m_Driver.Seconds(0.5f);
-            Assert.True(Dying);
+            Assert.True(m_Driver.Dying);
             Assert.Contains(View.OpenedUIScenes, s => s is UISceneGameOverMenu);
-            Assert.True(Player.Pawn.Location.Y > -4000f);
+            Assert.True(m_Driver.Player.Pawn.Location.Y > -4000f);
         }
 
         [Fact]
         public void EndCredits_RollInTheLastLevel_BSkipsThem_AndTheGameGoesBackToTheMainMenu()
         {
             // Level_Robots is reached from Level_A14's exit (X 672), Continue on the level-completed menu.
-            Play("Level_A14");
+            m_Driver.Play("Level_A14");
             m_Driver.Hold(0, 200, Right);
             m_Driver.Seconds(0.5f);
             Assert.Contains(View.OpenedUIScenes, s => s is LevelCompletedMenu);

@@ -9,9 +9,9 @@ using VallaDor.Objects;
 namespace Tests.Support
 {
     /// <summary>
-    /// Starts the engine on the stand-in's headless device, as a game does (its debug font comes
-    /// from the Content folder beside the program), then points its content at a temporary folder
-    /// that the test fills with .xnb files (ContentRoot). Dispose shuts the engine down. The engine
+    /// Starts the engine on the stand-in's headless device, as a game (or, with isEditor, the editor)
+    /// does (its debug font comes from the Content folder beside the program), then points its
+    /// content at a temporary folder that the test fills with .xnb files (ContentRoot). Dispose shuts the engine down. The engine
     /// is a singleton: tests using this run in the "Engine" collection.
     /// </summary>
     sealed class EngineHost : IDisposable
@@ -19,11 +19,11 @@ namespace Tests.Support
         private readonly Game m_Game = new Game();
         public readonly string ContentRoot;
 
-        public EngineHost()
+        public EngineHost(bool isEditor = false)
         {
             GraphicsDeviceManager graphics = new GraphicsDeviceManager(m_Game);
             m_Game.Tick();	// start-up makes the device
-            Engine.Init(graphics.GraphicsDevice, m_Game.Services, false, typeof(GameInfo));
+            Engine.Init(graphics.GraphicsDevice, m_Game.Services, isEditor, typeof(GameInfo));
 
             // The engine offers no setting for its content folder.
             ContentRoot = Directory.CreateTempSubdirectory("vallador-enginetests-").FullName;

@@ -1,29 +1,22 @@
-using System.Collections.Generic;
 using System.IO;
-using System.Text;
+using ContentPipeline;
 using Microsoft.Xna.Framework;
 
 namespace Tests.Support
 {
     /// <summary>
-    /// Writes one .xnb file as the stand-in ContentManager reads it (container layout at the top of
-    /// stubs/Xna/Content/ContentManager.cs, payload as ContentReader.cs and each reader read it).
+    /// Writes one .xnb file as the stand-in ContentManager reads it, through the content pipeline's
+    /// XnbWriter (linked in by Tests.csproj; payload as ContentReader.cs and each reader read it).
     /// The primary asset's reader index is written first; the payload follows through Writer.
     /// </summary>
     sealed class XnbFile
     {
-        public const string Int32Reader = "Microsoft.Xna.Framework.Content.Int32Reader";
-        public const string SingleReader = "Microsoft.Xna.Framework.Content.SingleReader";
-        public const string TimeSpanReader = "Microsoft.Xna.Framework.Content.TimeSpanReader";
-        public const string MatrixReader = "Microsoft.Xna.Framework.Content.MatrixReader";
-
-        private readonly List<string> m_Readers = new List<string>();
-        private readonly MemoryStream m_Payload = new MemoryStream();
+        private readonly XnbWriter m_Xnb = new XnbWriter();
         public readonly BinaryWriter Writer;
 
         public XnbFile(string primaryReader)
         {
-            Writer = new BinaryWriter(m_Payload, new UTF8Encoding(false));
+            Writer = m_Xnb.Writer;
             Object(primaryReader);
         }
 
@@ -33,13 +26,7 @@ namespace Tests.Support
         /// </summary>
         public void Object(string readerName)
         {
-            int index = m_Readers.IndexOf(readerName);
-            if (index < 0)
-            {
-                m_Readers.Add(readerName);
-                index = m_Readers.Count - 1;
-            }
-            Writer.Write7BitEncodedInt(index + 1);
+            m_Xnb.WriteObjectHeader(readerName);
         }
 
         public void Vector3(Vector3 v)
@@ -69,34 +56,12 @@ namespace Tests.Support
             Writer.Write(value.ToString());
         }
 
-        /// <summary>
-        /// Writes &lt;contentRoot&gt;/&lt;assetName&gt;.xnb: header, reader table, no shared
-        /// resources, then the payload.
-        /// </summary>
+        /// <summary>Writes &lt;contentRoot&gt;/&lt;assetName&gt;.xnb.</summary>
         public void Save(string contentRoot, string assetName)
         {
-            Writer.Flush();
-            MemoryStream file = new MemoryStream();
-            BinaryWriter writer = new BinaryWriter(file, new UTF8Encoding(false));
-            writer.Write(Encoding.ASCII.GetBytes("XNBw"));
-            writer.Write((byte)4);
-            writer.Write((byte)0);
-            writer.Write(0u);
-            writer.Write7BitEncodedInt(m_Readers.Count);
-            foreach (string reader in m_Readers)
-            {
-                writer.Write(reader);
-                writer.Write(0);
-            }
-            writer.Write7BitEncodedInt(0);
-            writer.Write(m_Payload.ToArray());
-            writer.Seek(6, SeekOrigin.Begin);
-            writer.Write((uint)file.Length);
-            writer.Flush();
-
             string path = Path.Combine(contentRoot, assetName + ".xnb");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, file.ToArray());
+            File.WriteAllBytes(path, m_Xnb.ToArray());
         }
     }
 }
