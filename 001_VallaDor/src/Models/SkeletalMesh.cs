@@ -14,15 +14,6 @@ namespace VallaDor.Models
     /// </summary>
     public class SkeletalMesh : Resource
     {
-        /// <summary>
-        /// Extension appended to the load path when the editor reads mesh data straight from the
-        /// data directory.
-        /// </summary>
-        public static string FileExtension
-        {
-            get { return "esk"; }
-        }
-
         private BoxSphereBounds m_Bounds = new BoxSphereBounds();
 
         /// <summary>
@@ -158,12 +149,6 @@ namespace VallaDor.Models
             }
             m_CollisionShapes.Clear();
             base.Dispose();
-        }
-
-        public static SkeletalMeshData ReadFromFile(string filename)
-        {
-            SkeletalMeshData Data = new SkeletalMeshData();
-            return Data;
         }
 
         /// <summary>
@@ -326,111 +311,15 @@ namespace VallaDor.Models
         }
 
         /// <summary>
-        /// Allows the editor to construct a SkeletalMesh from the data read from a source file.
-        /// </summary>
-        /// <param name="filename">File name to load.</param>
-        public static SkeletalMesh CreateFromFile(string filename)
-        {
-            GraphicsDevice device = Engine.Instance.Device;
-
-            SkeletalMeshData Data = ReadFromFile(filename);
-
-            SkeletalMesh NewMesh = new SkeletalMesh();
-            NewMesh.Offset = Data.Offset;
-            NewMesh.m_ModelBoundingSphere = Data.BoundingSphere;
-            NewMesh.m_ModelBoundingBox = Data.BoundingBox;
-
-            // The skeleton lists are taken as they are, not copied.
-            NewMesh.m_BoneNames = Data.BoneNames;
-            NewMesh.m_BindPose = Data.BindPose;
-            NewMesh.m_InverseBindPose = Data.InverseBindPose;
-            NewMesh.m_SkeletonHierarchy = Data.SkeletonHierarchy;
-            NewMesh.m_SkinningData = new SkinningData(NewMesh.m_BindPose, NewMesh.m_InverseBindPose, NewMesh.m_SkeletonHierarchy);
-
-            foreach (SkeletalMeshPartData PartData in Data.PartsData)
-            {
-                SkeletalMeshPart NewPart = new SkeletalMeshPart(NewMesh);
-                NewPart.m_Name = PartData.Name;
-                NewPart.m_TriangleCount = PartData.TriangleCount;
-                NewPart.m_VertexCount = PartData.VertexCount;
-                NewPart.m_VertexStride = PartData.VertexStride;
-                NewPart.m_MaterialName = new ResourceName(PartData.MaterialName);
-                NewPart.m_VertexDeclaration = new VertexDeclaration(device, PartData.VertexElements.ToArray());
-
-                // Load all data channels; each element is filled from the channel named after its
-                // usage, at its own offset.
-                NewPart.m_VertexBuffer = new VertexBuffer(device, NewPart.m_VertexCount * NewPart.m_VertexStride, BufferUsage.None);
-                foreach (VertexElement Element in PartData.VertexElements)
-                {
-                    object Channel = null;
-                    if (!PartData.Channels.TryGetValue(Element.VertexElementUsage.ToString(), out Channel))
-                        throw new System.ApplicationException("Channel not found: " + Element.VertexElementUsage.ToString());
-
-                    if (Element.VertexElementUsage == VertexElementUsage.Position ||
-                        Element.VertexElementUsage == VertexElementUsage.Normal ||
-                        Element.VertexElementUsage == VertexElementUsage.Tangent)
-                    {
-                        List<Vector3> Data_V3 = (List<Vector3>)Channel;
-                        NewPart.m_VertexBuffer.SetData<Vector3>((int)Element.Offset, Data_V3.ToArray(),
-                            0, NewPart.m_VertexCount, NewPart.m_VertexStride);
-                    }
-                    else if (Element.VertexElementUsage == VertexElementUsage.TextureCoordinate)
-                    {
-                        List<Vector2> Data_Texture = (List<Vector2>)Channel;
-                        NewPart.m_VertexBuffer.SetData<Vector2>((int)Element.Offset, Data_Texture.ToArray(),
-                            0, NewPart.m_VertexCount, NewPart.m_VertexStride);
-                    }
-                    else if (Element.VertexElementUsage == VertexElementUsage.BlendIndices ||
-                        Element.VertexElementUsage == VertexElementUsage.BlendWeight)
-                    {
-                        // Four bone indices and four weights per vertex, as floats.
-                        List<Vector4> Data_Skin = (List<Vector4>)Channel;
-                        NewPart.m_VertexBuffer.SetData<Vector4>((int)Element.Offset, Data_Skin.ToArray(),
-                            0, NewPart.m_VertexCount, NewPart.m_VertexStride);
-                    }
-                    else
-                        throw new System.ApplicationException("Unsupported channel: " + Element.VertexElementUsage.ToString());
-                }
-
-                // Load index buffer; an index size of exactly 16 selects Int16.
-                NewPart.m_IndexBuffer = new IndexBuffer(device, PartData.IndexSize == 16 ? typeof(Int16) : typeof(Int32),
-                    NewPart.m_TriangleCount * 3, BufferUsage.None);
-                object Indices = null;
-                if (!PartData.Channels.TryGetValue("Indices", out Indices))
-                    throw new System.ApplicationException("Channel not found: Indices (" + PartData.IndexSize + ")");
-                if (PartData.IndexSize == 16)
-                    NewPart.m_IndexBuffer.SetData<Int16>(((List<Int16>)Indices).ToArray());
-                else
-                    NewPart.m_IndexBuffer.SetData<Int32>(((List<Int32>)Indices).ToArray());
-
-                NewMesh.m_ModelParts.Add(NewPart);
-            }
-
-            // The collision shape list from the data object is taken as it is, not copied.
-            NewMesh.m_CollisionShapes = Data.CollisionShapes;
-
-            return NewMesh;
-        }
-
-        /// <summary>
         /// Creates a skeletal mesh object indiferently from an editor or in game context; null
         /// when loading or Init fails.
         /// </summary>
         public static SkeletalMesh CreateSkeletalMesh(ResourceName resname)
         {
-            SkeletalMesh skeletalMesh = null;
-            if (Engine.Instance.IsEditor)
-                skeletalMesh = SkeletalMesh.CreateFromFile(GetResourceDataPath(resname));
-            else
-                skeletalMesh = Engine.Instance.LoadAsset<SkeletalMesh>(resname.LoadPath);
+            SkeletalMesh skeletalMesh = Engine.Instance.LoadAsset<SkeletalMesh>(resname.LoadPath);
 
             if (skeletalMesh != null && skeletalMesh.Init(resname)) return skeletalMesh;
             return null;
-        }
-
-        public static string GetResourceDataPath(ResourceName resname)
-        {
-            return VallaDor.Core.Directories.DataDirectory + System.IO.Path.DirectorySeparatorChar + resname.LoadPath + "." + FileExtension;
         }
     }
 }

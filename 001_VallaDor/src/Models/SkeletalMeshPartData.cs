@@ -1,10 +1,9 @@
 namespace VallaDor.Models
 {
     /// <summary>
-    /// Data of one skinned mesh part, as StaticMeshPartData; the skin channels sit in Channels
-    /// beside the others, under "BlendIndices" and "BlendWeight".
+    /// Data of one skinned mesh part, as SkeletalMeshData lists it.
     /// </summary>
-    public class SkeletalMeshPartData : StaticMeshPartData
+    public class SkeletalMeshPartData
     {
     }
 }
