@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -15,25 +14,17 @@ namespace VallaDor.Core
     public static class Serialization
     {
         /// <summary>
-        /// Resolved type names, keyed by the text found in the data.
-        /// </summary>
-        private static Dictionary<string, Type> m_TypeCache = new Dictionary<string, Type>();
-
-        /// <summary>
         /// One "Key:Value" pair of the XNA ToString text, e.g. "X:1" in "{X:1 Y:2 Z:3}".
         /// </summary>
         private static Regex m_KeyValueRegex = new Regex(@"(\w+):([^\s{}]+)");
 
         /// <summary>
-        /// Resolves an assembly qualified type name written on any machine. Version, culture and
-        /// key parts are ignored, "mscorlib" stands for the core library, and a type not found in
-        /// the named assembly is searched by full name in every loaded assembly. Generic arguments
-        /// are resolved the same way. Throws when the type cannot be found, because the caller
-        /// cannot tell how its value is stored.
+        /// Resolves an assembly qualified type name. Throws when the type cannot be found, because
+        /// the caller cannot tell how its value is stored.
         /// </summary>
         public static Type GetTypeFromString(string typeName)
         {
-            Type type = FindType(typeName);
+            Type type = Type.GetType(typeName);
             if (type == null)
             {
                 throw new System.ApplicationException("Property type: " + typeName + " not found.");
@@ -78,7 +69,7 @@ namespace VallaDor.Core
         /// </summary>
         public static void AssignObjectProperty(object target, string propertyName, string propertyType, string value)
         {
-            Type type = FindType(propertyType);
+            Type type = Type.GetType(propertyType);
             if (type == null)
             {
                 Log.LogWarning("Serialization: type " + propertyType + " of property " + propertyName + " not found.");
@@ -135,90 +126,10 @@ namespace VallaDor.Core
         }
 
         /// <summary>
-        /// Returns null when the type cannot be found.
-        /// </summary>
-        private static Type FindType(string typeName)
-        {
-            Type type = null;
-            if (m_TypeCache.TryGetValue(typeName, out type))
-            {
-                return type;
-            }
-
-            try
-            {
-                type = Type.GetType(typeName, ResolveAssembly, ResolveType, false);
-            }
-            catch (Exception)
-            {
-                type = null;
-            }
-
-            if (type != null)
-            {
-                m_TypeCache[typeName] = type;
-            }
-            return type;
-        }
-
-        /// <summary>
-        /// Matches a loaded assembly by simple name only. An assembly that is neither loaded nor
-        /// loadable is answered with the core library, so that ResolveType still searches every
-        /// loaded assembly for the type.
-        /// </summary>
-        private static Assembly ResolveAssembly(AssemblyName assemblyName)
-        {
-            if (string.Equals(assemblyName.Name, "mscorlib", StringComparison.OrdinalIgnoreCase))
-            {
-                return typeof(object).Assembly;
-            }
-
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                if (string.Equals(assembly.GetName().Name, assemblyName.Name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return assembly;
-                }
-            }
-
-            try
-            {
-                return Assembly.Load(new AssemblyName(assemblyName.Name));
-            }
-            catch (Exception)
-            {
-                return typeof(object).Assembly;
-            }
-        }
-
-        private static Type ResolveType(Assembly assembly, string typeName, bool ignoreCase)
-        {
-            Type type = null;
-            if (assembly != null)
-            {
-                type = assembly.GetType(typeName, false, ignoreCase);
-            }
-
-            if (type == null)
-            {
-                foreach (Assembly loaded in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    type = loaded.GetType(typeName, false, ignoreCase);
-                    if (type != null)
-                    {
-                        break;
-                    }
-                }
-            }
-            return type;
-        }
-
-        /// <summary>
         /// Rebuilds a value from its ToString text: strings as they are, booleans, enum member
-        /// names, numbers (read with the engine culture; a ',' decimal separator written on
-        /// another locale is accepted too), the XNA "{Key:Value ...}" text of vectors, quaternions,
-        /// colours, rectangles and matrices, and types built from one string, such as
-        /// ResourceName.
+        /// names, numbers (read with the engine culture), the XNA "{Key:Value ...}" text of
+        /// vectors, quaternions, colours, rectangles and matrices, and types built from one
+        /// string, such as ResourceName.
         /// </summary>
         private static bool ParseValue(Type type, string text, out object value)
         {
@@ -331,29 +242,12 @@ namespace VallaDor.Core
             }
             catch (FormatException)
             {
+                return false;
             }
             catch (OverflowException)
             {
                 return false;
             }
-
-            // The writers use the culture of the machine they ran on, which may have written a
-            // comma as the decimal separator.
-            if (styles == NumberStyles.Float && text.IndexOf(',') >= 0)
-            {
-                try
-                {
-                    value = ParseNumber(type, text.Replace(',', '.'), styles, Engine.CultureInfo);
-                    return true;
-                }
-                catch (FormatException)
-                {
-                }
-                catch (OverflowException)
-                {
-                }
-            }
-            return false;
         }
 
         private static object ParseNumber(Type type, string text, NumberStyles styles, IFormatProvider provider)
