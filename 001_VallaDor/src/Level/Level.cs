@@ -793,7 +793,21 @@ namespace VallaDor.Level
                 int propertyCount = input.ReadInt32();
                 for (int p = 0; p < propertyCount; p++)
                 {
-                    Serialization.ReadObjectProperty(input, actor);
+                    string propertyName = input.ReadString();
+                    string propertyType = input.ReadString();
+
+                    Type type = Serialization.GetTypeFromString(propertyType);
+                    if (type.IsGenericType)
+                    {
+                        object existingInstance = null;
+                        object propertyObject = input.ReadObject<object>(existingInstance);
+                        Serialization.AssignObjectProperty(actor, propertyName, propertyObject);
+                    }
+                    else
+                    {
+                        string propertyValue = input.ReadString();
+                        Serialization.AssignObjectProperty(actor, propertyName, propertyType, propertyValue);
+                    }
 
                     if (LevelLoadProgressUpdate != null)
                     {
@@ -835,7 +849,21 @@ namespace VallaDor.Level
                         propertyCount = input.ReadInt32();
                         for (int p = 0; p < propertyCount; p++)
                         {
-                            Serialization.ReadObjectProperty(input, component);
+                            string propertyName = input.ReadString();
+                            string propertyType = input.ReadString();
+
+                            Type type = Serialization.GetTypeFromString(propertyType);
+                            if (type.IsGenericType)
+                            {
+                                object existingInstance = null;
+                                object propertyObject = input.ReadObject<object>(existingInstance);
+                                Serialization.AssignObjectProperty(component, propertyName, propertyObject);
+                            }
+                            else
+                            {
+                                string propertyValue = input.ReadString();
+                                Serialization.AssignObjectProperty(component, propertyName, propertyType, propertyValue);
+                            }
                         }
                     }
                 }
@@ -873,7 +901,21 @@ namespace VallaDor.Level
 
                     for (int p = 0; p < propertyCount; p++)
                     {
-                        Serialization.ReadObjectProperty(input, seqObj);
+                        string propertyName = input.ReadString();
+                        string propertyType = input.ReadString();
+
+                        Type type = Serialization.GetTypeFromString(propertyType);
+                        if (type.IsGenericType)
+                        {
+                            object existingInstance = null;
+                            object propertyObject = input.ReadObject<object>(existingInstance);
+                            Serialization.AssignObjectProperty(seqObj, propertyName, propertyObject);
+                        }
+                        else
+                        {
+                            string propertyValue = input.ReadString();
+                            Serialization.AssignObjectProperty(seqObj, propertyName, propertyType, propertyValue);
+                        }
                     }
 
                     if (LevelLoadProgressUpdate != null)
