@@ -21,8 +21,7 @@ namespace SampleGame
         public enum VALID_OPTIONS
         {
             NEXT_LEVEL = 0,
-            RESTART_LEVEL,
-            EXIT_TO_MAIN_MENU
+            RESTART_LEVEL
         }
 
         /// <summary>

@@ -12,12 +12,11 @@ namespace SampleGame
     public class UISceneGameOverMenu : UIScene
     {
         /// <summary>
-        /// Values of SelectedOption: B exits (0), A retries (1).
+        /// Value of SelectedOption when B exits (A retries: 1).
         /// </summary>
         public enum UI_GAME_OVER_MENU
         {
-            EXIT_TO_MAIN_MENU = 0,
-            RETRY = 1
+            EXIT_TO_MAIN_MENU = 0
         }
 
         #region Fields

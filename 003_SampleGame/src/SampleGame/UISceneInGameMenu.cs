@@ -30,8 +30,7 @@ namespace SampleGame
             CONTINUE = 0,
             RESTART_LEVEL,
             RESTART_CHECKPOINT,
-            OPTIONS,
-            EXIT_TO_MAIN_MENU
+            OPTIONS
         }
 
         #region Fields
