@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Microsoft.Xna.Framework;
 using VallaDor.Core;
 using VallaDor.Level;
 using VallaDor.Objects;
@@ -224,17 +223,6 @@ namespace ContentPipeline
 				else if (elementType == typeof(float))
 				{
 					writer.Write((float)element);
-				}
-				else if (elementType == typeof(bool))
-				{
-					writer.Write((bool)element);
-				}
-				else if (elementType == typeof(Vector3))
-				{
-					Vector3 v = (Vector3)element;
-					writer.Write(v.X);
-					writer.Write(v.Y);
-					writer.Write(v.Z);
 				}
 				else
 				{

@@ -1,4 +1,4 @@
-// Stand-in for XNA Framework 3.1: built-in content readers of lists, arrays and nullable values.
+// Stand-in for XNA Framework 3.1: the built-in content reader of lists.
 using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.Content
@@ -18,38 +18,6 @@ namespace Microsoft.Xna.Framework.Content
 				list.Add(typeof(T).IsValueType ? input.ReadRawObject<T>() : input.ReadObject<T>());
 			}
 			return list;
-		}
-	}
-
-	/// <summary>
-	/// Laid out as ListReader.
-	/// </summary>
-	internal sealed class ArrayReader<T> : ContentTypeReader<T[]>
-	{
-		protected internal override T[] Read(ContentReader input, T[] existingInstance)
-		{
-			int count = input.ReadInt32();
-			T[] array = new T[count];
-			for (int i = 0; i < count; i++)
-			{
-				array[i] = typeof(T).IsValueType ? input.ReadRawObject<T>() : input.ReadObject<T>();
-			}
-			return array;
-		}
-	}
-
-	/// <summary>
-	/// Boolean hasValue, then the raw value when there is one.
-	/// </summary>
-	internal sealed class NullableReader<T> : ContentTypeReader<T?> where T : struct
-	{
-		protected internal override T? Read(ContentReader input, T? existingInstance)
-		{
-			if (!input.ReadBoolean())
-			{
-				return null;
-			}
-			return input.ReadRawObject<T>();
 		}
 	}
 }

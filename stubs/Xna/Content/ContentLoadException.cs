@@ -9,10 +9,6 @@ namespace Microsoft.Xna.Framework.Content
 	[Serializable]
 	public class ContentLoadException : Exception
 	{
-		public ContentLoadException()
-		{
-		}
-
 		public ContentLoadException(string message)
 			: base(message)
 		{

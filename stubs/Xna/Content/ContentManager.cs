@@ -29,9 +29,9 @@
 // the runtime's core library; other types are searched in the named assembly (loaded by its simple
 // name when it is not loaded yet), then in every loaded assembly.
 // The table must name, besides the reader of the primary asset, every reader that any ReadObject in
-// the payload refers to by index, and the reader of every value type that is read raw (list or array
-// elements, Nullable values) unless it is one of the built-in primitive or math readers, which are
-// found by target type without being listed (see ContentReader.cs).
+// the payload refers to by index, and the reader of every value type that is read raw (list
+// elements) unless it is one of the built-in primitive or math readers, which are found by target
+// type without being listed (see ContentReader.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;

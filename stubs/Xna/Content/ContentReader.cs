@@ -6,36 +6,24 @@
 //                       may be of any type assignable to T (a List<X> for an IList<X>).
 //   ReadRawObject<T>() = the payload of the reader for T alone, with no index before it. The reader
 //                       is the one in the file's table whose target type is T, or else a built-in.
-//   ReadSharedResource<T>(fixup) = 7-bit int sharedResourceIndex (1-based, 0 = null); the object is
-//                       the one stored at that place after the primary asset.
 //   ReadString        = BinaryWriter.Write(string): 7-bit byte length, then UTF-8 bytes.
 //
 // Built-in readers (namespace Microsoft.Xna.Framework.Content, assembly Microsoft.Xna.Framework) and
 // their payloads (no index before the payload; floats are Single, little-endian):
 //   Int32Reader       Int32
 //   SingleReader      Single
-//   BooleanReader     byte 0/1
-//   CharReader        one UTF-8 encoded char (BinaryWriter.Write(char))
 //   StringReader      string as above
 //   TimeSpanReader    Int64 ticks (100 ns)
-//   Vector2Reader     X Y
-//   Vector3Reader     X Y Z
-//   Vector4Reader     X Y Z W
-//   QuaternionReader  X Y Z W
 //   MatrixReader      M11 M12 M13 M14 M21 ... M44 (16 floats, row by row)
-//   ColorReader       4 bytes: R G B A
 //   RectangleReader   Int32 X, Y, Width, Height
 //   ListReader`1[[T]]     Int32 count, then count elements: a value-type T is read raw (its reader's
 //                         payload, that reader being in the table unless built-in); a reference-type
 //                         T is read as ReadObject<T> (index + payload). Builds a List<T>.
-//   ArrayReader`1[[T]]    as ListReader, builds a T[].
-//   NullableReader`1[[T]] byte hasValue 0/1, then if 1 the raw T.
 // The readers of primitive and math types above are found by target type even when the table does
 // not list them; a reader must be listed whenever an index refers to it.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework.Content
 {
@@ -46,7 +34,6 @@ namespace Microsoft.Xna.Framework.Content
 		private Action<IDisposable> m_RecordDisposableObject;
 		private ContentTypeReader[] m_TypeReaders;
 		private Dictionary<Type, ContentTypeReader> m_ReadersByTarget = new Dictionary<Type, ContentTypeReader>();
-		private List<Action<object>>[] m_SharedResourceFixups;
 
 		internal ContentReader(ContentManager contentManager, Stream input, string assetName, Action<IDisposable> recordDisposableObject)
 			: base(input)
@@ -58,8 +45,6 @@ namespace Microsoft.Xna.Framework.Content
 
 		public ContentManager ContentManager { get { return m_ContentManager; } }
 
-		public string AssetName { get { return m_AssetName; } }
-
 		/// <summary>
 		/// Reads the whole file: header, reader table, the primary asset and the shared resources.
 		/// </summary>
@@ -69,20 +54,13 @@ namespace Microsoft.Xna.Framework.Content
 			ReadTypeReaders();
 
 			int sharedResourceCount = Read7BitEncodedInt();
-			m_SharedResourceFixups = new List<Action<object>>[sharedResourceCount];
 
 			object asset = ReadObject<object>();
 
+			// Nothing in the content refers to shared resources: they are read and left.
 			for (int i = 0; i < sharedResourceCount; i++)
 			{
-				object resource = ReadObject<object>();
-				if (m_SharedResourceFixups[i] != null)
-				{
-					foreach (Action<object> fixup in m_SharedResourceFixups[i])
-					{
-						fixup(resource);
-					}
-				}
+				ReadObject<object>();
 			}
 
 			if (asset != null && !(asset is T))
@@ -159,11 +137,6 @@ namespace Microsoft.Xna.Framework.Content
 
 		public T ReadObject<T>()
 		{
-			return ReadObject<T>(default(T));
-		}
-
-		public T ReadObject<T>(T existingInstance)
-		{
 			int index = Read7BitEncodedInt();
 			if (index == 0)
 			{
@@ -173,69 +146,28 @@ namespace Microsoft.Xna.Framework.Content
 			{
 				throw new ContentLoadException("Error loading \"" + m_AssetName + "\". Bad type reader index " + index + ".");
 			}
-			return InvokeReader<T>(m_TypeReaders[index - 1], existingInstance);
+			return InvokeReader<T>(m_TypeReaders[index - 1]);
 		}
 
 		public T ReadRawObject<T>()
 		{
-			return ReadRawObject<T>(default(T));
+			return InvokeReader<T>(GetTypeReader(typeof(T)));
 		}
 
-		public T ReadRawObject<T>(T existingInstance)
+		private T InvokeReader<T>(ContentTypeReader reader)
 		{
-			return InvokeReader<T>(GetTypeReader(typeof(T)), existingInstance);
-		}
-
-		/// <summary>
-		/// Reads a shared resource index; fixup gets the resource once the shared resources, which
-		/// follow the primary asset, have been read. Index 0 (null) never calls fixup.
-		/// </summary>
-		public void ReadSharedResource<T>(Action<T> fixup)
-		{
-			int index = Read7BitEncodedInt();
-			if (index == 0)
-			{
-				return;
-			}
-			if (index > m_SharedResourceFixups.Length)
-			{
-				throw new ContentLoadException("Error loading \"" + m_AssetName + "\". Bad shared resource index " + index + ".");
-			}
-			if (m_SharedResourceFixups[index - 1] == null)
-			{
-				m_SharedResourceFixups[index - 1] = new List<Action<object>>();
-			}
-			m_SharedResourceFixups[index - 1].Add(delegate(object resource)
-			{
-				if (resource != null && !(resource is T))
-				{
-					throw new ContentLoadException("Error loading \"" + m_AssetName + "\". Shared resource is " + resource.GetType() + ", expected " + typeof(T) + ".");
-				}
-				fixup(resource == null ? default(T) : (T)resource);
-			});
-		}
-
-		private T InvokeReader<T>(ContentTypeReader reader, T existingInstance)
-		{
-			object result = reader.Read(this, existingInstance);
+			object result = reader.Read(this, null);
 			if (result != null && !(result is T))
 			{
 				throw new ContentLoadException("Error loading \"" + m_AssetName + "\". Reader " + reader.GetType() + " built " + result.GetType() + ", expected " + typeof(T) + ".");
 			}
 
 			IDisposable disposable = result as IDisposable;
-			if (disposable != null && m_RecordDisposableObject != null && !ReferenceEquals(result, existingInstance))
+			if (disposable != null && m_RecordDisposableObject != null)
 			{
 				m_RecordDisposableObject(disposable);
 			}
 			return result == null ? default(T) : (T)result;
-		}
-
-		public Vector2 ReadVector2()
-		{
-			float x = ReadSingle();
-			float y = ReadSingle();
-			return new Vector2(x, y);
 		}
 
 		public Vector3 ReadVector3()
@@ -246,24 +178,6 @@ namespace Microsoft.Xna.Framework.Content
 			return new Vector3(x, y, z);
 		}
 
-		public Vector4 ReadVector4()
-		{
-			float x = ReadSingle();
-			float y = ReadSingle();
-			float z = ReadSingle();
-			float w = ReadSingle();
-			return new Vector4(x, y, z, w);
-		}
-
-		public Quaternion ReadQuaternion()
-		{
-			float x = ReadSingle();
-			float y = ReadSingle();
-			float z = ReadSingle();
-			float w = ReadSingle();
-			return new Quaternion(x, y, z, w);
-		}
-
 		public Matrix ReadMatrix()
 		{
 			Matrix m = new Matrix();
@@ -272,15 +186,6 @@ namespace Microsoft.Xna.Framework.Content
 			m.M31 = ReadSingle(); m.M32 = ReadSingle(); m.M33 = ReadSingle(); m.M34 = ReadSingle();
 			m.M41 = ReadSingle(); m.M42 = ReadSingle(); m.M43 = ReadSingle(); m.M44 = ReadSingle();
 			return m;
-		}
-
-		public Color ReadColor()
-		{
-			byte r = ReadByte();
-			byte g = ReadByte();
-			byte b = ReadByte();
-			byte a = ReadByte();
-			return new Color(r, g, b, a);
 		}
 	}
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework.Content
 {
@@ -19,16 +18,9 @@ namespace Microsoft.Xna.Framework.Content
 		{
 			{ typeof(int), typeof(Int32Reader) },
 			{ typeof(float), typeof(SingleReader) },
-			{ typeof(bool), typeof(BooleanReader) },
-			{ typeof(char), typeof(CharReader) },
 			{ typeof(string), typeof(StringReader) },
 			{ typeof(TimeSpan), typeof(TimeSpanReader) },
-			{ typeof(Vector2), typeof(Vector2Reader) },
-			{ typeof(Vector3), typeof(Vector3Reader) },
-			{ typeof(Vector4), typeof(Vector4Reader) },
-			{ typeof(Quaternion), typeof(QuaternionReader) },
 			{ typeof(Matrix), typeof(MatrixReader) },
-			{ typeof(Color), typeof(ColorReader) },
 			{ typeof(Rectangle), typeof(RectangleReader) },
 		};
 

@@ -60,10 +60,10 @@ namespace Microsoft.Xna.Framework.Content
 	{
 		protected internal override TextureCube Read(ContentReader input, TextureCube existingInstance)
 		{
-			SurfaceFormat format = (SurfaceFormat)input.ReadInt32();
-			int size = (int)input.ReadUInt32();
+			input.ReadInt32();	// surface format
+			input.ReadUInt32();	// size
 			int mipCount = (int)input.ReadUInt32();
-			TextureCube texture = new TextureCube(GraphicsReaderHelper.GetDevice(input), size, mipCount, format);
+			TextureCube texture = new TextureCube(mipCount);
 			for (int face = 0; face < 6; face++)
 			{
 				for (int level = 0; level < mipCount; level++)
@@ -210,9 +210,9 @@ namespace Microsoft.Xna.Framework.Content
 			List<ModelMesh> meshes = new List<ModelMesh>(meshCount);
 			for (int i = 0; i < meshCount; i++)
 			{
-				string name = input.ReadString();
-				Vector3 center = input.ReadVector3();
-				float radius = input.ReadSingle();
+				input.ReadString();		// name
+				input.ReadVector3();	// bounding sphere centre
+				input.ReadSingle();		// bounding sphere radius
 				VertexBuffer vertexBuffer = input.ReadObject<VertexBuffer>();
 				IndexBuffer indexBuffer = input.ReadObject<IndexBuffer>();
 				int partCount = input.ReadInt32();
@@ -228,7 +228,7 @@ namespace Microsoft.Xna.Framework.Content
 					VertexDeclaration vertexDeclaration = input.ReadObject<VertexDeclaration>();
 					parts.Add(new ModelMeshPart(streamOffset, vertexStride, baseVertex, numVertices, startIndex, primitiveCount, vertexDeclaration));
 				}
-				meshes.Add(new ModelMesh(name, new BoundingSphere(center, radius), vertexBuffer, indexBuffer, parts));
+				meshes.Add(new ModelMesh(vertexBuffer, indexBuffer, parts));
 			}
 			return new Model(meshes);
 		}

@@ -19,22 +19,6 @@ namespace Microsoft.Xna.Framework.Content
 		}
 	}
 
-	internal sealed class BooleanReader : ContentTypeReader<bool>
-	{
-		protected internal override bool Read(ContentReader input, bool existingInstance)
-		{
-			return input.ReadBoolean();
-		}
-	}
-
-	internal sealed class CharReader : ContentTypeReader<char>
-	{
-		protected internal override char Read(ContentReader input, char existingInstance)
-		{
-			return input.ReadChar();
-		}
-	}
-
 	internal sealed class StringReader : ContentTypeReader<string>
 	{
 		protected internal override string Read(ContentReader input, string existingInstance)

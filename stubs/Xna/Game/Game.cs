@@ -47,22 +47,13 @@ namespace Microsoft.Xna.Framework
 		public bool IsActive { get { return true; } }
 
 		/// <summary>
-		/// True: every Update advances game time by TargetElapsedTime. False: by the real time since
-		/// the previous frame.
+		/// True: every Update advances game time by the frame period (1/60 s). False: by the real
+		/// time since the previous frame.
 		/// </summary>
 		public bool IsFixedTimeStep
 		{
 			get { return m_bIsFixedTimeStep; }
 			set { m_bIsFixedTimeStep = value; }
-		}
-
-		/// <summary>
-		/// The frame period Run keeps to (1/60 s), and the fixed step's length.
-		/// </summary>
-		public TimeSpan TargetElapsedTime
-		{
-			get { return m_TargetElapsedTime; }
-			set { m_TargetElapsedTime = value; }
 		}
 
 		/// <summary>
@@ -108,8 +99,7 @@ namespace Microsoft.Xna.Framework
 			m_LastFrameRealTime = now;
 			TimeSpan elapsedGame = m_bIsFixedTimeStep ? m_TargetElapsedTime : elapsedReal;
 			m_TotalGameTime += elapsedGame;
-			GameTime gameTime = new GameTime(now, elapsedReal, m_TotalGameTime, elapsedGame,
-				m_bIsFixedTimeStep && elapsedReal > m_TargetElapsedTime);
+			GameTime gameTime = new GameTime(m_TotalGameTime, elapsedGame);
 
 			Update(gameTime);
 

@@ -20,11 +20,6 @@ namespace Microsoft.Xna.Framework
 		private ShaderProfile m_MinimumVertexShaderProfile;
 		private ShaderProfile m_MinimumPixelShaderProfile;
 
-		public event EventHandler DeviceCreated;
-		public event EventHandler DeviceDisposing;
-		public event EventHandler DeviceReset;
-		public event EventHandler DeviceResetting;
-
 		public GraphicsDeviceManager(Game game)
 		{
 			m_Game = game;
@@ -70,27 +65,9 @@ namespace Microsoft.Xna.Framework
 			set { m_MinimumPixelShaderProfile = value; }
 		}
 
-		/// <summary>
-		/// Gives an existing device the current preferred settings; before start-up there is no
-		/// device yet, and it is made with them anyway.
-		/// </summary>
-		public void ApplyChanges()
-		{
-			if (m_GraphicsDevice != null)
-			{
-				if (DeviceResetting != null)
-					DeviceResetting(this, EventArgs.Empty);
-				m_GraphicsDevice.Reset(CreatePresentationParameters());
-				if (DeviceReset != null)
-					DeviceReset(this, EventArgs.Empty);
-			}
-		}
-
 		internal void CreateDevice()
 		{
 			m_GraphicsDevice = new GraphicsDevice(CreatePresentationParameters());
-			if (DeviceCreated != null)
-				DeviceCreated(this, EventArgs.Empty);
 		}
 
 		/// <summary>
@@ -107,7 +84,6 @@ namespace Microsoft.Xna.Framework
 			PresentationParameters presentationParameters = new PresentationParameters();
 			presentationParameters.BackBufferWidth = m_PreferredBackBufferWidth;
 			presentationParameters.BackBufferHeight = m_PreferredBackBufferHeight;
-			presentationParameters.IsFullScreen = m_bIsFullScreen;
 			return presentationParameters;
 		}
 
@@ -115,8 +91,6 @@ namespace Microsoft.Xna.Framework
 		{
 			if (m_GraphicsDevice != null)
 			{
-				if (DeviceDisposing != null)
-					DeviceDisposing(this, EventArgs.Empty);
 				m_GraphicsDevice.Dispose();
 				m_GraphicsDevice = null;
 			}

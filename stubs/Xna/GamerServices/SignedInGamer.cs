@@ -62,16 +62,5 @@ namespace Microsoft.Xna.Framework.GamerServices
 			if (SignedIn != null)
 				SignedIn(null, new SignedInEventArgs(gamer));
 		}
-
-		/// <summary>
-		/// Test-only: raises SignedOut for the gamer on that pad (one made for the call if the pad has
-		/// none), without changing who is signed in.
-		/// </summary>
-		public static void RaiseSignedOutForTest(PlayerIndex playerIndex)
-		{
-			SignedInGamer gamer = SignedInGamers[playerIndex] ?? new SignedInGamer(playerIndex, LocalGamertag);
-			if (SignedOut != null)
-				SignedOut(null, new SignedOutEventArgs(gamer));
-		}
 	}
 }

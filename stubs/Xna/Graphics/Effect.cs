@@ -73,7 +73,7 @@ namespace Microsoft.Xna.Framework.Graphics
 	/// <summary>
 	/// An effect's techniques; indexing by a name or an index not there yet adds the technique.
 	/// </summary>
-	public sealed class EffectTechniqueCollection : IEnumerable<EffectTechnique>
+	public sealed class EffectTechniqueCollection
 	{
 		private List<EffectTechnique> m_Techniques = new List<EffectTechnique>();
 
@@ -111,16 +111,6 @@ namespace Microsoft.Xna.Framework.Graphics
 				return added;
 			}
 		}
-
-		public IEnumerator<EffectTechnique> GetEnumerator()
-		{
-			return m_Techniques.GetEnumerator();
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return GetEnumerator();
-		}
 	}
 
 	/// <summary>
@@ -146,7 +136,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		internal EffectPassCollection()
 		{
-			m_Passes.Add(new EffectPass("P0"));
+			m_Passes.Add(new EffectPass());
 		}
 
 		public int Count { get { return m_Passes.Count; } }
@@ -157,7 +147,7 @@ namespace Microsoft.Xna.Framework.Graphics
 			{
 				while (m_Passes.Count <= index)
 				{
-					m_Passes.Add(new EffectPass("P" + m_Passes.Count));
+					m_Passes.Add(new EffectPass());
 				}
 				return m_Passes[index];
 			}
@@ -176,15 +166,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public sealed class EffectPass
 	{
-		private string m_Name;
-
-		internal EffectPass(string name)
-		{
-			m_Name = name;
-		}
-
-		public string Name { get { return m_Name; } }
-
 		public void Begin()
 		{
 		}

@@ -1,13 +1,10 @@
 // Stand-in for XNA Framework 3.1: EffectParameter and EffectParameterCollection.
-using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
 	/// <summary>
-	/// An effect parameter that holds the last value set on it (arrays are copied); GetValue*
-	/// gives it back, or the type's default when nothing of that type was set.
+	/// An effect parameter that holds the last value set on it (arrays are copied).
 	/// </summary>
 	public sealed class EffectParameter
 	{
@@ -85,89 +82,13 @@ namespace Microsoft.Xna.Framework.Graphics
 		{
 			m_Value = value;
 		}
-
-		public bool GetValueBoolean()
-		{
-			return GetValue<bool>();
-		}
-
-		public int GetValueInt32()
-		{
-			return GetValue<int>();
-		}
-
-		public float GetValueSingle()
-		{
-			return GetValue<float>();
-		}
-
-		public float[] GetValueSingleArray(int count)
-		{
-			return GetArray<float>(count);
-		}
-
-		public Vector2 GetValueVector2()
-		{
-			return GetValue<Vector2>();
-		}
-
-		public Vector2[] GetValueVector2Array(int count)
-		{
-			return GetArray<Vector2>(count);
-		}
-
-		public Vector3 GetValueVector3()
-		{
-			return GetValue<Vector3>();
-		}
-
-		public Vector4 GetValueVector4()
-		{
-			return GetValue<Vector4>();
-		}
-
-		public Matrix GetValueMatrix()
-		{
-			return GetValue<Matrix>();
-		}
-
-		public Matrix[] GetValueMatrixArray(int count)
-		{
-			return GetArray<Matrix>(count);
-		}
-
-		public Texture2D GetValueTexture2D()
-		{
-			return m_Value as Texture2D;
-		}
-
-		public TextureCube GetValueTextureCube()
-		{
-			return m_Value as TextureCube;
-		}
-
-		private T GetValue<T>() where T : struct
-		{
-			return m_Value is T ? (T)m_Value : default(T);
-		}
-
-		private T[] GetArray<T>(int count)
-		{
-			T[] result = new T[count];
-			T[] stored = m_Value as T[];
-			if (stored != null)
-			{
-				Array.Copy(stored, result, Math.Min(count, stored.Length));
-			}
-			return result;
-		}
 	}
 
 	/// <summary>
 	/// An effect's parameters, or an array parameter's elements. In an effect's collection any
 	/// name exists: a parameter not there yet is added when asked for.
 	/// </summary>
-	public sealed class EffectParameterCollection : IEnumerable<EffectParameter>
+	public sealed class EffectParameterCollection
 	{
 		private List<EffectParameter> m_Parameters = new List<EffectParameter>();
 		private bool m_bAddOnDemand;
@@ -178,8 +99,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		}
 
 		public int Count { get { return m_Parameters.Count; } }
-
-		public EffectParameter this[int index] { get { return m_Parameters[index]; } }
 
 		public EffectParameter this[string name]
 		{
@@ -210,16 +129,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		internal void Add(EffectParameter parameter)
 		{
 			m_Parameters.Add(parameter);
-		}
-
-		public IEnumerator<EffectParameter> GetEnumerator()
-		{
-			return m_Parameters.GetEnumerator();
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return GetEnumerator();
 		}
 	}
 }

@@ -20,11 +20,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		VS_3_0,
 	}
 
-	public enum MultiSampleType
-	{
-		None = 0,
-	}
-
 	public enum CullMode
 	{
 		CullClockwiseFace = 2,

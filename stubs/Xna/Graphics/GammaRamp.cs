@@ -12,21 +12,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		private short[] m_Green = new short[256];
 		private short[] m_Blue = new short[256];
 
-		public short[] GetRed()
-		{
-			return (short[])m_Red.Clone();
-		}
-
-		public short[] GetGreen()
-		{
-			return (short[])m_Green.Clone();
-		}
-
-		public short[] GetBlue()
-		{
-			return (short[])m_Blue.Clone();
-		}
-
 		public void SetRed(short[] value)
 		{
 			SetRamp(m_Red, value);

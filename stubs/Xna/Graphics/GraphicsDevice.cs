@@ -17,7 +17,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		private VertexDeclaration m_VertexDeclaration;
 		private RenderTarget2D[] m_RenderTargets = new RenderTarget2D[4];
 		private GammaRamp m_GammaRamp = new GammaRamp();
-		private bool m_bIsDisposed;
 
 		/// <summary>
 		/// Made by GraphicsDeviceManager; the viewport covers the whole back buffer.
@@ -43,17 +42,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public VertexStreamCollection Vertices { get { return m_Vertices; } }
 		public IndexBuffer Indices { get { return m_Indices; } set { m_Indices = value; } }
 		public VertexDeclaration VertexDeclaration { get { return m_VertexDeclaration; } set { m_VertexDeclaration = value; } }
-		public bool IsDisposed { get { return m_bIsDisposed; } }
-
-		/// <summary>
-		/// Takes new presentation parameters (GraphicsDeviceManager.ApplyChanges); the viewport
-		/// follows the new back buffer size.
-		/// </summary>
-		internal void Reset(PresentationParameters presentationParameters)
-		{
-			m_PresentationParameters = presentationParameters;
-			ResetViewport(m_PresentationParameters.BackBufferWidth, m_PresentationParameters.BackBufferHeight);
-		}
 
 		public void Clear(Color color)
 		{
@@ -119,7 +107,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public void Dispose()
 		{
-			m_bIsDisposed = true;
 		}
 
 		private void ResetViewport(int width, int height)
@@ -153,23 +140,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class VertexStream
 	{
-		private VertexBuffer m_VertexBuffer;
-		private int m_OffsetInBytes;
-		private int m_VertexStride;
-
 		internal VertexStream()
 		{
 		}
 
-		public VertexBuffer VertexBuffer { get { return m_VertexBuffer; } }
-		public int OffsetInBytes { get { return m_OffsetInBytes; } }
-		public int VertexStride { get { return m_VertexStride; } }
-
 		public void SetSource(VertexBuffer vertexBuffer, int offsetInBytes, int vertexStride)
 		{
-			m_VertexBuffer = vertexBuffer;
-			m_OffsetInBytes = offsetInBytes;
-			m_VertexStride = vertexStride;
 		}
 	}
 }

@@ -7,13 +7,8 @@ namespace Microsoft.Xna.Framework.Graphics
 {
 	public abstract class GraphicsResource : IDisposable
 	{
-		private bool m_bIsDisposed;
-
-		public bool IsDisposed { get { return m_bIsDisposed; } }
-
 		public void Dispose()
 		{
-			m_bIsDisposed = true;
 		}
 
 		/// <summary>

@@ -1,6 +1,4 @@
 // Stand-in for XNA Framework 3.1: IGraphicsDeviceService.
-using System;
-
 namespace Microsoft.Xna.Framework.Graphics
 {
 	/// <summary>
@@ -10,10 +8,5 @@ namespace Microsoft.Xna.Framework.Graphics
 	public interface IGraphicsDeviceService
 	{
 		GraphicsDevice GraphicsDevice { get; }
-
-		event EventHandler DeviceCreated;
-		event EventHandler DeviceDisposing;
-		event EventHandler DeviceReset;
-		event EventHandler DeviceResetting;
 	}
 }

@@ -27,7 +27,6 @@ namespace Microsoft.Xna.Framework.Graphics
 			m_IndexElementSize = size == 2 ? IndexElementSize.SixteenBits : IndexElementSize.ThirtyTwoBits;
 		}
 
-		public int SizeInBytes { get { return m_Data.Length; } }
 		public IndexElementSize IndexElementSize { get { return m_IndexElementSize; } }
 
 		public void SetData<T>(T[] data) where T : struct

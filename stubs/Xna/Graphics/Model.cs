@@ -31,23 +31,17 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public sealed class ModelMesh
 	{
-		private string m_Name;
-		private BoundingSphere m_BoundingSphere;
 		private VertexBuffer m_VertexBuffer;
 		private IndexBuffer m_IndexBuffer;
 		private ModelMeshPartCollection m_MeshParts;
 
-		internal ModelMesh(string name, BoundingSphere boundingSphere, VertexBuffer vertexBuffer, IndexBuffer indexBuffer, IList<ModelMeshPart> meshParts)
+		internal ModelMesh(VertexBuffer vertexBuffer, IndexBuffer indexBuffer, IList<ModelMeshPart> meshParts)
 		{
-			m_Name = name;
-			m_BoundingSphere = boundingSphere;
 			m_VertexBuffer = vertexBuffer;
 			m_IndexBuffer = indexBuffer;
 			m_MeshParts = new ModelMeshPartCollection(meshParts);
 		}
 
-		public string Name { get { return m_Name; } }
-		public BoundingSphere BoundingSphere { get { return m_BoundingSphere; } }
 		public VertexBuffer VertexBuffer { get { return m_VertexBuffer; } }
 		public IndexBuffer IndexBuffer { get { return m_IndexBuffer; } }
 		public ModelMeshPartCollection MeshParts { get { return m_MeshParts; } }

@@ -4,30 +4,18 @@ using System;
 namespace Microsoft.Xna.Framework.Graphics
 {
 	/// <summary>
-	/// The back buffer that the device presents: size, format, full screen, refresh rate and
-	/// multisampling. GraphicsDeviceManager fills it from its preferred settings.
+	/// The back buffer that the device presents: size, format and refresh rate.
+	/// GraphicsDeviceManager fills it from its preferred settings.
 	/// </summary>
 	public class PresentationParameters
 	{
 		private int m_BackBufferWidth = 800;
 		private int m_BackBufferHeight = 600;
 		private SurfaceFormat m_BackBufferFormat = SurfaceFormat.Color;
-		private bool m_bIsFullScreen = false;
 		private int m_FullScreenRefreshRateInHz = 0;
-		private MultiSampleType m_MultiSampleType = MultiSampleType.None;
-		private int m_MultiSampleQuality = 0;
 
 		public int BackBufferWidth { get { return m_BackBufferWidth; } set { m_BackBufferWidth = value; } }
 		public int BackBufferHeight { get { return m_BackBufferHeight; } set { m_BackBufferHeight = value; } }
 		public SurfaceFormat BackBufferFormat { get { return m_BackBufferFormat; } set { m_BackBufferFormat = value; } }
-		public bool IsFullScreen { get { return m_bIsFullScreen; } set { m_bIsFullScreen = value; } }
-		public int FullScreenRefreshRateInHz { get { return m_FullScreenRefreshRateInHz; } set { m_FullScreenRefreshRateInHz = value; } }
-		public MultiSampleType MultiSampleType { get { return m_MultiSampleType; } set { m_MultiSampleType = value; } }
-		public int MultiSampleQuality { get { return m_MultiSampleQuality; } set { m_MultiSampleQuality = value; } }
-
-		public PresentationParameters Clone()
-		{
-			return (PresentationParameters)MemberwiseClone();
-		}
-	}
+		public int FullScreenRefreshRateInHz { get { return m_FullScreenRefreshRateInHz; } set { m_FullScreenRefreshRateInHz = value; } }	}
 }

@@ -37,14 +37,10 @@ namespace Microsoft.Xna.Framework.Graphics
 			}
 		}
 
-		public int LineSpacing { get { return m_LineSpacing; } set { m_LineSpacing = value; } }
-		public float Spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-		public char? DefaultCharacter { get { return m_DefaultCharacter; } set { m_DefaultCharacter = value; } }
-
 		/// <summary>
 		/// The size of text drawn at scale 1: the widest line (each character's kerning width, with
-		/// Spacing between characters and no negative space before a line's first character) by
-		/// LineSpacing per line ('\n' starts a line, '\r' is skipped). A character the font lacks
+		/// the spacing between characters and no negative space before a line's first character) by
+		/// the line spacing per line ('\n' starts a line, '\r' is skipped). A character the font lacks
 		/// is measured as the default character, or throws when there is none.
 		/// </summary>
 		public Vector2 MeasureString(string text)

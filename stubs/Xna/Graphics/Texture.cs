@@ -9,8 +9,8 @@ namespace Microsoft.Xna.Framework.Graphics
 	}
 
 	/// <summary>
-	/// A texture that keeps its size, format and the bytes put into it (mip level 0 through
-	/// SetData/GetData; every level when read from content).
+	/// A texture that keeps its size, format and the bytes read from content (GetData gives mip
+	/// level 0 back).
 	/// </summary>
 	public class Texture2D : Texture
 	{
@@ -30,13 +30,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public int Width { get { return m_Width; } }
 		public int Height { get { return m_Height; } }
 		public SurfaceFormat Format { get { return m_Format; } }
-
-		public void SetData<T>(T[] data) where T : struct
-		{
-			byte[] bytes = new byte[data.Length * Unsafe.SizeOf<T>()];
-			WriteElements(bytes, 0, data, 0, data.Length, 0);
-			m_Levels[0] = bytes;
-		}
 
 		/// <summary>
 		/// Fills data from mip level 0; where nothing was stored (a render target's texture), the
@@ -60,8 +53,8 @@ namespace Microsoft.Xna.Framework.Graphics
 	}
 
 	/// <summary>
-	/// The target of GraphicsDevice.ResolveBackBuffer. Nothing is drawn here, so it keeps what
-	/// SetData puts into it.
+	/// The target of GraphicsDevice.ResolveBackBuffer. Nothing is drawn here, so its data reads as
+	/// zeros.
 	/// </summary>
 	public class ResolveTexture2D : Texture2D
 	{
@@ -73,23 +66,16 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class TextureCube : Texture
 	{
-		private int m_Size;
-		private SurfaceFormat m_Format;
 		private byte[][][] m_Faces;
 
-		internal TextureCube(GraphicsDevice graphicsDevice, int size, int numberLevels, SurfaceFormat format)
+		internal TextureCube(int numberLevels)
 		{
-			m_Size = size;
-			m_Format = format;
 			m_Faces = new byte[6][][];
 			for (int face = 0; face < 6; face++)
 			{
 				m_Faces[face] = new byte[Math.Max(numberLevels, 1)][];
 			}
 		}
-
-		public int Size { get { return m_Size; } }
-		public SurfaceFormat Format { get { return m_Format; } }
 
 		internal void SetFaceData(int face, int level, byte[] bytes)
 		{

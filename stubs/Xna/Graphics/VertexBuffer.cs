@@ -15,8 +15,6 @@ namespace Microsoft.Xna.Framework.Graphics
 			m_Data = new byte[sizeInBytes];
 		}
 
-		public int SizeInBytes { get { return m_Data.Length; } }
-
 		public void SetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount, int vertexStride) where T : struct
 		{
 			WriteElements(m_Data, offsetInBytes, data, startIndex, elementCount, vertexStride);

@@ -14,14 +14,6 @@ namespace Microsoft.Xna.Framework.Graphics
 			new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
 			new VertexElement(0, 12, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0),
 		};
-
-		public VertexPositionColor(Vector3 position, Color color)
-		{
-			Position = position;
-			Color = color;
-		}
-
-		public static int SizeInBytes { get { return 16; } }
 	}
 
 	[Serializable]
@@ -41,7 +33,5 @@ namespace Microsoft.Xna.Framework.Graphics
 			Position = position;
 			TextureCoordinate = textureCoordinate;
 		}
-
-		public static int SizeInBytes { get { return 20; } }
 	}
 }

@@ -19,18 +19,13 @@ namespace Microsoft.Xna.Framework.Input
 		/// </summary>
 		private const float ThumbStickThreshold = 0.5f;
 
-		private bool m_bIsConnected;
 		private GamePadThumbSticks m_ThumbSticks;
-		private GamePadTriggers m_Triggers;
 		private GamePadButtons m_Buttons;
-		private GamePadDPad m_DPad;
 		private ButtonFlags m_PressedButtons;
 
 		public GamePadState(GamePadThumbSticks thumbSticks, GamePadTriggers triggers, GamePadButtons buttons, GamePadDPad dPad)
 		{
-			m_bIsConnected = true;
 			m_ThumbSticks = thumbSticks;
-			m_Triggers = triggers;
 			m_Buttons = buttons;
 
 			// D-pad directions may come either way: as the D-pad or as Buttons flags.
@@ -39,11 +34,6 @@ namespace Microsoft.Xna.Framework.Input
 			if (dPad.Down == ButtonState.Pressed) pressed |= ButtonFlags.DPadDown;
 			if (dPad.Left == ButtonState.Pressed) pressed |= ButtonFlags.DPadLeft;
 			if (dPad.Right == ButtonState.Pressed) pressed |= ButtonFlags.DPadRight;
-			m_DPad = new GamePadDPad(
-				(pressed & ButtonFlags.DPadUp) != 0 ? ButtonState.Pressed : ButtonState.Released,
-				(pressed & ButtonFlags.DPadDown) != 0 ? ButtonState.Pressed : ButtonState.Released,
-				(pressed & ButtonFlags.DPadLeft) != 0 ? ButtonState.Pressed : ButtonState.Released,
-				(pressed & ButtonFlags.DPadRight) != 0 ? ButtonState.Pressed : ButtonState.Released);
 
 			if (triggers.Left > TriggerThreshold) pressed |= ButtonFlags.LeftTrigger;
 			if (triggers.Right > TriggerThreshold) pressed |= ButtonFlags.RightTrigger;
@@ -58,11 +48,8 @@ namespace Microsoft.Xna.Framework.Input
 			m_PressedButtons = pressed;
 		}
 
-		public bool IsConnected { get { return m_bIsConnected; } }
 		public GamePadThumbSticks ThumbSticks { get { return m_ThumbSticks; } }
-		public GamePadTriggers Triggers { get { return m_Triggers; } }
 		public GamePadButtons Buttons { get { return m_Buttons; } }
-		public GamePadDPad DPad { get { return m_DPad; } }
 
 		/// <summary>
 		/// True when every button named in the flags is down.
@@ -70,11 +57,6 @@ namespace Microsoft.Xna.Framework.Input
 		public bool IsButtonDown(Buttons button)
 		{
 			return (m_PressedButtons & button) == button;
-		}
-
-		public bool IsButtonUp(Buttons button)
-		{
-			return (m_PressedButtons & button) != button;
 		}
 	}
 }

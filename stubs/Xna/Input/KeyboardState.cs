@@ -45,10 +45,5 @@ namespace Microsoft.Xna.Framework.Input
 			}
 			return (word & (1UL << ((int)key & 63))) != 0;
 		}
-
-		public bool IsKeyUp(Keys key)
-		{
-			return !IsKeyDown(key);
-		}
 	}
 }

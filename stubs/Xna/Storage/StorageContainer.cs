@@ -11,7 +11,6 @@ namespace Microsoft.Xna.Framework.Storage
 		private static string m_StorageRoot = System.IO.Path.Combine(TitleLocation, "Storage");
 
 		private string m_Path;
-		private bool m_bIsDisposed = false;
 
 		internal StorageContainer(string path)
 		{
@@ -38,11 +37,8 @@ namespace Microsoft.Xna.Framework.Storage
 
 		public string Path { get { return m_Path; } }
 
-		public bool IsDisposed { get { return m_bIsDisposed; } }
-
 		public void Dispose()
 		{
-			m_bIsDisposed = true;
 		}
 	}
 }
