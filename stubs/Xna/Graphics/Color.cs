@@ -134,16 +134,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public static Color WhiteSmoke { get { return new Color(245, 245, 245, 255); } }
 		public static Color Yellow { get { return new Color(255, 255, 0, 255); } }
 
-		public static bool operator ==(Color a, Color b)
-		{
-			return a.m_PackedValue == b.m_PackedValue;
-		}
-
-		public static bool operator !=(Color a, Color b)
-		{
-			return a.m_PackedValue != b.m_PackedValue;
-		}
-
 		public bool Equals(Color other)
 		{
 			return m_PackedValue == other.m_PackedValue;

@@ -38,24 +38,14 @@ namespace Microsoft.Xna.Framework
 			return new BoundingSphere(original.Center + dir * (half + lo), half);
 		}
 
-		public static bool operator ==(BoundingSphere a, BoundingSphere b)
-		{
-			return a.Center == b.Center && a.Radius == b.Radius;
-		}
-
-		public static bool operator !=(BoundingSphere a, BoundingSphere b)
-		{
-			return !(a == b);
-		}
-
 		public bool Equals(BoundingSphere other)
 		{
-			return this == other;
+			return Center == other.Center && Radius == other.Radius;
 		}
 
 		public override bool Equals(object obj)
 		{
-			return obj is BoundingSphere && this == (BoundingSphere)obj;
+			return obj is BoundingSphere && Equals((BoundingSphere)obj);
 		}
 
 		public override int GetHashCode()

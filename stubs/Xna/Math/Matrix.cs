@@ -141,24 +141,14 @@ namespace Microsoft.Xna.Framework
 			return FromNumerics(matrix1.ToNumerics() * matrix2.ToNumerics());
 		}
 
-		public static bool operator ==(Matrix matrix1, Matrix matrix2)
-		{
-			return matrix1.ToNumerics() == matrix2.ToNumerics();
-		}
-
-		public static bool operator !=(Matrix matrix1, Matrix matrix2)
-		{
-			return !(matrix1 == matrix2);
-		}
-
 		public bool Equals(Matrix other)
 		{
-			return this == other;
+			return ToNumerics() == other.ToNumerics();
 		}
 
 		public override bool Equals(object obj)
 		{
-			return obj is Matrix && this == (Matrix)obj;
+			return obj is Matrix && Equals((Matrix)obj);
 		}
 
 		public override int GetHashCode()

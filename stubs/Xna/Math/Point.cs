@@ -5,7 +5,7 @@ using System.Globalization;
 namespace Microsoft.Xna.Framework
 {
 	[Serializable]
-	public struct Point : IEquatable<Point>
+	public struct Point
 	{
 		public int X;
 		public int Y;
@@ -14,37 +14,6 @@ namespace Microsoft.Xna.Framework
 		{
 			X = x;
 			Y = y;
-		}
-
-		public static bool operator ==(Point a, Point b)
-		{
-			return a.X == b.X && a.Y == b.Y;
-		}
-
-		public static bool operator !=(Point a, Point b)
-		{
-			return !(a == b);
-		}
-
-		public bool Equals(Point other)
-		{
-			return this == other;
-		}
-
-		public override bool Equals(object obj)
-		{
-			return obj is Point && this == (Point)obj;
-		}
-
-		public override int GetHashCode()
-		{
-			return X.GetHashCode() + Y.GetHashCode();
-		}
-
-		public override string ToString()
-		{
-			CultureInfo culture = CultureInfo.CurrentCulture;
-			return string.Format(culture, "{{X:{0} Y:{1}}}", X.ToString(culture), Y.ToString(culture));
 		}
 	}
 
@@ -79,24 +48,14 @@ namespace Microsoft.Xna.Framework
 			get { return Y + Height; }
 		}
 
-		public static bool operator ==(Rectangle a, Rectangle b)
-		{
-			return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
-		}
-
-		public static bool operator !=(Rectangle a, Rectangle b)
-		{
-			return !(a == b);
-		}
-
 		public bool Equals(Rectangle other)
 		{
-			return this == other;
+			return X == other.X && Y == other.Y && Width == other.Width && Height == other.Height;
 		}
 
 		public override bool Equals(object obj)
 		{
-			return obj is Rectangle && this == (Rectangle)obj;
+			return obj is Rectangle && Equals((Rectangle)obj);
 		}
 
 		public override int GetHashCode()

@@ -72,24 +72,14 @@ namespace Microsoft.Xna.Framework
 			return FromNumerics(a.ToNumerics() * b.ToNumerics());
 		}
 
-		public static bool operator ==(Quaternion a, Quaternion b)
-		{
-			return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W;
-		}
-
-		public static bool operator !=(Quaternion a, Quaternion b)
-		{
-			return !(a == b);
-		}
-
 		public bool Equals(Quaternion other)
 		{
-			return this == other;
+			return X == other.X && Y == other.Y && Z == other.Z && W == other.W;
 		}
 
 		public override bool Equals(object obj)
 		{
-			return obj is Quaternion && this == (Quaternion)obj;
+			return obj is Quaternion && Equals((Quaternion)obj);
 		}
 
 		public override int GetHashCode()

@@ -1,11 +1,10 @@
 // Stand-in for XNA Framework 3.1: Ray.
 using System;
-using System.Globalization;
 
 namespace Microsoft.Xna.Framework
 {
 	[Serializable]
-	public struct Ray : IEquatable<Ray>
+	public struct Ray
 	{
 		public Vector3 Position;
 		public Vector3 Direction;
@@ -52,37 +51,6 @@ namespace Microsoft.Xna.Framework
 				t = 0f;
 			}
 			result = t;
-		}
-
-		public static bool operator ==(Ray a, Ray b)
-		{
-			return a.Position == b.Position && a.Direction == b.Direction;
-		}
-
-		public static bool operator !=(Ray a, Ray b)
-		{
-			return !(a == b);
-		}
-
-		public bool Equals(Ray other)
-		{
-			return this == other;
-		}
-
-		public override bool Equals(object obj)
-		{
-			return obj is Ray && this == (Ray)obj;
-		}
-
-		public override int GetHashCode()
-		{
-			return Position.GetHashCode() + Direction.GetHashCode();
-		}
-
-		public override string ToString()
-		{
-			CultureInfo culture = CultureInfo.CurrentCulture;
-			return string.Format(culture, "{{Position:{0} Direction:{1}}}", Position.ToString(), Direction.ToString());
 		}
 	}
 }

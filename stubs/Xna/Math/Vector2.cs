@@ -69,24 +69,14 @@ namespace Microsoft.Xna.Framework
 			return new Vector2(value.X * scale, value.Y * scale);
 		}
 
-		public static bool operator ==(Vector2 a, Vector2 b)
-		{
-			return a.X == b.X && a.Y == b.Y;
-		}
-
-		public static bool operator !=(Vector2 a, Vector2 b)
-		{
-			return !(a == b);
-		}
-
 		public bool Equals(Vector2 other)
 		{
-			return this == other;
+			return X == other.X && Y == other.Y;
 		}
 
 		public override bool Equals(object obj)
 		{
-			return obj is Vector2 && this == (Vector2)obj;
+			return obj is Vector2 && Equals((Vector2)obj);
 		}
 
 		public override int GetHashCode()
