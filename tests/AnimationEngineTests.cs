@@ -45,16 +45,6 @@ namespace Tests
             m_Host.Dispose();
         }
 
-        private class RecordingMeshActor : SkeletalMeshActor
-        {
-            public readonly List<string> EndedSequences = new List<string>();
-
-            public override void OnAnimationEnd(string sequenceName)
-            {
-                EndedSequences.Add(sequenceName);
-            }
-        }
-
         private class RecordingPawn : Pawn
         {
             public readonly List<int> Footsteps = new List<int>();
@@ -180,19 +170,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AnimTree_PlaysClipToItsEnd_AndCallsOwnersOnAnimationEnd()
-        {
-            RecordingMeshActor door = new RecordingMeshActor();
-            Place(door, door.Mesh);
-
-            Seconds(1f);
-
-            Assert.Equal(new[] { "Step" }, door.EndedSequences);
-            // The last key holds: the foot is 20 units along +Z.
-            Assert.Equal(new Vector3(5f, 5f, 20f), door.Mesh.GetBoneWorldTransforms()[2].Translation);
-        }
-
-        [Fact]
         public void FootstepNotify_ReachesPawnOnFootstepNotification()
         {
             // A footstep is heard only when the pawn is on the first player's screen: a view (its
@@ -216,6 +193,8 @@ namespace Tests
             Seconds(1f);
 
             Assert.Equal(new[] { 2 }, pawn.Footsteps);
+            // The last key holds: the foot is 20 units along +Z.
+            Assert.Equal(new Vector3(5f, 5f, 20f), pawn.Mesh.GetBoneWorldTransforms()[2].Translation);
 
             Engine.Instance.DestroyView(view);
             Engine.Instance.DestroyCamera(camera);

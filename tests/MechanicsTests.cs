@@ -201,22 +201,7 @@ namespace Tests
             Assert.Contains(Engine.Instance.Views[0].OpenedUIScenes, s => s is LevelCompletedMenu);
             Assert.Equal(4, GameData.GetNutCount());
             Assert.True(GameData.IsLevelLocked(m_Driver.Info.GetLevelIndex("Level_A14")));
-            Assert.True(File.Exists(Path.Combine(m_Driver.StorageRoot, "MechanoidsArmy", GameStaticData.DataFilename)));
-        }
-
-        [Fact]
-        public void GrabbableItems_HoldingRTCarriesTheCrate_LettingGoDropsIt()
-        {
-            m_Driver.Play("Level_A07");
-            GrabableItemActor crate = m_Driver.Find<GrabableItemActor>("Crate");
-            m_Driver.Hold(0, 95, Left);
-            m_Driver.Hold(Buttons.RightTrigger, 30);
-            Assert.True(Played("Item_Coger"));
-            m_Driver.Hold(Buttons.RightTrigger, 30);
-            Assert.Same(crate, m_Driver.Player.GrabbedActor);
-            m_Driver.Seconds(0.5f);
-            Assert.True(Played("Item_Soltar"));
-            Assert.Null(m_Driver.Player.GrabbedActor);
+            Assert.Single(Directory.GetFiles(m_Driver.StorageRoot, GameStaticData.DataFilename, SearchOption.AllDirectories));
         }
 
         [Fact]

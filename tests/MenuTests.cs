@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -55,7 +56,8 @@ namespace Tests
 
         private string Caption(string name) { return Field<UITextureFontLabel>(Menu, name).Caption; }
 
-        private string SaveFile { get { return Path.Combine(m_Driver.StorageRoot, "MechanoidsArmy", GameStaticData.DataFilename); } }
+        /// <summary>The save files in the driver's storage folder, found by the game's own file name.</summary>
+        private string[] SaveFiles { get { return Directory.GetFiles(m_Driver.StorageRoot, GameStaticData.DataFilename, SearchOption.AllDirectories); } }
 
         /// <summary>Start on the title (pad One, signed in), then down to the given main-list entry and A.</summary>
         private void Choose(int option)
@@ -91,11 +93,14 @@ namespace Tests
             return output.ToString();
         }
 
-        /// <summary>Writes a version-0 save as GameData.Save lays it out: the top ten, no level records, one player.</summary>
+        /// <summary>
+        /// Writes a version-0 save as GameData.Save lays it out (the top ten, no level records, one
+        /// player) into the save container that the game made: the one folder in the storage folder.
+        /// </summary>
         private void WriteSave(string topName, string player, float musicVolume, float effectsVolume)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
-            using (BinaryWriter writer = new BinaryWriter(File.Create(SaveFile)))
+            string saveFile = Path.Combine(Directory.GetDirectories(m_Driver.StorageRoot).Single(), GameStaticData.DataFilename);
+            using (BinaryWriter writer = new BinaryWriter(File.Create(saveFile)))
             {
                 writer.Write(0);
                 writer.Write(10);
@@ -118,7 +123,14 @@ namespace Tests
         [Fact]
         public void PressStart_SignedInGamer_LoadsProfileFromStorageAndAppliesVolumes()
         {
+            // A first start makes the game's save container; the next start, on the same device,
+            // reads the save written there.
+            m_Driver.Press(Buttons.Start);
             WriteSave("Ada", "Player", 0.3f, 0.2f);
+            string storage = m_Driver.StorageRoot;
+            m_Driver.Dispose();
+            GameDriver.ResetGameData();
+            m_Driver = new GameDriver(storage);
             Assert.True(Shown("m_PressStartLabel"));
 
             m_Driver.Press(Buttons.Start);
@@ -194,7 +206,7 @@ namespace Tests
             // Leaving unchanged writes nothing.
             m_Driver.Press(Buttons.B);
             Assert.True(Shown("m_StartLabel"));
-            Assert.False(File.Exists(SaveFile));
+            Assert.Empty(SaveFiles);
 
             // Back on the list's first entry: down to Options again.
             m_Driver.Press(Buttons.DPadDown);
@@ -214,7 +226,7 @@ namespace Tests
             Assert.True(Shown("m_StartLabel"));
             // The options' Back prompt goes with them.
             Assert.False(Shown("m_BackLabel"));
-            Assert.True(File.Exists(SaveFile));
+            Assert.Single(SaveFiles);
 
             // Next start, on the same device: the volumes come from the file, not from memory.
             string storage = m_Driver.StorageRoot;

@@ -60,6 +60,7 @@ namespace Tests
             Pawn robot = player.Pawn;
             Assert.Equal(Actor.EPhysics.PHYS_Walking, robot.Physics);
             Assert.InRange(robot.Location.Y, 0f, 1f);
+            Assert.True(Vector3.Distance(Vector3.Up, robot.FloorNormal) < 1e-4f, "floor normal " + robot.FloorNormal);
 
             // Left: past the switch (no collision) into the wall at X -500; the robot turns to face
             // where it walks.

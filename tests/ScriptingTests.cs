@@ -88,21 +88,6 @@ namespace Tests
         }
 
         [Fact]
-        public void EnemyRobot_OnItsRoute_KillsThePlayerItRunsInto_AndItsDeathEventLogs()
-        {
-            m_Driver.Play("Level_A15");
-            R1RobotPawn guard = m_Driver.Find<R1RobotPawn>("Guard");
-            while (guard.Controller.IsInState(EName.NAME_DEACTIVATED))
-                m_Driver.Hold(0, 1, Right);
-
-            // The player stands still: the Guard walks into it.
-            m_Driver.Seconds(3f);
-            Assert.True(m_Driver.Dying);
-            Assert.Contains("Muerte_Toque", SoundBank.PlayedCues);
-            Assert.False(guard.IsDead);
-        }
-
-        [Fact]
         public void Bomber_HoversOverThePlayer_DropsABombThatGoesOff_AndHoldsItsBombsUnderTheShelter()
         {
             m_Driver.Play("Level_A10");

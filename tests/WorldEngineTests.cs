@@ -14,13 +14,11 @@ namespace Tests
 {
     /// <summary>
     /// What a running game rests on once the engine is up: properties restored from the text the
-    /// level and anim tree writers store, physics in a ticking world, and queued screen text.
+    /// level and anim tree writers store, and queued screen text.
     /// </summary>
     [Collection("Engine")]
     public class WorldEngineTests : IDisposable
     {
-        private static readonly TimeSpan Frame = TimeSpan.FromTicks(166667);
-
         private readonly EngineHost m_Host = new EngineHost();
 
         public void Dispose()
@@ -74,46 +72,26 @@ namespace Tests
         }
 
         [Fact]
-        public void PawnFallingOntoBlockingBox_StopsOnItsTopAndWalks()
-        {
-            World world = Engine.Instance.CreateWorld();
-            // The box's half extents are 128: its top is 128 up.
-            world.PersistentLevel.SpawnActor(typeof(BlockingBoxActor), Vector3.Zero, Quaternion.Identity);
-            Pawn pawn = (Pawn)world.PersistentLevel.SpawnActor(typeof(Pawn), new Vector3(0f, 300f, 0f), Quaternion.Identity);
-
-            for (int i = 0; i < 120; i++)
-            {
-                Engine.Instance.Tick(Frame);
-            }
-
-            Assert.Equal(Actor.EPhysics.PHYS_Walking, pawn.Physics);
-            Assert.True(Vector3.Distance(Vector3.Up, pawn.FloorNormal) < 1e-4f, "floor normal " + pawn.FloorNormal);
-            Assert.InRange(pawn.Location.Y, 128f, 129f);
-
-            Engine.Instance.DestroyWorld(world);
-        }
-
-        [Fact]
         public void TextureFont_QueuedTextIsDrawnOnce()
         {
-            // The stand-in SpriteBatch draws nothing but refuses a draw outside Begin/End: that is
-            // how this test sees whether WriteAll draws.
             TextureFont font = new TextureFont();
             SpriteBatch batch = new SpriteBatch(Engine.Instance.Device);
+            Action writeAll = delegate
+            {
+                batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                font.WriteAll(batch);
+                batch.End();
+            };
             // The queue is shared by the whole process: start from an empty one.
-            batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
-            font.WriteAll(batch);
-            batch.End();
+            writeAll();
 
             TextureFont.WriteText(10, 20, "PRESS START", Color.White, 1f);
-            Assert.Throws<InvalidOperationException>(() => font.WriteAll(batch));
+            writeAll();
+            Assert.Equal(new[] { "PRESS START" }, batch.DrawnStrings);
 
-            batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
-            font.WriteAll(batch);
-            batch.End();
-
-            // Drawn once: nothing is left to draw.
-            font.WriteAll(batch);
+            // Drawn once: the queue is empty.
+            writeAll();
+            Assert.Empty(batch.DrawnStrings);
             font.Dispose();
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for XNA Framework 3.1: SpriteBatch.
 using System;
+using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
@@ -10,6 +11,11 @@ namespace Microsoft.Xna.Framework.Graphics
 	public class SpriteBatch : GraphicsResource
 	{
 		private bool m_bInBeginEndPair;
+
+		/// <summary>
+		/// Test-only: the text given to DrawString since the last Begin, in order.
+		/// </summary>
+		public readonly List<string> DrawnStrings = new List<string>();
 
 		public SpriteBatch(GraphicsDevice graphicsDevice)
 		{
@@ -22,6 +28,7 @@ namespace Microsoft.Xna.Framework.Graphics
 				throw new InvalidOperationException("End must be called before Begin can be called again.");
 			}
 			m_bInBeginEndPair = true;
+			DrawnStrings.Clear();
 		}
 
 		public void End()
@@ -60,6 +67,7 @@ namespace Microsoft.Xna.Framework.Graphics
 			{
 				throw new ArgumentNullException("text");
 			}
+			DrawnStrings.Add(text);
 		}
 
 		public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
