@@ -137,6 +137,11 @@ namespace Microsoft.Xna.Framework.Content
 
 		public T ReadObject<T>()
 		{
+			return ReadObject<T>(default(T));
+		}
+
+		public T ReadObject<T>(T existingInstance)
+		{
 			int index = Read7BitEncodedInt();
 			if (index == 0)
 			{
@@ -146,24 +151,24 @@ namespace Microsoft.Xna.Framework.Content
 			{
 				throw new ContentLoadException("Error loading \"" + m_AssetName + "\". Bad type reader index " + index + ".");
 			}
-			return InvokeReader<T>(m_TypeReaders[index - 1]);
+			return InvokeReader<T>(m_TypeReaders[index - 1], existingInstance);
 		}
 
 		public T ReadRawObject<T>()
 		{
-			return InvokeReader<T>(GetTypeReader(typeof(T)));
+			return InvokeReader<T>(GetTypeReader(typeof(T)), default(T));
 		}
 
-		private T InvokeReader<T>(ContentTypeReader reader)
+		private T InvokeReader<T>(ContentTypeReader reader, T existingInstance)
 		{
-			object result = reader.Read(this, null);
+			object result = reader.Read(this, existingInstance);
 			if (result != null && !(result is T))
 			{
 				throw new ContentLoadException("Error loading \"" + m_AssetName + "\". Reader " + reader.GetType() + " built " + result.GetType() + ", expected " + typeof(T) + ".");
 			}
 
 			IDisposable disposable = result as IDisposable;
-			if (disposable != null && m_RecordDisposableObject != null)
+			if (disposable != null && m_RecordDisposableObject != null && !ReferenceEquals(result, existingInstance))
 			{
 				m_RecordDisposableObject(disposable);
 			}
