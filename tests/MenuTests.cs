@@ -11,6 +11,7 @@ using SampleGame;
 using Tests.Support;
 using VallaDor;
 using VallaDor.Game;
+using VallaDor.Objects;
 using VallaDor.UI;
 using Xunit;
 
@@ -362,6 +363,35 @@ namespace Tests
             GameDriver.SetPad(PlayerIndex.One, Buttons.A);
             m_Driver.Ticks(1);
             Assert.Equal(m_Driver.Info.GetMapName(last - 1), BaseGame.Instance.World.RequestOpenMap);
+        }
+
+        [Fact]
+        public void LevelSelect_OutOfTrial_AProfileWithEveryNutOfTheShippedMapsOpensTheLast()
+        {
+            // Every nut the maps of levels 2 .. last-1 place, named as the game stores a picked one.
+            int last = m_Driver.Info.LevelCount;
+            List<string> nuts = new List<string>();
+            for (int i = 2; i < last; i++)
+            {
+                string map = m_Driver.Info.GetMapName(i);
+                foreach (Actor actor in VallaDor.Level.Level.CreateLevel(map).Actors)
+                    if (actor is PickableItemActor)
+                        nuts.Add(map + "." + actor.Name);
+            }
+            GameData.StoreItemList(nuts);
+
+            Guide.SetTrialModeForTest(false);
+            Choose(0);
+            for (int i = 2; i < last; i++)
+            {
+                m_Driver.Press(Buttons.DPadRight);
+                Assert.Equal("4 / 4", Caption("m_CurrentLevelNuts"));
+            }
+            m_Driver.Press(Buttons.DPadRight);
+            Assert.Equal(m_Driver.Info.NutsToUnlock + " / " + m_Driver.Info.NutsToUnlock, Caption("m_CurrentLevelNuts"));
+
+            m_Driver.Press(Buttons.A);
+            Assert.Equal(m_Driver.Info.GetMapName(last), BaseGame.Instance.World.CurrentMap);
         }
 
         [Fact]
