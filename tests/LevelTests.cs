@@ -123,6 +123,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EndingTheProgramOnTheLevelCompletedMenuWithReplaySelectedShutsDown()
+		{
+			OpenLevelProto2();
+			MovePawnTo("Exit");
+			m_Driver.Seconds(0.5f);
+			m_Driver.Press(Buttons.DPadDown);
+			LevelCompletedMenu menu = (LevelCompletedMenu)Engine.Instance.Views[0].OpenedUIScenes.Find(s => s is LevelCompletedMenu);
+			Assert.Equal((int)LevelCompletedMenu.VALID_OPTIONS.RESTART_LEVEL, menu.SelectedOption);
+
+			// The view closes its scenes after the world is gone.
+			m_Driver.Dispose();
+			Assert.Null(Engine.Instance);
+		}
+
+		[Fact]
 		public void PauseMenuPausesSetsVolumesRestartsAndExits()
 		{
 			OpenLevelProto2();

@@ -24,6 +24,7 @@ namespace Tests.Support
         public readonly Game1 Game;
         public readonly string StorageRoot;
         public bool Exited;
+        private bool m_Disposed;
 
         public GameDriver(string storageRoot = null)
         {
@@ -137,6 +138,10 @@ namespace Tests.Support
 
         public void Dispose()
         {
+            // A test may end the game itself; the game is disposed once.
+            if (m_Disposed)
+                return;
+            m_Disposed = true;
             Release();
             Game.Dispose();
         }

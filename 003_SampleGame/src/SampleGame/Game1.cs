@@ -469,7 +469,10 @@ namespace SampleGame
 					SampleGameInfo Info = (SampleGameInfo)Engine.Instance.GameInfo;
 					Info.OnOpenNewLevel();
 
-					m_World.RequestOpenMap = m_World.CurrentMap;
+					if(m_World != null)
+					{
+						m_World.RequestOpenMap = m_World.CurrentMap;
+					}
 					m_View.FadeOut(Color.Black,  0f, 0f);
                 }
                 else
