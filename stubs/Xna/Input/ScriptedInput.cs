@@ -12,7 +12,8 @@ namespace Microsoft.Xna.Framework.Input
 	/// Buttons or Keys members (separated by spaces or '+'), which are held down together for a
 	/// moment and then released. A bare name is a Buttons member when there is one (A, B, X, Y are
 	/// the pad's); "Keys.A" or "Buttons.A" says which. Stick directions (LeftThumbstickLeft...) push
-	/// the stick fully and triggers pull fully while held. "wait &lt;seconds&gt;" pauses the script.
+	/// the stick fully and triggers pull fully while held. "hold &lt;seconds&gt; &lt;names&gt;" holds the
+	/// named inputs for that long instead. "wait &lt;seconds&gt;" pauses the script.
 	/// Everything goes to player One's pad and to the keyboard. The game sees a change from the
 	/// start of its next frame, so one frame never sees two states.
 	/// </summary>
@@ -88,6 +89,24 @@ namespace Microsoft.Xna.Framework.Input
 					continue;
 				}
 
+				// "hold <seconds> <names>": the names that follow are held for that long.
+				TimeSpan holdTime = HoldTime;
+				int firstName = 0;
+				if (string.Equals(words[0], "hold", StringComparison.OrdinalIgnoreCase))
+				{
+					double seconds;
+					if (words.Length >= 3 && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) && seconds >= 0)
+					{
+						holdTime = TimeSpan.FromSeconds(seconds);
+						firstName = 2;
+					}
+					else
+					{
+						Console.Error.WriteLine("[input] bad hold, expected 'hold <seconds> <names>': " + line.Trim());
+						continue;
+					}
+				}
+
 				Buttons buttons = 0;
 				List<Keys> keys = new List<Keys>();
 				Vector2 leftStick = Vector2.Zero;
@@ -95,8 +114,9 @@ namespace Microsoft.Xna.Framework.Input
 				float leftTrigger = 0f;
 				float rightTrigger = 0f;
 				bool bAny = false;
-				foreach (string word in words)
+				for (int i = firstName; i < words.Length; i++)
 				{
+					string word = words[i];
 					Buttons button;
 					Keys key;
 					if (TryParseName(word, out button, out key) == false)
@@ -123,17 +143,17 @@ namespace Microsoft.Xna.Framework.Input
 					continue;
 
 				Apply(new GamePadState(new GamePadThumbSticks(leftStick, rightStick), new GamePadTriggers(leftTrigger, rightTrigger),
-					new GamePadButtons(buttons), new GamePadDPad()), new KeyboardState(keys.ToArray()));
+					new GamePadButtons(buttons), new GamePadDPad()), new KeyboardState(keys.ToArray()), holdTime);
 				Apply(new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad()),
-					new KeyboardState());
+					new KeyboardState(), HoldTime);
 			}
 			// End of input: the game goes on with everything released.
 		}
 
 		/// <summary>
-		/// Sets the state for the next frame, then waits until it has lasted HoldTime and HoldFrames.
+		/// Sets the state for the next frame, then waits until it has lasted holdTime and HoldFrames.
 		/// </summary>
-		private static void Apply(GamePadState padState, KeyboardState keyboardState)
+		private static void Apply(GamePadState padState, KeyboardState keyboardState, TimeSpan holdTime)
 		{
 			Stopwatch held = Stopwatch.StartNew();
 			lock (m_Lock)
@@ -142,7 +162,7 @@ namespace Microsoft.Xna.Framework.Input
 				m_KeyboardState = keyboardState;
 				m_bChanged = true;
 				long untilFrame = m_iFrame + HoldFrames;
-				while (m_iFrame < untilFrame || held.Elapsed < HoldTime)
+				while (m_iFrame < untilFrame || held.Elapsed < holdTime)
 					Monitor.Wait(m_Lock, 10);
 			}
 		}
