@@ -47,17 +47,24 @@ namespace Tests
         {
             m_Driver.Play("Level_A02");
             DoorActor door = m_Driver.Find<DoorActor>("Door");
+            Pawn robot = m_Driver.Player.Pawn;
             Assert.True(door.IsInState(EName.NAME_CLOSED));
 
+            // Walking into the closed door stops the robot before it.
+            m_Driver.Hold(0, 90, Right);
+            float stoppedX = robot.Location.X;
             m_Driver.Press(Buttons.Y);
             Assert.True(Played("Puerta_Open"));
             m_Driver.Seconds(0.5f);
             Assert.True(door.IsOpen());
+            // Open, it lets the robot through.
+            m_Driver.Hold(0, 60, Right);
+            Assert.InRange(door.Location.X, stoppedX, robot.Location.X);
 
             // The robot stays near: the door stays open. Walking off beyond 448 closes it.
             m_Driver.Seconds(1f);
             Assert.True(door.IsOpen());
-            m_Driver.Hold(0, 110, Left);
+            m_Driver.Hold(0, 170, Left);
             m_Driver.Seconds(1f);
             Assert.True(Played("Puerta_Close"));
             Assert.True(door.IsInState(EName.NAME_CLOSED));
@@ -87,7 +94,11 @@ namespace Tests
             Assert.True(Played("Puerta_Close"));
             Assert.True(farDoor.IsInState(EName.NAME_CLOSED));
 
+            // The closed door at X 180 stops the robot; Y opens it and the robot walks on.
             m_Driver.Hold(0, 150, Right);
+            m_Driver.Press(Buttons.Y);
+            m_Driver.Seconds(0.5f);
+            m_Driver.Hold(0, 60, Right);
             Assert.False(lever.IsOn);
             Assert.True(Played("Switch_OFF"));
             m_Driver.Ticks(2);
@@ -194,6 +205,9 @@ namespace Tests
         public void Nuts_PickedOnTheWayToTheExit_AreSavedAtTheLevelsEnd()
         {
             m_Driver.Play("Level_A02");
+            // Y opens the door at X 180 on the way.
+            m_Driver.Press(Buttons.Y);
+            m_Driver.Seconds(0.5f);
             m_Driver.Hold(0, 200, Right);
             Assert.Equal(new[] { "Level_A02.Nut1", "Level_A02.Nut2", "Level_A02.Nut3", "Level_A02.Nut4" }, m_Driver.Info.PickedItems.OrderBy(s => s).ToArray());
             Assert.True(Played("Checkpoint"));
