@@ -181,7 +181,7 @@ namespace VallaDor.AnimTree
                         // new one.
                         if (m_LastTime > m_CurrentTime)
                         {
-                            if (notify.Time >= (float)m_LastTime.TotalSeconds ||
+                            if (notify.Time > (float)m_LastTime.TotalSeconds ||
                                 notify.Time <= (float)m_CurrentTime.TotalSeconds)
                             {
                                 notify.OnNotify(m_AnimTree.OwnerComponent);
@@ -189,7 +189,7 @@ namespace VallaDor.AnimTree
                         }
                         else
                         {
-                            if (notify.Time >= (float)m_LastTime.TotalSeconds &&
+                            if (notify.Time > (float)m_LastTime.TotalSeconds &&
                             notify.Time <= (float)m_CurrentTime.TotalSeconds)
                             {
                                 notify.OnNotify(m_AnimTree.OwnerComponent);
@@ -219,6 +219,7 @@ namespace VallaDor.AnimTree
         {
             m_bNotified = false;
             m_CurrentTime = TimeSpan.Zero;
+            m_LastTime = TimeSpan.Zero;
             if (m_CurrentClip != null)
             {
                 m_CurrentKeyframe = 0;
@@ -298,6 +299,7 @@ namespace VallaDor.AnimTree
                 m_bUpdateClip = false;
                 m_CurrentClip = newClip;
                 m_CurrentTime = TimeSpan.Zero;
+                m_LastTime = TimeSpan.Zero;
                 m_CurrentKeyframe = 0;
                 m_AnimTree.OwnerComponent.Mesh.SkinningData.BindPose.CopyTo(m_BoneTransforms, 0);
             }
