@@ -179,6 +179,10 @@ namespace VallaDor.AnimTree
                     }
                 }
             }
+            if (m_RootNode == node)
+            {
+                SetRootNode(null);
+            }
             m_Nodes.Remove(node);
             node.Dispose();
         }
