@@ -34,7 +34,8 @@ namespace VallaDor.Audio
             set 
             { 
                 m_fMusicVolume = value; 
-                m_MusicCategory.SetVolume(m_fMusicVolume); 
+                if (m_AudioEngine != null)
+                    m_MusicCategory.SetVolume(m_fMusicVolume); 
             } 
         }
         public float EffectsVolume {
@@ -42,8 +43,11 @@ namespace VallaDor.Audio
             set
             {
                 m_fEffectsVolume = value;
-                m_GameCategory.SetVolume(m_fEffectsVolume);
-                m_MenuCategory.SetVolume(m_fEffectsVolume);
+                if (m_AudioEngine != null)
+                {
+                    m_GameCategory.SetVolume(m_fEffectsVolume);
+                    m_MenuCategory.SetVolume(m_fEffectsVolume);
+                }
             }
         }
 
