@@ -80,7 +80,7 @@ namespace VallaDor.Collision
                 // Point on the cylinder axis at the same height as the hit, so the normal is
                 // horizontal.
                 Vector3 intersectLine = new Vector3(start.X, hit.Y, start.Z);
-                hitNormal = (hit - intersectLine);
+                hitNormal = (intersectLine - hit);
                 hitNormal.Normalize();
                 return true;
             }
@@ -94,8 +94,8 @@ namespace VallaDor.Collision
 
             if (RayUtils.IntersectSegmentSphere(p, q, topSphere, out time, out hitsphere) == true)
             {
-                // The normal is taken from the bottom point of the capsule even for the top cap.
-                hitNormal = (start - hitsphere);
+                // The normal is taken from the top cap center of the capsule.
+                hitNormal = (upEnd - hitsphere);
                 hitNormal.Normalize();
                 return true;
             }
