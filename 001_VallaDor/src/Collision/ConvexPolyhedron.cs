@@ -632,9 +632,10 @@ namespace VallaDor.Collision
                 for (int fIndex = 0; fIndex < m_Faces.Count; fIndex++)
                 {
                     TFace face = m_Faces[fIndex];
-                    // The face normal is overwritten in place, so each time this runs the
-                    // transform is applied on top of the previous result.
-                    face.normal = Vector3.TransformNormal(face.normal, m_Transform);
+                    // The face normal is rebuilt from the untransformed vertices, so the
+                    // transform is applied only once.
+                    Plane facePlane = new Plane(m_Vertices[face.vertices[0]], m_Vertices[face.vertices[1]], m_Vertices[face.vertices[2]]);
+                    face.normal = Vector3.TransformNormal(facePlane.Normal, m_Transform);
                     m_Faces[fIndex] = face;
                 }
 
@@ -862,8 +863,8 @@ namespace VallaDor.Collision
         /// <summary>
         /// Projects onto d and finds which vertex gives the min and which the max. Each end is then
         /// upgraded to a face if a nearby face normal is parallel to d within the threshold, or
-        /// else to an edge if an edge is almost perpendicular to d. The face check uses an absolute
-        /// dot product, so d must be unit length for it to mean anything. Needs at least one
+        /// else to an edge if an edge is almost perpendicular to d. The face and edge checks use a
+        /// unit-length copy of d, so d itself need not be unit length. Needs at least one
         /// vertex.
         /// </summary>
         private void ProjectGeneral(Vector3 d, ref Configuration cfg)
@@ -891,6 +892,9 @@ namespace VallaDor.Collision
             }
             cfg.type0 = 'V';
             cfg.type1 = 'V';
+            Vector3 dUnit = d;
+            if (dUnit.LengthSquared() > 0.0f)
+                dUnit.Normalize();
 
             {
                 List<int> faces = new List<int>();
@@ -901,7 +905,7 @@ namespace VallaDor.Collision
                 {
                     // A face normal within about 2.6 degrees of ±d counts as a face contact at the
                     // minimum end.
-                    if (System.Math.Abs(Vector3.Dot(GetFaceNormal(face), d)) >= 0.999f)
+                    if (System.Math.Abs(Vector3.Dot(GetFaceNormal(face), dUnit)) >= 0.999f)
                     {
                         cfg.index0 = face;
                         cfg.type0 = 'F';
@@ -918,7 +922,7 @@ namespace VallaDor.Collision
                     {
                         Vector3 e = GetEdge(edge);
                         e.Normalize();
-                        if (System.Math.Abs(Vector3.Dot(e, d)) <= 0.001f)
+                        if (System.Math.Abs(Vector3.Dot(e, dUnit)) <= 0.001f)
                         {
                             cfg.index0 = edge;
                             cfg.type0 = 'E';
@@ -937,7 +941,7 @@ namespace VallaDor.Collision
                 {
                     // The threshold here (0.99, about 8 degrees) is looser than the 0.999 used for
                     // the minimum end.
-                    if (System.Math.Abs(Vector3.Dot(GetFaceNormal(face), d)) >= 0.99f)
+                    if (System.Math.Abs(Vector3.Dot(GetFaceNormal(face), dUnit)) >= 0.99f)
                     {
                         cfg.index1 = face;
                         cfg.type1 = 'F';
@@ -952,7 +956,7 @@ namespace VallaDor.Collision
                     {
                         Vector3 e = GetEdge(edge);
                         e.Normalize();
-                        if (System.Math.Abs(Vector3.Dot(e, d)) < 0.001f)
+                        if (System.Math.Abs(Vector3.Dot(e, dUnit)) < 0.001f)
                         {
                             cfg.index1 = edge;
                             cfg.type1 = 'E';
