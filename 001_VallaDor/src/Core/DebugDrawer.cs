@@ -298,17 +298,17 @@ namespace VallaDor.Core
             // two checks tie, the later one wins.
             if (dotZ <= dotX && dotZ <= dotY)
             {
-                Vector3 projection = new Vector3(direction.X * Vector3.Forward.X, direction.Y * Vector3.Forward.Y, direction.Z * Vector3.Forward.Z);
+                Vector3 projection = direction * Vector3.Dot(direction, Vector3.Forward);
                 up = Vector3.Forward - projection;
             }
             if (dotX <= dotZ && dotX <= dotY)
             {
-                Vector3 projection = new Vector3(direction.X * Vector3.Right.X, direction.Y * Vector3.Right.Y, direction.Z * Vector3.Right.Z);
+                Vector3 projection = direction * Vector3.Dot(direction, Vector3.Right);
                 up = Vector3.Right - projection;
             }
             if (dotY <= dotZ && dotY <= dotX)
             {
-                Vector3 projection = new Vector3(direction.X * Vector3.Up.X, direction.Y * Vector3.Up.Y, direction.Z * Vector3.Up.Z);
+                Vector3 projection = direction * Vector3.Dot(direction, Vector3.Up);
                 up = Vector3.Up - projection;
             }
             up.Normalize();
