@@ -120,8 +120,8 @@ namespace VallaDor.Core
 		}
 
 		/// <summary>
-		/// The orthographic branch sets width without the factor 2 used elsewhere, so it overwrites
-		/// the cached width with half of it.
+		/// The orthographic branch recomputes the cached width and height from the target distance
+		/// and FOV, using the same factor 2 as elsewhere.
 		/// </summary>
 		void UpdateProjectionMatrix()
 		{
@@ -131,7 +131,7 @@ namespace VallaDor.Core
 			}
 			else
 			{
-				m_fWidth = m_fDistToTarget * (float)System.Math.Tan( m_fFOV * 0.5 );
+				m_fWidth = 2.0f * m_fDistToTarget * (float)System.Math.Tan( m_fFOV * 0.5 );
 				m_fHeight = m_fWidth / m_fAspectRatio;
 				m_ProjectionMatrix = Matrix.CreateOrthographic( m_fWidth, m_fHeight, m_fNearClipPlane, m_fFarClipPlane );
 			}
