@@ -499,9 +499,13 @@ namespace VallaDor.Core
             {
                 DrawPostProcessBloom();
             }
+            else if (m_ShockWaves.Count > 0)
+            {
+                Engine.Instance.Device.ResolveBackBuffer(Engine.Instance.ResolveTarget);
+            }
 
-            // The shock wave samples ResolveTarget, which only DrawPostProcessBloom fills. Without
-            // bloom the texture holds whatever was last resolved.
+            // The shock wave samples ResolveTarget, which DrawPostProcessBloom fills. Without
+            // bloom the lit frame is resolved into it just above.
             DrawShockWaveEffects();
             DrawUIScenes();
 
