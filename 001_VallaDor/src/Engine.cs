@@ -313,13 +313,12 @@ namespace VallaDor
 
         #region Utility..
 		/// <summary>
-		/// The increment is atomic, but the field is read again afterwards. Two threads racing here
-		/// can read the same id.
+		/// The increment is atomic and its result is returned directly, so each call gets its own
+		/// id.
 		/// </summary>
 		public static int GenerateActorId()
 		{
-			Interlocked.Increment(ref m_LastActorId);
-			return m_LastActorId;
+			return Interlocked.Increment(ref m_LastActorId);
 		}
 		#endregion
 
