@@ -550,10 +550,10 @@ namespace VallaDor.Level
                             propData.PropertyType = xmlIn.Value;
                         }
 
-                        // Type.GetType returns null for an unresolvable or missing type name, and
-                        // the next line would then throw.
+                        // Type.GetType returns null for an unresolvable or missing type name; such
+                        // a value is then kept as raw text.
                         Type type = Type.GetType(propData.PropertyType);
-                        if (type.IsGenericType)
+                        if (type != null && type.IsGenericType)
                         {
                             XmlSerializer serializer;
                             serializer = new XmlSerializer(type);
