@@ -230,6 +230,11 @@ namespace VallaDor.Materials
 
         public override void Dispose()
         {
+            if (m_NormalMap != null)
+            {
+                Engine.Instance.ResourceMgr.ReleaseTexture(m_NormalMap);
+                m_NormalMap = null;
+            }
             base.Dispose();
         }
 
