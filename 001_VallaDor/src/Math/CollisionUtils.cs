@@ -574,7 +574,7 @@ namespace VallaDor.Math
             // bits and the sum equals their union.
             int num4 = num2 + num3;
             Vector3 center = s.Center;
-            Vector3 sb = center + d;
+            Vector3 sb = center + vector;
             // Beyond the box on all three axes is the corner region. The sphere must meet one of
             // the three edges from that corner, each a capsule of radius s.Radius, and the
             // earliest time wins. Corner indices use the same bits, with a set bit picking the Max
@@ -600,7 +600,7 @@ namespace VallaDor.Math
                 {
                     return false;
                 }
-                t = num5;
+                t = num5 / num;
                 return true;
             }
             // Zero or one bit set is the face region, where the grown box is exact and the ray
@@ -612,7 +612,9 @@ namespace VallaDor.Math
             // Two bits set is the edge region; the edge joins the corners that agree on both
             // flagged axes. Example: num2 = 1 and num3 = 2 give corners 6 and 2, the edge along Z
             // at Min X and Max Y.
-            return CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, num2 ^ 7), VallaDor.Math.AABBUtils.Corner(b, num3 ^ 0), s.Radius, out t);
+            bool flag = CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, num2 ^ 7), VallaDor.Math.AABBUtils.Corner(b, num3 ^ 0), s.Radius, out t);
+            t /= num;
+            return flag;
         }
 
         /// <summary>
@@ -635,8 +637,9 @@ namespace VallaDor.Math
             // GenerateComplementBasis fills u and v.
             Utils.GenerateComplementBasis(ref u, ref v, w);
             float num2 = capsuleR * capsuleR;
-            Vector3 value = rkOrigin - capsuleA;
-            // Line origin in that frame, measured from capsuleA.
+            Vector3 value = rkOrigin - (capsuleA + capsuleB) * 0.5f;
+            num *= 0.5f;
+            // Line origin in that frame, measured from the axis midpoint.
             Vector3 vector2 = new Vector3(Vector3.Dot(u, value), Vector3.Dot(v, value), Vector3.Dot(w, value));
             float num3 = Vector3.Dot(w, rkDir);
             int result;
