@@ -51,6 +51,13 @@ namespace VallaDor.Math
                     minDistVector = v1 - ray.Position;
                 }
             }
+            else if (sc < 0)
+            {
+                float segT;
+                Vector3 segPoint;
+                ClosestPtPointSegment(ray.Position, v0, v1, out segT, out segPoint);
+                minDistVector = segPoint - ray.Position;
+            }
             else
             {
                 // Both closest points lie within range. This is the vector between ray.Position +
@@ -77,8 +84,8 @@ namespace VallaDor.Math
                 return;
             }
 
-            nearestPoint = ray.Direction * t;
-            minDistVector = minDistVector - nearestPoint;
+            nearestPoint = ray.Position + ray.Direction * t;
+            minDistVector = point - nearestPoint;
         }
 
         /// <summary>
@@ -192,7 +199,7 @@ namespace VallaDor.Math
                 return false;
             }
 
-            float result = (plane.D - Vector3.Dot(plane.Normal, ray.Position)) / den;
+            float result = (-plane.D - Vector3.Dot(plane.Normal, ray.Position)) / den;
             if (result < 0.0f)
             {
                 return false;
@@ -461,7 +468,7 @@ namespace VallaDor.Math
                 return false; // No real roots; no intersection
             
             // The wall root is kept in tt because the endcap branches overwrite t. If the cap
-            // point is rejected, t is restored from tt.
+            // point is rejected, the segment misses the cylinder.
             float tt = t = (-b - (float) System.Math.Sqrt(discr)) / a;
             if (md + t * nd < 0.0f)
             {
@@ -469,7 +476,7 @@ namespace VallaDor.Math
                 if (nd <= 0.0f) return false; // Segment pointing away from endcap
                 t = -md / nd;
         // Keep intersection if Dot(S(t) - p, S(t) - p) <= r∧2
-                if (kk + t * (2 * mn + t * nn) <= 0) return true;
+                return (t >= 0.0f) && (t <= 1.0f) && (kk + t * (2 * mn + t * nn) <= 0);
             }
             else if (md + t * nd > dd)
             {
@@ -477,7 +484,7 @@ namespace VallaDor.Math
                 if (nd >= 0.0f) return false; // Segment pointing away from endcap
                 t = (dd - md) / nd;
         // Keep intersection if Dot(S(t) - q, S(t) - q) <= r∧2
-                if (kk + dd - 2 * md + t * (2 * (mn - nd) + t * nn) <= 0) return true;
+                return (t >= 0.0f) && (t <= 1.0f) && (kk + dd - 2 * md + t * (2 * (mn - nd) + t * nn) <= 0);
             }
             t = tt;
             return (t >= 0.0f) && (t <= 1.0f); // Segment intersects cylinder between the endcaps; t is correct
