@@ -22,9 +22,9 @@ namespace VallaDor.Math
 		/// </summary>
 		public static Vector3 ClosestPtPointPlane( Vector3 q, Plane p )
 		{
-			// The plane is taken as Dot(n, x) = D with n unit length, so t is the signed distance
+			// The plane is taken as Dot(n, x) + D = 0 with n unit length, so t is the signed distance
 			// and q - t*n lies on the plane.
-			float t = Vector3.Dot( p.Normal, q ) - p.D;
+			float t = Vector3.Dot( p.Normal, q ) + p.D;
 			return q - t * p.Normal;
 		}		
 
@@ -34,7 +34,7 @@ namespace VallaDor.Math
 		/// </summary>
 		public static float DistPointPlane( Vector3 q, Plane p )
 		{
-			return Vector3.Dot( q, p.Normal ) - p.D;
+			return Vector3.Dot( q, p.Normal ) + p.D;
 		}
 
 		public static bool IntersectSegmentPlane( Vector3 a, Vector3 b, Plane p, out float t, out Vector3 q )
@@ -42,7 +42,7 @@ namespace VallaDor.Math
 			Vector3 Ab = b - a;
 			// A segment parallel to the plane divides by zero and gives an infinite or NaN t,
 			// which fails the range test.
-			t = (p.D - p.DotNormal(a)) / p.DotNormal(Ab);
+			t = (-p.D - p.DotNormal(a)) / p.DotNormal(Ab);
 
 			if(t >= 0.0f && t <= 1.0f)
 			{
