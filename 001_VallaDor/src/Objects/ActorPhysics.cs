@@ -183,7 +183,10 @@ namespace VallaDor.Objects
                         if (ignoreYCheck == false && hitNormal.Y < 0f)
                         {
                             hitNormal.Y = 0f;
-                            hitNormal.Normalize();
+                            if (hitNormal.LengthSquared() > 0f)
+                            {
+                                hitNormal.Normalize();
+                            }
                         }
 
                         //Check for step up if not walking and normal is not float
