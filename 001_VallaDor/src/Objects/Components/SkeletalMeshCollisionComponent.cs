@@ -109,6 +109,8 @@ namespace VallaDor.Objects.Components
         /// <returns>true if test passed, false otherwise</returns>
         public override bool TestTrace(Vector3 c, float r, Vector3 d)
         {
+            bool bHit = false;
+
             if (m_SkeletalMeshComponent != null && m_SkeletalMeshComponent.Mesh != null)
             {
                 // The same lazy index table is shared with Draw and TraceCylinder, so whichever
@@ -130,16 +132,19 @@ namespace VallaDor.Objects.Components
                         }
 
                         int realIdx = m_BoneIndices[cShape];
-                        // Unlike Draw, bones is not checked for null here; a bone-bound shape with
-                        // no transforms available throws.
-                        if (realIdx != -1)
+                        // As in Draw, bone-bound shapes are skipped when no transforms are available.
+                        if (realIdx != -1 && bones != null)
                         {
                             Matrix matrix = bones[realIdx] * m_SkeletalMeshComponent.Mesh.ObjectMatrix;
-                            if (shape.TestTrace(matrix, c, r, d) == true)
+                            if (bHit == false && shape.TestTrace(matrix, c, r, d) == true)
                             {
-                                // Returns at the first shape hit; this gives only a yes or no, not
-                                // the nearest hit.
-                                return true;
+                                // Stops at the first shape hit once the table is filled; this gives
+                                // only a yes or no, not the nearest hit.
+                                if (bIndexMap == false)
+                                {
+                                    return true;
+                                }
+                                bHit = true;
                             }
                         }
 
@@ -147,16 +152,20 @@ namespace VallaDor.Objects.Components
                     }
                     else
                     {
-                        if (shape.TestTrace(localMatrix, c, r, d) == true)
+                        if (bHit == false && shape.TestTrace(localMatrix, c, r, d) == true)
                         {
-                            return true;
+                            if (bIndexMap == false)
+                            {
+                                return true;
+                            }
+                            bHit = true;
                         }
                     }
 
                 }
             }
 
-            return false;
+            return bHit;
         }
 
         /// <summary>
