@@ -169,12 +169,21 @@ namespace VallaDor.Objects.Components
             // when a valid name has no mesh.
             SkeletalMesh = m_SkeletalMeshTemplate;
 
-            // Every stored name is loaded here, without the validity and null checks used in
-            // AddAnimationSet.
-            foreach (ResourceName resname in m_AnimSetsNames)
+            // Every valid stored name is loaded here, with the same checks used in
+            // AddAnimationSet, unless the sets are already loaded.
+            if (m_AnimationSets.Count == 0)
             {
-                AnimationSet set = Engine.Instance.ResourceMgr.LoadAnimationSet(resname);
-                m_AnimationSets.Add(set);
+                foreach (ResourceName resname in m_AnimSetsNames)
+                {
+                    if (resname.IsValid)
+                    {
+                        AnimationSet set = Engine.Instance.ResourceMgr.LoadAnimationSet(resname);
+                        if (set != null)
+                        {
+                            m_AnimationSets.Add(set);
+                        }
+                    }
+                }
             }
         }
 
@@ -361,8 +370,14 @@ namespace VallaDor.Objects.Components
             Matrix[] transforms = GetBoneWorldTransforms();
             Matrix matrix = transforms[index];
 
-            // The bone world transform is combined with the mesh object matrix.
-            return matrix * Mesh.ObjectMatrix;
+            // The tree's bone world transform is combined with the mesh object matrix; the
+            // player's transforms already include it.
+            if (m_AnimTree != null)
+            {
+                return matrix * Mesh.ObjectMatrix;
+            }
+
+            return matrix;
         }
 
         internal override void RenderDeferred(Vector3 highLight)
