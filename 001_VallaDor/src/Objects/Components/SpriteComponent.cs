@@ -205,7 +205,8 @@ namespace VallaDor.Objects.Components
             m_Vertices[3].TextureCoordinate = new Vector2(0f, 1f);
 
             // Set world matrix
-            Engine.Instance.WorldMatrix = WorldMatrix;
+            // Ignore world rotation and scale
+            Engine.Instance.WorldMatrix = Matrix.CreateTranslation(WorldMatrix.Translation);
 
 			// Set vertex declaration
 			Engine.Instance.Device.VertexDeclaration = m_Decl;
