@@ -39,9 +39,9 @@ namespace VallaDor.Objects.Components
 		/// </summary>
 		public override bool TestTrace( Vector3 traceStart, float traceRadius, Vector3 traceTarget )
 		{
-			// Unlike Draw, this checks only the component and not its Mesh, so a component with a
-			// null Mesh throws here.
-			if(m_StaticMeshComponent != null)
+			// Like Draw, this checks both the component and its Mesh, so a component with a
+			// null Mesh reports no hit.
+			if(m_StaticMeshComponent != null && m_StaticMeshComponent.Mesh != null)
 			{				
 				Matrix CurrMatrix = m_StaticMeshComponent.Mesh.ObjectMatrix * m_StaticMeshComponent.WorldMatrix;
 				foreach(var c in m_StaticMeshComponent.Mesh.CollisionShapes)
@@ -66,7 +66,7 @@ namespace VallaDor.Objects.Components
 
 			bool bReturnVal = false;
 
-			if(m_StaticMeshComponent != null)
+			if(m_StaticMeshComponent != null && m_StaticMeshComponent.Mesh != null)
 			{				
 				Matrix CurrMatrix = m_StaticMeshComponent.Mesh.ObjectMatrix * m_StaticMeshComponent.WorldMatrix;
 				foreach(var c in m_StaticMeshComponent.Mesh.CollisionShapes)
