@@ -201,16 +201,17 @@ namespace VallaDor.Objects
         {
             Vector3 DirectionToGoal = m_CurrentGoal - Location;
             float fDistanceToGoal = DirectionToGoal.Length();
-            // Normalizing a zero vector, when the mover is already at the goal, gives NaN
-            // components. The branch below then scales them.
-            DirectionToGoal.Normalize();
+            // A zero vector, when the mover is already at the goal, is left unnormalized so it
+            // stays zero.
+            if (fDistanceToGoal > 0.0f)
+                DirectionToGoal.Normalize();
 
             // When the goal lies within one frame's travel, velocity is chosen to land exactly on
             // it. For example, distance 100, speed 250 and dt 0.5 gives 100 / 0.5 = 200 units/sec.
             if (fDistanceToGoal <= (m_fSpeed * fDeltaSeconds))
             {
                 m_bDestinationReached = true;
-                SetLinearVelocity(DirectionToGoal * (fDistanceToGoal / fDeltaSeconds));
+                SetLinearVelocity(fDeltaSeconds > 0.0f ? DirectionToGoal * (fDistanceToGoal / fDeltaSeconds) : Vector3.Zero);
                 GotoState(EName.NAME_IDLE);
             }
             else
@@ -238,6 +239,7 @@ namespace VallaDor.Objects
                     if (m_CurrentPathNode == null)
                     {
                         // We are going to stop!
+                        SetLinearVelocity(Vector3.Zero);
                         GotoState(EName.NAME_IDLE);
                         return;
                     }
