@@ -26,10 +26,10 @@ namespace VallaDor.Sequences
 		public virtual VallaDor.Objects.Object GetObject()
 		{
 			VallaDor.Objects.Object output = null;
-			if (m_LevelSequence != null)
+			if (m_LevelSequence != null && m_LevelSequence.Level != null)
 			{
-				// Returns null while the variable is not attached to a level sequence, or when no
-				// actor has this name.
+				// Returns null while the variable is not attached to a level sequence with a level,
+				// or when no actor has this name.
 				output = m_LevelSequence.Level.FindActor(m_ObjectName);
 			}
 			return output;
