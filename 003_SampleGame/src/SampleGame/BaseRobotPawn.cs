@@ -375,6 +375,7 @@ namespace SampleGame
                 else
                 {
                     base.PushedBy(pusher, displacement);
+                    return;
                 }
             }
             base.PushedBy(pusher, displacement);
