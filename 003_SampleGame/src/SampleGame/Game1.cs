@@ -208,6 +208,7 @@ namespace SampleGame
                 while (!result.IsCompleted)
                 {
                     Thread.Sleep(10);
+                    GamerServicesComponent.Update(new GameTime());
                     Engine.Instance.Device.Clear(Color.Black);
                     Engine.Instance.Device.Present();
                 }
