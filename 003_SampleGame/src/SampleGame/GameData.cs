@@ -333,12 +333,13 @@ public class GameData
                     m_DefaultInstance.HighscoreValues.Insert(i, globalScore);
                     m_DefaultInstance.HighscoreNames.Insert(i, GameStaticData.PlayerName);
                     // Insert has made the lists one entry longer. If i was the last index, the old
-                    // last entry now sits after the player and is the one that drops off. The
-                    // break leaves that extra entry in place, so the table grows by one each time
-                    // this path runs.
+                    // last entry now sits after the player and is the one that drops off. It is
+                    // removed before the break, so the table keeps its length.
                     if (i == prevIndex)
                     {
-                        // If he was on the last position, that's all we need to do
+                        // If he was on the last position, drop the old last entry and leave
+                        m_DefaultInstance.HighscoreValues.RemoveAt(prevIndex + 1);
+                        m_DefaultInstance.HighscoreNames.RemoveAt(prevIndex + 1);
                         break;
                     }
                     else
