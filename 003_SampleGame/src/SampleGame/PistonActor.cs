@@ -198,11 +198,11 @@ namespace SampleGame
             SamplePlayerController player = (SamplePlayerController)Level.World.GetPlayer(0);
 
             Engine.Instance.AudioMgr.PlayPositionedCue("Piston_Impacto", Location, Vector3.Forward, Vector3.Up);
-            if (player != null)
+            if (player != null && player.Pawn != null)
             {
                 LocalPlayer lp = new LocalPlayer();
-                // Pawn is read before the local-player check, so a player with no pawn is not
-                // handled here.
+                // Pawn is read before the local-player check; a player with no pawn gets no
+                // shake.
                 float fDistance = (Location - player.Pawn.Location).Length();
                 if (Level.World.LocalPlayers.TryGetValue(player, out lp))
                 {
