@@ -255,7 +255,7 @@ namespace SampleGame
 
                 // Forward thrust is flattened to the horizontal plane so slopes do not push it up
                 // or down.
-                SetLinearVelocity(LinearVelocity + dir * 200f.CmsToInches());
+                SetLinearVelocity(LinearVelocity + dir * m_fVagonSpeed.CmsToInches());
             }
 
             float oriLerpSpeed = 6f;
