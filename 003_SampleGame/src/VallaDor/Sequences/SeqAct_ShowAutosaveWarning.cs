@@ -144,9 +144,14 @@ namespace VallaDor.Sequences
 				gameInfo.ShowAutosaveWarning = false;
 
 				LocalPlayer player = new LocalPlayer();
-				// The lookup result overwrites player; if no local player is found, player.View
-				// below is reached on a non-populated value.
+				// The lookup result overwrites player; if no local player is found, no UI is
+				// created and UpdateOp fires Finished at once.
 				LevelSequence.Level.World.LocalPlayers.TryGetValue(LevelSequence.Level.World.GetPlayer(0), out player);
+				if (player.View == null)
+				{
+					ActivateOutput(0);
+					return;
+				}
 
 				m_Scene = new UIScene();
 				player.View.OpenUIScene(m_Scene);
