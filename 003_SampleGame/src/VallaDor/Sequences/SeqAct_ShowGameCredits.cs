@@ -78,6 +78,7 @@ namespace VallaDor.Sequences
                 // on its next call.
                 if (m_LevelSequence.Level.World.LocalPlayers.TryGetValue(m_LevelSequence.Level.World.GetPlayer(0), out player))
                 {
+                    m_CreditLabels.Clear();
                     m_Scene = new UIScene();
                     m_Dummy = new UITextureFontLabel();
 
