@@ -128,6 +128,7 @@ namespace VallaDor.Sequences
                 m_IdentifierCount = 0;
                 m_DescriptionCount = 0;
                 m_ExtraCount = 0;
+                m_bWaitClose = false;
                 if (m_UIScene == null)
                 {
                     LocalPlayer player;
