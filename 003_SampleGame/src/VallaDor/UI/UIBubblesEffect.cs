@@ -223,11 +223,11 @@ namespace VallaDor.UI
 				{
 					Vector3 screenPos = m_OwnerScene.OwnerView.ProjectWorldLocation(particle.location);
 
-					// Get the top left corner position, not the center.
-					int x = (int)screenPos.X - iTexHalfWidth;
-					int y = (int)screenPos.Y - iTexHalfHeight;
+					// Use the projected point as the sprite center.
+					int x = (int)screenPos.X;
+					int y = (int)screenPos.Y;
 					// With the origin set to the texture center, the sprite is centered on the
-					// offset position rather than on the projected point.
+					// projected point.
 					spriteBatch.Draw(m_Texture.XnaTexture, new Vector2(x, y), null, particle.color, particle.rotation,
 						new Vector2(iTexHalfWidth, iTexHalfHeight), particle.scale, SpriteEffects.None, 0.0f);
 				}
