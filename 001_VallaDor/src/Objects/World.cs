@@ -533,7 +533,6 @@ namespace VallaDor.Objects
 				if( prim is SkeletalMeshComponent )
 				{
 					SkeletalMesh skelMesh = ((SkeletalMeshComponent)prim).Mesh;
-					Matrix[] bonesWorldSpace = ((SkeletalMeshComponent)prim).GetBoneWorldTransforms();
 
 					foreach( CollisionShape shape in skelMesh.CollisionShapes )
 					{
@@ -544,7 +543,7 @@ namespace VallaDor.Objects
 							{
 								// Bone-bound shapes use the bone's world transform. Unbound shapes
 								// use the primitive's world matrix.
-								shape.Draw(bonesWorldSpace[boneId] * skelMesh.ObjectMatrix);
+								shape.Draw(((SkeletalMeshComponent)prim).GetBoneWorldMatrix(boneId));
 							}
 						}
 						else

@@ -78,10 +78,9 @@ namespace VallaDor.Objects.Components
                         // while unbound shapes still are.
                         if (realIdx != -1 && bones != null)
                         {
-                            // Bone world transforms already carry the world placement, so the
-                            // object matrix is applied first and the component world matrix is
-                            // not.
-                            Matrix matrix = bones[realIdx] * m_SkeletalMeshComponent.Mesh.ObjectMatrix;
+                            // Bone world matrices already carry the world placement, so the
+                            // component world matrix is not applied.
+                            Matrix matrix = m_SkeletalMeshComponent.GetBoneWorldMatrix(realIdx);
                             shape.Draw(matrix, color);
                         }
 
@@ -135,7 +134,7 @@ namespace VallaDor.Objects.Components
                         // As in Draw, bone-bound shapes are skipped when no transforms are available.
                         if (realIdx != -1 && bones != null)
                         {
-                            Matrix matrix = bones[realIdx] * m_SkeletalMeshComponent.Mesh.ObjectMatrix;
+                            Matrix matrix = m_SkeletalMeshComponent.GetBoneWorldMatrix(realIdx);
                             if (bHit == false && shape.TestTrace(matrix, c, r, d) == true)
                             {
                                 // Stops at the first shape hit once the table is filled; this gives
@@ -214,7 +213,7 @@ namespace VallaDor.Objects.Components
                         int realIdx = m_BoneIndices[cShape];
                         if (realIdx != -1)
                         {
-                            Matrix matrix = bones[realIdx] * m_SkeletalMeshComponent.Mesh.ObjectMatrix;
+                            Matrix matrix = m_SkeletalMeshComponent.GetBoneWorldMatrix(realIdx);
                             if (shape.Trace(matrix, origin, height, radius, displacement, out fTime, out vNormal) == true)
                             {
                                 // Only the earliest hit over all shapes is kept; shapes hit at
