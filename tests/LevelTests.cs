@@ -90,7 +90,10 @@ namespace Tests
 		[Fact]
 		public void ReachingTheExitScoresSavesAndContinuesToTheNextMap()
 		{
+			GameDriver.ResetGameData();
 			OpenLevelProto2();
+			// This run's global score falls between the last two of the ten highscores.
+			GameData.StoreLevelScore(3, 7600 - m_Driver.Info.TimeBonusA);
 			MovePawnTo("Exit");
 			bool sawSaveIcon = false;
 			for (int i = 0; i < 10 && !IsOpen<LevelCompletedMenu>(); i++)
@@ -111,6 +114,9 @@ namespace Tests
 			GameData.Load();
 			Assert.NotSame(before, GameData.Instance);
 			Assert.Equal(m_Driver.Info.TimeBonusA, GameData.GetLevelBestScore(2));
+			Assert.Equal(10, GameData.Instance.HighscoreValues.Count);
+			Assert.Equal(GameStaticData.PlayerName, GameData.Instance.HighscoreNames[9]);
+			Assert.Equal(7600, GameData.Instance.HighscoreValues[9]);
 			Assert.DoesNotContain(Engine.Instance.Views[0].OpenedUIScenes, s => s.GetType() == typeof(UIScene));
 
 			// The menu takes input after 0.25 s; Continue is selected.

@@ -131,6 +131,12 @@ namespace Tests
             Assert.Equal(EName.NAME_DEACTIVATED, first.Controller.CurrentStateName);
             Assert.True(first.IsDeactivated());
             Assert.Contains("Robot_Activacion", SoundBank.PlayedCues);
+
+            // A robot pushed by another robot moves by the push once.
+            float x = first.Location.X;
+            first.PushedBy(r3, new Vector3(10f, 0f, 0f));
+            m_Driver.Ticks(1);
+            Assert.InRange(first.Location.X, x + 9.5f, x + 10.5f);
         }
 
         [Fact]
