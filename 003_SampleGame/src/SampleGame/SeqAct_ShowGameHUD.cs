@@ -30,9 +30,13 @@ namespace SampleGame
 
             SampleGameInfo mechanoidsGameInfo = (SampleGameInfo)Engine.Instance.GameInfo;
 
-            // The player is assumed to exist; if the lookup fails, player is null and the show or
-            // hide call throws.
+            // If the lookup fails, player has no view and the HUD is neither shown nor hidden.
             m_LevelSequence.Level.World.LocalPlayers.TryGetValue(m_LevelSequence.Level.World.GetPlayer(0), out player);
+            if (player.View == null)
+            {
+                ActivateOutput(0);
+                return;
+            }
 
 
 

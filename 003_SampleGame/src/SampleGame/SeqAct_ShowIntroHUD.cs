@@ -35,9 +35,14 @@ namespace SampleGame
             LocalPlayer lp = new LocalPlayer();
 
             SampleGameInfo GameInfo = (SampleGameInfo)Engine.Instance.GameInfo;
-            // lp is left with a null View if player 0 has no local player entry, and both branches
-            // below use it.
+            // lp is left with a null View if player 0 has no local player entry; nothing is then
+            // shown or hidden.
             m_LevelSequence.Level.World.LocalPlayers.TryGetValue(m_LevelSequence.Level.World.GetPlayer(0), out lp);
+            if (lp.View == null)
+            {
+                ActivateOutput(0);
+                return;
+            }
             // Input 0 is "Show" and input 1 is "Hide", matching the order the links are added in
             // the constructor.
             if (m_InputLinks[0].bHasImpulse)

@@ -21,11 +21,10 @@ namespace SampleGame
 
             LocalPlayer player = new LocalPlayer();
             SampleGameInfo gameInfo = (SampleGameInfo)Engine.Instance.GameInfo;
-            // Player 0's local player is looked up without checking the result; the menu fills
-            // that player's whole view.
+            // The menu fills player 0's whole view; without a local player 0 no menu is opened.
             m_LevelSequence.Level.World.LocalPlayers.TryGetValue(m_LevelSequence.Level.World.GetPlayer(0), out player);
 
-            if (m_InputLinks[0].bHasImpulse)
+            if (m_InputLinks[0].bHasImpulse && player.View != null)
             {
                 MainMenu scene = new MainMenu(player.View.Width, player.View.Height);
                 player.View.OpenUIScene(scene);
