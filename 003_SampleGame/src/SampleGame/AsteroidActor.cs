@@ -152,9 +152,9 @@ namespace SampleGame
                 PlayerController PC = m_Level.World.GetPlayer(0);
                 player = new LocalPlayer();
 
-                // If player 0 has no local player entry, every effect is skipped but the asteroid
-                // is still deleted.
-                if (m_Level.World.LocalPlayers.TryGetValue(PC, out player))
+                // If player 0 has no local player entry or no pawn, every effect is skipped but the
+                // asteroid is still deleted.
+                if (m_Level.World.LocalPlayers.TryGetValue(PC, out player) && PC.Pawn != null)
                 {
                     float distToPlayer = (PC.Pawn.Location - Location).Length();
                     // Intensity falls off linearly up to 2000 units, then is scaled by 1.5: at 500

@@ -204,9 +204,8 @@ namespace SampleGame
         {
             LocalPlayer player;
             PlayerController controller = m_Level.World.GetPlayer(0);
-            if (m_Level.World.LocalPlayers.TryGetValue(controller, out player))
+            if (m_Level.World.LocalPlayers.TryGetValue(controller, out player) && controller.Pawn != null)
             {
-                // Assumes player 0 has a pawn.
                 float fDist = (controller.Pawn.Location - Location).Length();
                 // Shake strength falls linearly to zero at 750 units, e.g. 375 units away gives
                 // 0.5.

@@ -60,7 +60,7 @@ namespace SampleGame
             // Let's calculate some cool camera shaking
             LocalPlayer localPlayer = new LocalPlayer();
             PlayerController player = Level.World.GetPlayer(0);
-            if (Level.World.LocalPlayers.TryGetValue(player, out localPlayer))
+            if (Level.World.LocalPlayers.TryGetValue(player, out localPlayer) && player.Pawn != null)
             {
                 float fDistance = (player.Pawn.Location - Location).Length();
                 // Strength falls linearly to zero at 500 units away and is scaled by fall speed,
