@@ -111,13 +111,13 @@ namespace VallaDor.CameraModifiers
                     // We don't actually need to convert the rotation because the calculations are done
                     // from its previous state.
                     ShakeOffset *= factor;
-                    float fPitch = 0.0f;
                     float fYaw = 0.0f;
+                    float fPitch = 0.0f;
                     float fRoll = 0.0f;
-                    QuatUtils.GetEulerAngles(CamRot, out fPitch, out fYaw, out fRoll);
-                    // The shaken euler angles are rebuilt into a new rotation; X is added to pitch
-                    // and passed as the yaw argument, and Y the other way round.
-                    CamRot = Quaternion.CreateFromYawPitchRoll(ShakeOffset.X + fPitch, ShakeOffset.Y + fYaw, ShakeOffset.Z + fRoll);
+                    QuatUtils.GetEulerAngles(CamRot, out fYaw, out fPitch, out fRoll);
+                    // The shaken euler angles are rebuilt into a new rotation; X is added to yaw,
+                    // Y to pitch and Z to roll.
+                    CamRot = Quaternion.CreateFromYawPitchRoll(ShakeOffset.X + fYaw, ShakeOffset.Y + fPitch, ShakeOffset.Z + fRoll);
                 }
             if (m_fFOVAmplitude != 0.0f)
             {

@@ -139,11 +139,11 @@ namespace VallaDor.CameraModifiers
 
                 Rot *= Scale;
 
-                float cRoll = 0.0f, cPitch = 0.0f, cYaw = 0.0f;
-                Math.QuatUtils.GetEulerAngles( CamRot, out cRoll, out cPitch, out cYaw );
+                float cYaw = 0.0f, cPitch = 0.0f, cRoll = 0.0f;
+                Math.QuatUtils.GetEulerAngles( CamRot, out cYaw, out cPitch, out cRoll );
                 // Offsets are added to the current Euler angles and the rotation is rebuilt from
                 // them, replacing CamRot.
-                CamRot = Quaternion.CreateFromYawPitchRoll( Rot.X + cRoll, Rot.Y + cPitch, Rot.Z + cYaw );
+                CamRot = Quaternion.CreateFromYawPitchRoll( Rot.X + cYaw, Rot.Y + cPitch, Rot.Z + cRoll );
             }
 
             if( m_fFOVAmplitude != 0 )
