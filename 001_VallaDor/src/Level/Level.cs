@@ -1032,8 +1032,8 @@ namespace VallaDor.Level
             {
                 if (propInfo.CanWrite)
                 {
-                    object actorValue = (object)propInfo.GetValue(actor, null);
-                    object archetypeValue = (object)propInfo.GetValue(archetype, null);
+                    object actorValue = propInfo.GetValue(actor, null);
+                    object archetypeValue = propInfo.GetValue(archetype, null);
 
                     bool bEquals = false;
                     if (archetypeValue != null)
@@ -1101,8 +1101,8 @@ namespace VallaDor.Level
                     // values are never compared with the archetype.
                     if (archetype != null && propInfo.PropertyType.IsGenericType == false)
                     {
-                        object actorValue = (object)propInfo.GetValue(component, null);
-                        object archetypeValue = (object)propInfo.GetValue(archetype, null);
+                        object actorValue = propInfo.GetValue(component, null);
+                        object archetypeValue = propInfo.GetValue(archetype, null);
 
                         if (archetypeValue != null)
                         {
@@ -1176,8 +1176,8 @@ namespace VallaDor.Level
             {
                 if (propInfo.CanWrite)
                 {
-                    object actorValue = (object)propInfo.GetValue(seqObj, null);
-                    object archetypeValue = (object)propInfo.GetValue(archetype, null);
+                    object actorValue = propInfo.GetValue(seqObj, null);
+                    object archetypeValue = propInfo.GetValue(archetype, null);
 
                     bool bEquals = false;
                     if (archetypeValue != null)

@@ -35,8 +35,8 @@ namespace VallaDor.Materials
                 PropertyInfo propInfo = material.GetType().GetProperty(m_PropertyName);
                 // Calling update twice before restore saves the overridden colour, so restore
                 // would no longer bring back the earlier value.
-                m_OriginalColor = (Color)propInfo.GetValue((object)material, null);
-                propInfo.SetValue((object)material, m_Color, null);
+                m_OriginalColor = (Color)propInfo.GetValue(material, null);
+                propInfo.SetValue(material, m_Color, null);
             }
             
         }
@@ -46,7 +46,7 @@ namespace VallaDor.Materials
             if (material != null && m_PropertyName != null)
             {
                 PropertyInfo propInfo = material.GetType().GetProperty(m_PropertyName);
-                propInfo.SetValue((object)material, m_OriginalColor, null);
+                propInfo.SetValue(material, m_OriginalColor, null);
             }
         }
         #endregion

@@ -80,7 +80,7 @@ namespace VallaDor.Sequences
             while (i < m_VariableLinks.Count)
             {
                 // The index does not move forward in this branch.
-                if ((object)m_VariableLinks[i].VarObject == (object)obj)
+                if (m_VariableLinks[i].VarObject == obj)
                 {
                     TVariableLink Link = m_VariableLinks[i];
                     Link.VarObject = null;

@@ -53,7 +53,7 @@ namespace SampleGame
             }
 
             // Hide is skipped when no overlay is stored, so hiding twice does nothing.
-            if (m_InputLinks[1].bHasImpulse && (object)GameInfo.IntroHUD != null)
+            if (m_InputLinks[1].bHasImpulse && GameInfo.IntroHUD != null)
             {
                 lp.View.CloseUIScene(GameInfo.IntroHUD);
                 GameInfo.IntroHUD.Dispose();

@@ -54,7 +54,7 @@ namespace VallaDor.UI
 
         public override void Draw(SpriteBatch spriteBatch)
         {
-            if ((object)m_Texture != null)
+            if (m_Texture != null)
             {
                 Vector2 DrawLoc = GetSceneLocation();
                 // Sheet is 4 columns of 128x128 cells, read left to right then down; frame 6 is
