@@ -150,32 +150,32 @@ namespace VallaDor.Math
             {
                 intersection = ray.Position + ray.Direction * (float)distance;
 
-                // m_vVertexU and m_vVertexV are respectively the horizontal and vertical distance vector dividers
-                Vector3 m_vVertexU, m_vVertexV;
+                // vVertexU and vVertexV are respectively the horizontal and vertical distance vector dividers
+                Vector3 vVertexU, vVertexV;
 
                 // the intersection starting coordinates
-                m_vVertexU = p1 - p0;
-                m_vVertexV = p2 - p0;
+                vVertexU = p1 - p0;
+                vVertexV = p2 - p0;
 
                 // this can be computed from the starting point coordinates
-                float SqLengthU = m_vVertexU.Length();
-                float SqLengthV = m_vVertexV.Length();
+                float LengthU = vVertexU.Length();
+                float LengthV = vVertexV.Length();
 
                 // simple check to avoid any NaN result or Infinite results when dividing
-                if (SqLengthU > 0.0f && SqLengthV > 0.0f)
+                if (LengthU > 0.0f && LengthV > 0.0f)
                 {
-                    m_vVertexU /= SqLengthU;
-                    m_vVertexV /= SqLengthV;
+                    vVertexU /= LengthU;
+                    vVertexV /= LengthV;
 
                     // here  we calculate the ray/plane intersection vector
                     Vector3 v3Intersect = intersection - p0;
 
                     // each component has to be checked for a correct ratio value
-                    float VecU = Vector3.Dot(v3Intersect, m_vVertexU);
-                    float VecV = Vector3.Dot(v3Intersect, m_vVertexV);
+                    float VecU = Vector3.Dot(v3Intersect, vVertexU);
+                    float VecV = Vector3.Dot(v3Intersect, vVertexV);
 
-                    if ((VecU > 0.0f) && (VecU < SqLengthU) &&
-                        (VecV > 0.0f) && (VecV < SqLengthV))
+                    if ((VecU > 0.0f) && (VecU < LengthU) &&
+                        (VecV > 0.0f) && (VecV < LengthV))
                     {
                         intersect = true;
                     }
