@@ -70,17 +70,17 @@ namespace VallaDor.Math
             // mean contact; the tests below decide.
             if ((c - sphere.Center).LengthSquared() < (sphere.Radius + r) * (sphere.Radius + r))
             {
-                Vector3 vector = sphere.Center - c;
+                Vector3 horizontalDir = sphere.Center - c;
                 // Y is dropped so the contact direction lies in the XZ plane.
-                vector.Y = 0f;
+                horizontalDir.Y = 0f;
                 // Sphere center straight above or below c leaves no horizontal direction, so
                 // contact is reported only when c itself lies inside the sphere.
-                if (vector.LengthSquared() == 0f)
+                if (horizontalDir.LengthSquared() == 0f)
                 {
                     if ((c - sphere.Center).LengthSquared() <= sphere.Radius * sphere.Radius)
                     {
                         point = c;
-                        distance = (float)System.Math.Sqrt((double)(c - sphere.Center).LengthSquared());
+                        distance = (float)System.Math.Sqrt((c - sphere.Center).LengthSquared());
                         normal = point - sphere.Center;
                         normal.Normalize();
                         return true;
@@ -88,16 +88,16 @@ namespace VallaDor.Math
                 }
                 else
                 {
-                    vector.Normalize();
+                    horizontalDir.Normalize();
                     // Unit-length ray from the axis toward the sphere, so frac is read as a
                     // distance along it.
-                    Ray ray = new Ray(c, vector);
-                    Vector3 vector2 = Vector3.Zero;
+                    Ray ray = new Ray(c, horizontalDir);
+                    Vector3 hitPoint = Vector3.Zero;
                     // The sphere's near surface must lie within r of the axis. Example: r = 1 and
                     // frac = 0.75 give distance -0.25.
-                    if (RayUtils.IntersectRaySphere(ray, sphere, out frac, out vector2) && frac <= r)
+                    if (RayUtils.IntersectRaySphere(ray, sphere, out frac, out hitPoint) && frac <= r)
                     {
-                        point = vector2;
+                        point = hitPoint;
                         distance = frac - r;
                         normal = point - sphere.Center;
                         normal.Normalize();
@@ -123,15 +123,15 @@ namespace VallaDor.Math
             {
                 return false;
             }
-            Vector3 vector = sa2 - sa1;
-            vector.Y = 0f;
+            Vector3 horizontalOffset = sa2 - sa1;
+            horizontalOffset.Y = 0f;
             // Touching, with the gap exactly r1 + r2, counts as a hit with distance 0.
-            if (vector.LengthSquared() <= (r1 + r2) * (r1 + r2))
+            if (horizontalOffset.LengthSquared() <= (r1 + r2) * (r1 + r2))
             {
-                distance = vector.Length();
+                distance = horizontalOffset.Length();
                 if (distance > 0f)
                 {
-                    normal = -vector;
+                    normal = -horizontalOffset;
                     normal.Normalize();
                 }
                 else
@@ -147,11 +147,11 @@ namespace VallaDor.Math
                 if (sa1.Y >= sa2.Y)
                 {
                     // Overlap of cylinder 1's base with cylinder 2's top.
-                    float num = offset2.Y - (sa1.Y - sa2.Y);
-                    if (num < -distance)
+                    float verticalOverlap = offset2.Y - (sa1.Y - sa2.Y);
+                    if (verticalOverlap < -distance)
                     {
                         normal = Vector3.Up;
-                        distance = -num;
+                        distance = -verticalOverlap;
                         point = sa1;
                         return true;
                     }
@@ -160,14 +160,14 @@ namespace VallaDor.Math
                 {
                     // Cylinder 1 starts lower, so this is the overlap of its top with cylinder 2's
                     // base.
-                    float num2 = offset1.Y - (sa2.Y - sa1.Y);
-                    if (num2 < -distance)
+                    float verticalOverlap = offset1.Y - (sa2.Y - sa1.Y);
+                    if (verticalOverlap < -distance)
                     {
                         normal = -Vector3.Up;
-                        distance = -num2;
-                        // Raises sa1 by offset1.Y - num2, which equals sa2.Y - sa1.Y, so the point
-                        // sits at cylinder 2's base height.
-                        point = sa1 + Vector3.Up * (offset1.Y - num2);
+                        distance = -verticalOverlap;
+                        // Raises sa1 by offset1.Y - verticalOverlap, which equals sa2.Y - sa1.Y, so
+                        // the point sits at cylinder 2's base height.
+                        point = sa1 + Vector3.Up * (offset1.Y - verticalOverlap);
                         return true;
                     }
                 }
@@ -194,301 +194,301 @@ namespace VallaDor.Math
         /// </summary>
         public static float SegmentSegmentSqDistance(Vector3 s0, Vector3 direction0, float extent0, Vector3 s1, Vector3 direction1, float extent1, out float time0, out float time1)
         {
-            Vector3 value = s0 - s1;
-            float num = -Vector3.Dot(direction0, direction1);
-            float num2 = Vector3.Dot(value, direction0);
-            float num3 = -Vector3.Dot(value, direction1);
-            float num4 = value.LengthSquared();
+            Vector3 diff = s0 - s1;
+            float a01 = -Vector3.Dot(direction0, direction1);
+            float b0 = Vector3.Dot(diff, direction0);
+            float b1 = -Vector3.Dot(diff, direction1);
+            float c = diff.LengthSquared();
             // Determinant of the 2x2 system; near zero means the segments are close to parallel.
-            float num5 = System.Math.Abs(1f - num * num);
-            float num6 = 0f;
-            float num7 = 0f;
-            float num8 = 0f;
-            float num9 = 0f;
-            float num10 = 0f;
+            float det = System.Math.Abs(1f - a01 * a01);
+            float param0 = 0f;
+            float param1 = 0f;
+            float sqrDist = 0f;
+            float tmpParam0 = 0f;
+            float tmpParam1 = 0f;
             // Below 1e-4 the lines count as parallel, and the final branch picks one closest pair.
-            if (num5 >= 1E-04f)
+            if (det >= 1E-04f)
             {
-                num6 = num * num3 - num2;
-                num7 = num * num2 - num3;
+                param0 = a01 * b1 - b0;
+                param1 = a01 * b0 - b1;
                 // Unnormalized parameters are compared against extent * det, so the division
                 // happens only in the interior case.
-                float num11 = extent0 * num5;
-                float num12 = extent1 * num5;
+                float extDet0 = extent0 * det;
+                float extDet1 = extent1 * det;
                 // Each nested branch is one region of the parameter square. A parameter outside
                 // its range is clamped to its end, the other is minimized for that end and clamped
-                // in turn, and num8 is the quadratic evaluated there.
-                if (num6 >= -num11)
+                // in turn, and sqrDist is the quadratic evaluated there.
+                if (param0 >= -extDet0)
                 {
-                    if (num6 <= num11)
+                    if (param0 <= extDet0)
                     {
-                        if (num7 >= -num12)
+                        if (param1 >= -extDet1)
                         {
-                            if (num7 <= num12)
+                            if (param1 <= extDet1)
                             {
                                 // Both parameters are inside, so the unclamped minimum is the
                                 // answer.
-                                float num13 = 1f / num5;
-                                num6 *= num13;
-                                num7 *= num13;
-                                num8 = num6 * (num6 + num * num7 + 2f * num2) + num7 * (num * num6 + num7 + 2f * num3) + num4;
+                                float invDet = 1f / det;
+                                param0 *= invDet;
+                                param1 *= invDet;
+                                sqrDist = param0 * (param0 + a01 * param1 + 2f * b0) + param1 * (a01 * param0 + param1 + 2f * b1) + c;
                             }
                             else
                             {
-                                num7 = extent1;
-                                num9 = -(num * num7 + num2);
-                                if (num9 < -extent0)
+                                param1 = extent1;
+                                tmpParam0 = -(a01 * param1 + b0);
+                                if (tmpParam0 < -extent0)
                                 {
-                                    num6 = -extent0;
-                                    num8 = num6 * (num6 - 2f * num9) + num7 * (num7 + 2f * num3) + num4;
+                                    param0 = -extent0;
+                                    sqrDist = param0 * (param0 - 2f * tmpParam0) + param1 * (param1 + 2f * b1) + c;
                                 }
-                                else if (num9 <= extent0)
+                                else if (tmpParam0 <= extent0)
                                 {
-                                    num6 = num9;
-                                    num8 = -num6 * num6 + num7 * (num7 + 2f * num3) + num4;
+                                    param0 = tmpParam0;
+                                    sqrDist = -param0 * param0 + param1 * (param1 + 2f * b1) + c;
                                 }
                                 else
                                 {
-                                    num6 = extent0;
-                                    num8 = num6 * (num6 - 2f * num9) + num7 * (num7 + 2f * num3) + num4;
+                                    param0 = extent0;
+                                    sqrDist = param0 * (param0 - 2f * tmpParam0) + param1 * (param1 + 2f * b1) + c;
                                 }
                             }
                         }
                         else
                         {
-                            num7 = -extent1;
-                            num9 = -(num * num7 + num2);
-                            if (num9 < -extent0)
+                            param1 = -extent1;
+                            tmpParam0 = -(a01 * param1 + b0);
+                            if (tmpParam0 < -extent0)
                             {
-                                num6 = -extent0;
-                                num8 = num6 * (num6 - 2f * num9) + num7 * (num7 + 2f * num3) + num4;
+                                param0 = -extent0;
+                                sqrDist = param0 * (param0 - 2f * tmpParam0) + param1 * (param1 + 2f * b1) + c;
                             }
-                            else if (num9 <= extent0)
+                            else if (tmpParam0 <= extent0)
                             {
-                                num6 = num9;
-                                num8 = -num6 * num6 + num7 * (num7 + 2f * num3) + num4;
+                                param0 = tmpParam0;
+                                sqrDist = -param0 * param0 + param1 * (param1 + 2f * b1) + c;
                             }
                             else
                             {
-                                num6 = extent0;
-                                num8 = num6 * (num6 - 2f * num9) + num7 * (num7 + 2f * num3) + num4;
+                                param0 = extent0;
+                                sqrDist = param0 * (param0 - 2f * tmpParam0) + param1 * (param1 + 2f * b1) + c;
                             }
                         }
                     }
-                    else if (num7 >= -num12)
+                    else if (param1 >= -extDet1)
                     {
-                        if (num7 <= num12)
+                        if (param1 <= extDet1)
                         {
-                            num6 = extent0;
-                            num10 = -(num * num6 + num3);
-                            if (num10 < -extent1)
+                            param0 = extent0;
+                            tmpParam1 = -(a01 * param0 + b1);
+                            if (tmpParam1 < -extent1)
                             {
-                                num7 = -extent1;
-                                num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                                param1 = -extent1;
+                                sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                             }
-                            else if (num10 <= extent1)
+                            else if (tmpParam1 <= extent1)
                             {
-                                num7 = num10;
-                                num8 = -num7 * num7 + num6 * (num6 + 2f * num2) + num4;
+                                param1 = tmpParam1;
+                                sqrDist = -param1 * param1 + param0 * (param0 + 2f * b0) + c;
                             }
                             else
                             {
-                                num7 = extent1;
-                                num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                                param1 = extent1;
+                                sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                             }
                         }
                         else
                         {
-                            num7 = extent1;
-                            num9 = -(num * num7 + num2);
-                            if (num9 < -extent0)
+                            param1 = extent1;
+                            tmpParam0 = -(a01 * param1 + b0);
+                            if (tmpParam0 < -extent0)
                             {
-                                num6 = -extent0;
-                                num8 = num6 * (num6 - 2f * num9) + num7 * (num7 + 2f * num3) + num4;
+                                param0 = -extent0;
+                                sqrDist = param0 * (param0 - 2f * tmpParam0) + param1 * (param1 + 2f * b1) + c;
                             }
-                            else if (num9 <= extent0)
+                            else if (tmpParam0 <= extent0)
                             {
-                                num6 = num9;
-                                num8 = -num6 * num6 + num7 * (num7 + 2f * num3) + num4;
+                                param0 = tmpParam0;
+                                sqrDist = -param0 * param0 + param1 * (param1 + 2f * b1) + c;
                             }
                             else
                             {
-                                num6 = extent0;
-                                num10 = -(num * num6 + num3);
-                                if (num10 < -extent1)
+                                param0 = extent0;
+                                tmpParam1 = -(a01 * param0 + b1);
+                                if (tmpParam1 < -extent1)
                                 {
-                                    num7 = -extent1;
-                                    num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                                    param1 = -extent1;
+                                    sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                                 }
-                                else if (num10 <= extent1)
+                                else if (tmpParam1 <= extent1)
                                 {
-                                    num7 = num10;
-                                    num8 = -num7 * num7 + num6 * (num6 + 2f * num2) + num4;
+                                    param1 = tmpParam1;
+                                    sqrDist = -param1 * param1 + param0 * (param0 + 2f * b0) + c;
                                 }
                                 else
                                 {
-                                    num7 = extent1;
-                                    num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                                    param1 = extent1;
+                                    sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                                 }
                             }
                         }
                     }
                     else
                     {
-                        num7 = -extent1;
-                        num9 = -(num * num7 + num2);
-                        if (num9 < -extent0)
+                        param1 = -extent1;
+                        tmpParam0 = -(a01 * param1 + b0);
+                        if (tmpParam0 < -extent0)
                         {
-                            num6 = -extent0;
-                            num8 = num6 * (num6 - 2f * num9) + num7 * (num7 + 2f * num3) + num4;
+                            param0 = -extent0;
+                            sqrDist = param0 * (param0 - 2f * tmpParam0) + param1 * (param1 + 2f * b1) + c;
                         }
-                        else if (num9 <= extent0)
+                        else if (tmpParam0 <= extent0)
                         {
-                            num6 = num9;
-                            num8 = -num6 * num6 + num7 * (num7 + 2f * num3) + num4;
+                            param0 = tmpParam0;
+                            sqrDist = -param0 * param0 + param1 * (param1 + 2f * b1) + c;
                         }
                         else
                         {
-                            num6 = extent0;
-                            num10 = -(num * num6 + num3);
-                            if (num10 > extent1)
+                            param0 = extent0;
+                            tmpParam1 = -(a01 * param0 + b1);
+                            if (tmpParam1 > extent1)
                             {
-                                num7 = extent1;
-                                num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                                param1 = extent1;
+                                sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                             }
-                            else if (num10 >= -extent1)
+                            else if (tmpParam1 >= -extent1)
                             {
-                                num7 = num10;
-                                num8 = -num7 * num7 + num6 * (num6 + 2f * num2) + num4;
+                                param1 = tmpParam1;
+                                sqrDist = -param1 * param1 + param0 * (param0 + 2f * b0) + c;
                             }
                             else
                             {
-                                num7 = -extent1;
-                                num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                                param1 = -extent1;
+                                sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                             }
                         }
                     }
                 }
-                else if (num7 >= -num12)
+                else if (param1 >= -extDet1)
                 {
-                    if (num7 <= num12)
+                    if (param1 <= extDet1)
                     {
-                        num6 = -extent0;
-                        num10 = -(num * num6 + num3);
-                        if (num10 < -extent1)
+                        param0 = -extent0;
+                        tmpParam1 = -(a01 * param0 + b1);
+                        if (tmpParam1 < -extent1)
                         {
-                            num7 = -extent1;
-                            num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                            param1 = -extent1;
+                            sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                         }
-                        else if (num10 <= extent1)
+                        else if (tmpParam1 <= extent1)
                         {
-                            num7 = num10;
-                            num8 = -num7 * num7 + num6 * (num6 + 2f * num2) + num4;
+                            param1 = tmpParam1;
+                            sqrDist = -param1 * param1 + param0 * (param0 + 2f * b0) + c;
                         }
                         else
                         {
-                            num7 = extent1;
-                            num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                            param1 = extent1;
+                            sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                         }
                     }
                     else
                     {
-                        num7 = extent1;
-                        num9 = -(num * num7 + num2);
-                        if (num9 > extent0)
+                        param1 = extent1;
+                        tmpParam0 = -(a01 * param1 + b0);
+                        if (tmpParam0 > extent0)
                         {
-                            num6 = extent0;
-                            num8 = num6 * (num6 - 2f * num9) + num7 * (num7 + 2f * num3) + num4;
+                            param0 = extent0;
+                            sqrDist = param0 * (param0 - 2f * tmpParam0) + param1 * (param1 + 2f * b1) + c;
                         }
-                        else if (num9 >= -extent0)
+                        else if (tmpParam0 >= -extent0)
                         {
-                            num6 = num9;
-                            num8 = -num6 * num6 + num7 * (num7 + 2f * num3) + num4;
+                            param0 = tmpParam0;
+                            sqrDist = -param0 * param0 + param1 * (param1 + 2f * b1) + c;
                         }
                         else
                         {
-                            num6 = -extent0;
-                            num10 = -(num * num6 + num3);
-                            if (num10 < -extent1)
+                            param0 = -extent0;
+                            tmpParam1 = -(a01 * param0 + b1);
+                            if (tmpParam1 < -extent1)
                             {
-                                num7 = -extent1;
-                                num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                                param1 = -extent1;
+                                sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                             }
-                            else if (num10 <= extent1)
+                            else if (tmpParam1 <= extent1)
                             {
-                                num7 = num10;
-                                num8 = -num7 * num7 + num6 * (num6 + 2f * num2) + num4;
+                                param1 = tmpParam1;
+                                sqrDist = -param1 * param1 + param0 * (param0 + 2f * b0) + c;
                             }
                             else
                             {
-                                num7 = extent1;
-                                num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                                param1 = extent1;
+                                sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                             }
                         }
                     }
                 }
                 else
                 {
-                    num7 = -extent1;
-                    num9 = -(num * num7 + num2);
-                    if (num9 > extent0)
+                    param1 = -extent1;
+                    tmpParam0 = -(a01 * param1 + b0);
+                    if (tmpParam0 > extent0)
                     {
-                        num6 = extent0;
-                        num8 = num6 * (num6 - 2f * num9) + num7 * (num7 + 2f * num3) + num4;
+                        param0 = extent0;
+                        sqrDist = param0 * (param0 - 2f * tmpParam0) + param1 * (param1 + 2f * b1) + c;
                     }
-                    else if (num9 >= -extent0)
+                    else if (tmpParam0 >= -extent0)
                     {
-                        num6 = num9;
-                        num8 = -num6 * num6 + num7 * (num7 + 2f * num3) + num4;
+                        param0 = tmpParam0;
+                        sqrDist = -param0 * param0 + param1 * (param1 + 2f * b1) + c;
                     }
                     else
                     {
-                        num6 = -extent0;
-                        num10 = -(num * num6 + num3);
-                        if (num10 < -extent1)
+                        param0 = -extent0;
+                        tmpParam1 = -(a01 * param0 + b1);
+                        if (tmpParam1 < -extent1)
                         {
-                            num7 = -extent1;
-                            num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                            param1 = -extent1;
+                            sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                         }
-                        else if (num10 <= extent1)
+                        else if (tmpParam1 <= extent1)
                         {
-                            num7 = num10;
-                            num8 = -num7 * num7 + num6 * (num6 + 2f * num2) + num4;
+                            param1 = tmpParam1;
+                            sqrDist = -param1 * param1 + param0 * (param0 + 2f * b0) + c;
                         }
                         else
                         {
-                            num7 = extent1;
-                            num8 = num7 * (num7 - 2f * num10) + num6 * (num6 + 2f * num2) + num4;
+                            param1 = extent1;
+                            sqrDist = param1 * (param1 - 2f * tmpParam1) + param0 * (param0 + 2f * b0) + c;
                         }
                     }
                 }
             }
             else
             {
-                // The sign records whether the directions agree or oppose. Clamping num17 to the
-                // combined extent keeps time0 = num17 * extent0 / num14 and time1 within their
+                // The sign records whether the directions agree or oppose. Clamping lambda to the
+                // combined extent keeps time0 = lambda * extent0 / extentSum and time1 within their
                 // segments.
-                float num14 = extent0 + extent1;
-                float num15 = (num > 0f) ? -1f : 1f;
-                float num16 = 0.5f * (num2 - num15 * num3);
-                float num17 = -num16;
-                if (num17 < -num14)
+                float extentSum = extent0 + extent1;
+                float sign = (a01 > 0f) ? -1f : 1f;
+                float b0Avg = 0.5f * (b0 - sign * b1);
+                float lambda = -b0Avg;
+                if (lambda < -extentSum)
                 {
-                    num17 = -num14;
+                    lambda = -extentSum;
                 }
-                else if (num17 > num14)
+                else if (lambda > extentSum)
                 {
-                    num17 = num14;
+                    lambda = extentSum;
                 }
-                num7 = -num15 * num17 * extent1 / num14;
-                num6 = num17 + num15 * num7;
-                num8 = num17 * (num17 + 2f * num16) + num4;
+                param1 = -sign * lambda * extent1 / extentSum;
+                param0 = lambda + sign * param1;
+                sqrDist = lambda * (lambda + 2f * b0Avg) + c;
             }
-            time0 = num6;
-            time1 = num7;
+            time0 = param0;
+            time1 = param1;
             // Rounding can leave the quadratic slightly below zero; Abs keeps the result
             // non-negative.
-            return System.Math.Abs(num8);
+            return System.Math.Abs(sqrDist);
         }
 
         /// <summary>
@@ -505,14 +505,14 @@ namespace VallaDor.Math
             a.Max.X = a.Max.X + s.Radius;
             a.Max.Y = a.Max.Y + s.Radius;
             a.Max.Z = a.Max.Z + s.Radius;
-            float num = 1f;
-            Vector3 vector = d;
-            float num2 = vector.Length();
+            float hitT = 1f;
+            Vector3 move = d;
+            float moveLength = move.Length();
             d.Normalize();
-            Vector3 value = Vector3.Zero;
-            Ray ray = new Ray(s.Center, vector);
+            Vector3 hitPoint = Vector3.Zero;
+            Ray ray = new Ray(s.Center, move);
             // Only hits with t at most 1, within this move, count.
-            return VallaDor.Math.AABBUtils.IntersectRayAABB(ray, num2, a, out num, out value) && num <= 1f;
+            return VallaDor.Math.AABBUtils.IntersectRayAABB(ray, moveLength, a, out hitT, out hitPoint) && hitT <= 1f;
         }
 
         /// <summary>
@@ -531,90 +531,90 @@ namespace VallaDor.Math
             aabb.Max.X = aabb.Max.X + s.Radius;
             aabb.Max.Y = aabb.Max.Y + s.Radius;
             aabb.Max.Z = aabb.Max.Z + s.Radius;
-            Vector3 vector = d;
-            float num = vector.Length();
+            Vector3 move = d;
+            float moveLength = move.Length();
             d.Normalize();
-            Vector3 vector2 = Vector3.Zero;
-            Ray ray = new Ray(s.Center, vector);
-            if (!VallaDor.Math.AABBUtils.IntersectRayAABB(ray, num, aabb, out t, out vector2) || t > 1f)
+            Vector3 hitPoint = Vector3.Zero;
+            Ray ray = new Ray(s.Center, move);
+            if (!VallaDor.Math.AABBUtils.IntersectRayAABB(ray, moveLength, aabb, out t, out hitPoint) || t > 1f)
             {
                 return false;
             }
-            n = vector2 - s.Center;
+            n = hitPoint - s.Center;
             n.Normalize();
             // Bit masks of the sides of the original box the hit point lies beyond, with X = 1, Y
-            // = 2, Z = 4. num2 is for below Min, num3 for above Max.
-            int num2 = 0;
-            int num3 = 0;
-            if (vector2.X < b.Min.X)
+            // = 2, Z = 4. belowMin is for below Min, aboveMax for above Max.
+            int belowMin = 0;
+            int aboveMax = 0;
+            if (hitPoint.X < b.Min.X)
             {
-                num2 |= 1;
+                belowMin |= 1;
             }
-            if (vector2.X > b.Max.X)
+            if (hitPoint.X > b.Max.X)
             {
-                num3 |= 1;
+                aboveMax |= 1;
             }
-            if (vector2.Y < b.Min.Y)
+            if (hitPoint.Y < b.Min.Y)
             {
-                num2 |= 2;
+                belowMin |= 2;
             }
-            if (vector2.Y > b.Max.Y)
+            if (hitPoint.Y > b.Max.Y)
             {
-                num3 |= 2;
+                aboveMax |= 2;
             }
-            if (vector2.Z < b.Min.Z)
+            if (hitPoint.Z < b.Min.Z)
             {
-                num2 |= 4;
+                belowMin |= 4;
             }
-            if (vector2.Z > b.Max.Z)
+            if (hitPoint.Z > b.Max.Z)
             {
-                num3 |= 4;
+                aboveMax |= 4;
             }
             // A point cannot be both below Min and above Max on one axis, so the masks share no
             // bits and the sum equals their union.
-            int num4 = num2 + num3;
+            int outsideMask = belowMin + aboveMax;
             Vector3 center = s.Center;
-            Vector3 sb = center + vector;
+            Vector3 sb = center + move;
             // Beyond the box on all three axes is the corner region. The sphere must meet one of
             // the three edges from that corner, each a capsule of radius s.Radius, and the
             // earliest time wins. Corner indices use the same bits, with a set bit picking the Max
             // side.
-            if (num4 == 7)
+            if (outsideMask == 7)
             {
                 // float.MaxValue marks no capsule hit. Each call overwrites t, so the minimum is
                 // kept here.
-                float num5 = float.MaxValue;
-                if (CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, num3 ^ 0), VallaDor.Math.AABBUtils.Corner(b, num3 ^ 1), s.Radius, out t))
+                float earliestT = float.MaxValue;
+                if (CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, aboveMax ^ 0), VallaDor.Math.AABBUtils.Corner(b, aboveMax ^ 1), s.Radius, out t))
                 {
-                    num5 = MathHelper.Min(t, num5);
+                    earliestT = MathHelper.Min(t, earliestT);
                 }
-                if (CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, num3 ^ 0), VallaDor.Math.AABBUtils.Corner(b, num3 ^ 2), s.Radius, out t))
+                if (CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, aboveMax ^ 0), VallaDor.Math.AABBUtils.Corner(b, aboveMax ^ 2), s.Radius, out t))
                 {
-                    num5 = MathHelper.Min(t, num5);
+                    earliestT = MathHelper.Min(t, earliestT);
                 }
-                if (CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, num3 ^ 0), VallaDor.Math.AABBUtils.Corner(b, num3 ^ 4), s.Radius, out t))
+                if (CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, aboveMax ^ 0), VallaDor.Math.AABBUtils.Corner(b, aboveMax ^ 4), s.Radius, out t))
                 {
-                    num5 = MathHelper.Min(t, num5);
+                    earliestT = MathHelper.Min(t, earliestT);
                 }
-                if (num5 == 3.40282347E+38f)
+                if (earliestT == float.MaxValue)
                 {
                     return false;
                 }
-                t = num5 / num;
+                t = earliestT / moveLength;
                 return true;
             }
             // Zero or one bit set is the face region, where the grown box is exact and the ray
             // result stands.
-            if ((num4 & num4 - 1) == 0)
+            if ((outsideMask & outsideMask - 1) == 0)
             {
                 return true;
             }
             // Two bits set is the edge region; the edge joins the corners that agree on both
-            // flagged axes. Example: num2 = 1 and num3 = 2 give corners 6 and 2, the edge along Z
-            // at Min X and Max Y.
-            bool flag = CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, num2 ^ 7), VallaDor.Math.AABBUtils.Corner(b, num3 ^ 0), s.Radius, out t);
-            t /= num;
-            return flag;
+            // flagged axes. Example: belowMin = 1 and aboveMax = 2 give corners 6 and 2, the edge
+            // along Z at Min X and Max Y.
+            bool hit = CollisionUtils.IntersectionSegmentCapsule(center, sb, VallaDor.Math.AABBUtils.Corner(b, belowMin ^ 7), VallaDor.Math.AABBUtils.Corner(b, aboveMax ^ 0), s.Radius, out t);
+            t /= moveLength;
+            return hit;
         }
 
         /// <summary>
@@ -627,96 +627,96 @@ namespace VallaDor.Math
         {
             t1 = 0f;
             t2 = 0f;
-            Vector3 vector = capsuleB - capsuleA;
-            float num = vector.Length();
-            vector /= num;
-            Vector3 u = vector;
-            Vector3 v = vector;
-            Vector3 w = vector;
+            Vector3 axis = capsuleB - capsuleA;
+            float extent = axis.Length();
+            axis /= extent;
+            Vector3 u = axis;
+            Vector3 v = axis;
+            Vector3 w = axis;
             // The coordinates below treat u, v, w as an orthonormal frame with w along the axis;
             // GenerateComplementBasis fills u and v.
             Utils.GenerateComplementBasis(ref u, ref v, w);
-            float num2 = capsuleR * capsuleR;
-            Vector3 value = rkOrigin - (capsuleA + capsuleB) * 0.5f;
-            num *= 0.5f;
+            float radiusSqr = capsuleR * capsuleR;
+            Vector3 diff = rkOrigin - (capsuleA + capsuleB) * 0.5f;
+            extent *= 0.5f;
             // Line origin in that frame, measured from the axis midpoint.
-            Vector3 vector2 = new Vector3(Vector3.Dot(u, value), Vector3.Dot(v, value), Vector3.Dot(w, value));
-            float num3 = Vector3.Dot(w, rkDir);
+            Vector3 localOrigin = new Vector3(Vector3.Dot(u, diff), Vector3.Dot(v, diff), Vector3.Dot(w, diff));
+            float dirDotAxis = Vector3.Dot(w, rkDir);
             int result;
             // The line runs along the axis. It hits only if its distance from the axis is within
             // the radius, and then it enters and leaves through the caps.
-            if (System.Math.Abs(num3) >= 0.9999f)
+            if (System.Math.Abs(dirDotAxis) >= 0.9999f)
             {
-                float num4 = num2 - vector2.X * vector2.X - vector2.Y * vector2.Y;
-                if (num4 < 0f)
+                float radialSqrDist = radiusSqr - localOrigin.X * localOrigin.X - localOrigin.Y * localOrigin.Y;
+                if (radialSqrDist < 0f)
                 {
                     result = 0;
                 }
                 else
                 {
-                    float num5 = (float)System.Math.Sqrt((double)num4) + num;
-                    if (num3 > 0f)
+                    float zOffset = (float)System.Math.Sqrt(radialSqrDist) + extent;
+                    if (dirDotAxis > 0f)
                     {
-                        t1 = -vector2.Z - num5;
-                        t2 = -vector2.Z + num5;
+                        t1 = -localOrigin.Z - zOffset;
+                        t2 = -localOrigin.Z + zOffset;
                     }
                     else
                     {
-                        t1 = vector2.Z - num5;
-                        t2 = vector2.Z + num5;
+                        t1 = localOrigin.Z - zOffset;
+                        t2 = localOrigin.Z + zOffset;
                     }
                     result = 2;
                 }
             }
             else
             {
-                Vector3 vector3 = new Vector3(Vector3.Dot(u, rkDir), Vector3.Dot(v, rkDir), num3);
-                // Infinite-wall quadratic from x² + y² = R²: num8 t² + 2 num7 t + num6 = 0.
-                float num6 = vector2.X * vector2.X + vector2.Y * vector2.Y - num2;
-                float num7 = vector2.X * vector3.X + vector2.Y * vector3.Y;
-                float num8 = vector3.X * vector3.X + vector3.Y * vector3.Y;
-                float num9 = num7 * num7 - num6 * num8;
+                Vector3 localDir = new Vector3(Vector3.Dot(u, rkDir), Vector3.Dot(v, rkDir), dirDotAxis);
+                // Infinite-wall quadratic from x² + y² = R²: a2 t² + 2 a1 t + a0 = 0.
+                float a0 = localOrigin.X * localOrigin.X + localOrigin.Y * localOrigin.Y - radiusSqr;
+                float a1 = localOrigin.X * localDir.X + localOrigin.Y * localDir.Y;
+                float a2 = localDir.X * localDir.X + localDir.Y * localDir.Y;
+                float discr = a1 * a1 - a0 * a2;
                 // The line misses the infinite cylinder, so it misses the capsule too.
-                if (num9 < 0f)
+                if (discr < 0f)
                 {
                     result = 0;
                 }
                 else
                 {
-                    float num10 = 0f;
-                    float num11 = 0f;
-                    float num12 = 0f;
-                    float num13 = 0f;
-                    int num14 = 0;
+                    float root = 0f;
+                    float invA2 = 0f;
+                    float tValue = 0f;
+                    float zValue = 0f;
+                    int hitCount = 0;
                     // Above 1e-4 the line crosses the wall twice. Each root counts only where |z|
-                    // stays within num.
-                    if (num9 > 0.0001f)
+                    // stays within extent.
+                    if (discr > 0.0001f)
                     {
-                        num10 = (float)System.Math.Sqrt((double)num9);
-                        num11 = 1f / num8;
-                        num12 = (-num7 - num10) * num11;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        if (System.Math.Abs(num13) <= num)
+                        root = (float)System.Math.Sqrt(discr);
+                        invA2 = 1f / a2;
+                        tValue = (-a1 - root) * invA2;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        if (System.Math.Abs(zValue) <= extent)
                         {
-                            t1 = num12;
-                            num14++;
+                            t1 = tValue;
+                            hitCount++;
                         }
-                        num12 = (-num7 + num10) * num11;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        if (System.Math.Abs(num13) <= num)
+                        tValue = (-a1 + root) * invA2;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        if (System.Math.Abs(zValue) <= extent)
                         {
-                            if (num14 == 0)
+                            if (hitCount == 0)
                             {
-                                t1 = num12;
+                                t1 = tValue;
                             }
                             else
                             {
-                                t2 = num12;
+                                t2 = tValue;
                             }
-                            num14++;
+                            hitCount++;
                         }
                         // Both wall hits are valid and the caps cannot add more, so return early.
-                        if (num14 == 2)
+                        if (hitCount == 2)
                         {
                             result = 2;
                             return result;
@@ -725,187 +725,187 @@ namespace VallaDor.Math
                     else
                     {
                         // Tangent to the wall gives a double root, reported as a single hit.
-                        num12 = -num7 / num8;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        if (System.Math.Abs(num13) <= num)
+                        tValue = -a1 / a2;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        if (System.Math.Abs(zValue) <= extent)
                         {
-                            t1 = num12;
+                            t1 = tValue;
                             result = 1;
                             return result;
                         }
                     }
-                    // Shift to the cap sphere centered at z = -num. rkDir is unit, so the leading
-                    // coefficient is 1.
-                    float num15 = vector2.Z + num;
-                    num7 += num15 * vector3.Z;
-                    num6 += num15 * num15;
-                    num9 = num7 * num7 - num6;
-                    if (num9 > 0.0001f)
+                    // Shift to the cap sphere centered at z = -extent. rkDir is unit, so the
+                    // leading coefficient is 1.
+                    float zPlusExtent = localOrigin.Z + extent;
+                    a1 += zPlusExtent * localDir.Z;
+                    a0 += zPlusExtent * zPlusExtent;
+                    discr = a1 * a1 - a0;
+                    if (discr > 0.0001f)
                     {
-                        num10 = (float)System.Math.Sqrt((double)num9);
-                        num12 = -num7 - num10;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        // Only the outer half of that cap sphere, z <= -num, belongs to the
+                        root = (float)System.Math.Sqrt(discr);
+                        tValue = -a1 - root;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        // Only the outer half of that cap sphere, z <= -extent, belongs to the
                         // capsule.
-                        if (num13 <= -num)
+                        if (zValue <= -extent)
                         {
-                            if (num14 == 0)
+                            if (hitCount == 0)
                             {
-                                t1 = num12;
+                                t1 = tValue;
                             }
                             else
                             {
-                                t2 = num12;
+                                t2 = tValue;
                             }
-                            num14++;
-                            if (num14 == 2)
+                            hitCount++;
+                            if (hitCount == 2)
                             {
                                 if (t1 > t2)
                                 {
-                                    float num16 = t1;
+                                    float swap = t1;
                                     t1 = t2;
-                                    t2 = num16;
+                                    t2 = swap;
                                 }
                                 result = 2;
                                 return result;
                             }
                         }
-                        num12 = -num7 + num10;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        if (num13 <= -num)
+                        tValue = -a1 + root;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        if (zValue <= -extent)
                         {
-                            if (num14 == 0)
+                            if (hitCount == 0)
                             {
-                                t1 = num12;
+                                t1 = tValue;
                             }
                             else
                             {
-                                t2 = num12;
+                                t2 = tValue;
                             }
-                            num14++;
-                            if (num14 == 2)
+                            hitCount++;
+                            if (hitCount == 2)
                             {
                                 if (t1 > t2)
                                 {
-                                    float num17 = t1;
+                                    float swap = t1;
                                     t1 = t2;
-                                    t2 = num17;
-                                }
-                                result = 2;
-                                return result;
-                            }
-                        }
-                    }
-                    else if (System.Math.Abs(num9) <= 0.0001f)
-                    {
-                        num12 = -num7;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        if (num13 <= -num)
-                        {
-                            if (num14 == 0)
-                            {
-                                t1 = num12;
-                            }
-                            else
-                            {
-                                t2 = num12;
-                            }
-                            num14++;
-                            if (num14 == 2)
-                            {
-                                if (t1 > t2)
-                                {
-                                    float num18 = t1;
-                                    t1 = t2;
-                                    t2 = num18;
+                                    t2 = swap;
                                 }
                                 result = 2;
                                 return result;
                             }
                         }
                     }
-                    // Shift to the cap sphere at z = +num, since (z + num)² - 4 num z = (z -
-                    // num)².
-                    num7 -= 2f * num * vector3.Z;
-                    num6 -= 4f * num * vector2.Z;
-                    num9 = num7 * num7 - num6;
-                    if (num9 > 0.0001f)
+                    else if (System.Math.Abs(discr) <= 0.0001f)
                     {
-                        num10 = (float)System.Math.Sqrt((double)num9);
-                        num12 = -num7 - num10;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        // Only the outer half, z >= num, counts.
-                        if (num13 >= num)
+                        tValue = -a1;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        if (zValue <= -extent)
                         {
-                            if (num14 == 0)
+                            if (hitCount == 0)
                             {
-                                t1 = num12;
+                                t1 = tValue;
                             }
                             else
                             {
-                                t2 = num12;
+                                t2 = tValue;
                             }
-                            num14++;
-                            if (num14 == 2)
+                            hitCount++;
+                            if (hitCount == 2)
                             {
                                 if (t1 > t2)
                                 {
-                                    float num19 = t1;
+                                    float swap = t1;
                                     t1 = t2;
-                                    t2 = num19;
-                                }
-                                result = 2;
-                                return result;
-                            }
-                        }
-                        num12 = -num7 + num10;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        if (num13 >= num)
-                        {
-                            if (num14 == 0)
-                            {
-                                t1 = num12;
-                            }
-                            else
-                            {
-                                t2 = num12;
-                            }
-                            num14++;
-                            if (num14 == 2)
-                            {
-                                if (t1 > t2)
-                                {
-                                    float num20 = t1;
-                                    t1 = t2;
-                                    t2 = num20;
+                                    t2 = swap;
                                 }
                                 result = 2;
                                 return result;
                             }
                         }
                     }
-                    else if (System.Math.Abs(num9) <= 0.0001f)
+                    // Shift to the cap sphere at z = +extent, since (z + extent)² - 4 extent z =
+                    // (z - extent)².
+                    a1 -= 2f * extent * localDir.Z;
+                    a0 -= 4f * extent * localOrigin.Z;
+                    discr = a1 * a1 - a0;
+                    if (discr > 0.0001f)
                     {
-                        num12 = -num7;
-                        num13 = vector2.Z + num12 * vector3.Z;
-                        if (num13 >= num)
+                        root = (float)System.Math.Sqrt(discr);
+                        tValue = -a1 - root;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        // Only the outer half, z >= extent, counts.
+                        if (zValue >= extent)
                         {
-                            if (num14 == 0)
+                            if (hitCount == 0)
                             {
-                                t1 = num12;
+                                t1 = tValue;
                             }
                             else
                             {
-                                t2 = num12;
+                                t2 = tValue;
                             }
-                            num14++;
-                            if (num14 == 2)
+                            hitCount++;
+                            if (hitCount == 2)
                             {
                                 if (t1 > t2)
                                 {
-                                    float num21 = t1;
+                                    float swap = t1;
                                     t1 = t2;
-                                    t2 = num21;
+                                    t2 = swap;
+                                }
+                                result = 2;
+                                return result;
+                            }
+                        }
+                        tValue = -a1 + root;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        if (zValue >= extent)
+                        {
+                            if (hitCount == 0)
+                            {
+                                t1 = tValue;
+                            }
+                            else
+                            {
+                                t2 = tValue;
+                            }
+                            hitCount++;
+                            if (hitCount == 2)
+                            {
+                                if (t1 > t2)
+                                {
+                                    float swap = t1;
+                                    t1 = t2;
+                                    t2 = swap;
+                                }
+                                result = 2;
+                                return result;
+                            }
+                        }
+                    }
+                    else if (System.Math.Abs(discr) <= 0.0001f)
+                    {
+                        tValue = -a1;
+                        zValue = localOrigin.Z + tValue * localDir.Z;
+                        if (zValue >= extent)
+                        {
+                            if (hitCount == 0)
+                            {
+                                t1 = tValue;
+                            }
+                            else
+                            {
+                                t2 = tValue;
+                            }
+                            hitCount++;
+                            if (hitCount == 2)
+                            {
+                                if (t1 > t2)
+                                {
+                                    float swap = t1;
+                                    t1 = t2;
+                                    t2 = swap;
                                 }
                                 result = 2;
                                 return result;
@@ -913,7 +913,7 @@ namespace VallaDor.Math
                         }
                     }
                     // Reached only with fewer than two hits.
-                    result = num14;
+                    result = hitCount;
                 }
             }
             return result;
@@ -926,30 +926,30 @@ namespace VallaDor.Math
         public static bool IntersectionSegmentCapsule(Vector3 sa, Vector3 sb, Vector3 ca, Vector3 cb, float cr, out float t)
         {
             t = 0f;
-            Vector3 vector = sb - sa;
-            float num = vector.Length();
-            vector.Normalize();
-            float num2 = 0f;
-            float num3 = 0f;
-            int num4 = CollisionUtils.FindLineCapsuleIntersection(sa, vector, ca, cb, cr, out num2, out num3);
-            if (num4 == 2)
+            Vector3 dir = sb - sa;
+            float segmentLength = dir.Length();
+            dir.Normalize();
+            float t1 = 0f;
+            float t2 = 0f;
+            int hitCount = CollisionUtils.FindLineCapsuleIntersection(sa, dir, ca, cb, cr, out t1, out t2);
+            if (hitCount == 2)
             {
                 // t1 is the smaller root, so entry wins. If sa starts inside the capsule, t1 is
                 // negative and the exit t2 is used.
-                if (num2 >= 0f && num2 <= num)
+                if (t1 >= 0f && t1 <= segmentLength)
                 {
-                    t = num2;
+                    t = t1;
                     return true;
                 }
-                if (num3 >= 0f && num3 <= num)
+                if (t2 >= 0f && t2 <= segmentLength)
                 {
-                    t = num3;
+                    t = t2;
                     return true;
                 }
             }
-            else if (num4 == 1 && num2 >= 0f && num2 <= num)
+            else if (hitCount == 1 && t1 >= 0f && t1 <= segmentLength)
             {
-                t = num2;
+                t = t1;
                 return true;
             }
             return false;
@@ -964,35 +964,35 @@ namespace VallaDor.Math
         public static bool TestMovingSphereSphere(BoundingSphere s0, BoundingSphere s1, Vector3 v0, Vector3 v1, out float t)
         {
             t = 1f;
-            Vector3 value = s1.Center - s0.Center;
-            Vector3 value2 = v1 - v0;
-            float num = s1.Radius + s0.Radius;
-            float num2 = Vector3.Dot(value, value) - num * num;
+            Vector3 centerOffset = s1.Center - s0.Center;
+            Vector3 relMotion = v1 - v0;
+            float radiusSum = s1.Radius + s0.Radius;
+            float c = Vector3.Dot(centerOffset, centerOffset) - radiusSum * radiusSum;
             // Already overlapping means contact at t = 0.
-            if (num2 < 0f)
+            if (c < 0f)
             {
                 t = 0f;
                 return true;
             }
-            float num3 = Vector3.Dot(value2, value2);
+            float a = Vector3.Dot(relMotion, relMotion);
             // No relative motion and no overlap, so the spheres never touch.
-            if (num3 < float.Epsilon)
+            if (a < float.Epsilon)
             {
                 return false;
             }
-            float num4 = Vector3.Dot(value2, value);
+            float b = Vector3.Dot(relMotion, centerOffset);
             // Not approaching, so the gap never shrinks for t > 0.
-            if (num4 >= 0f)
+            if (b >= 0f)
             {
                 return false;
             }
-            float num5 = num4 * num4 - num3 * num2;
-            if (num5 < 0f)
+            float discr = b * b - a * c;
+            if (discr < 0f)
             {
                 return false;
             }
             // The smaller root is the first contact.
-            t = (0f - num4 - (float)System.Math.Sqrt((double)num5)) / num3;
+            t = (0f - b - (float)System.Math.Sqrt(discr)) / a;
             return true;
         }
     }
