@@ -212,6 +212,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AFloorWidenedDuringPlayHoldsThePawnOnItsNewPart()
+		{
+			OpenLevelProto2();
+			// The robot has stood on the floor, so its collision bounds were in use before it grows.
+			m_Driver.Find<BlockingBoxActor>("Floor").BoxCollisionComponent.ExtentRight = 2000;
+			m_Driver.Player.Pawn.Location = new Vector3(-1800, 100, 0);
+			m_Driver.Seconds(1f);
+			Assert.True(Math.Abs(m_Driver.Player.Pawn.Location.Y) < 1);
+		}
+
+		[Fact]
 		public void RestartFromTheCheckpointPutsThePawnThereAndResumesTheTimer()
 		{
 			OpenLevelProto2();

@@ -20,19 +20,19 @@ namespace VallaDor.Objects.Components
         public float ExtentForward
         {
             get { return m_fExtentForward; }
-            set { m_fExtentForward = value; }
+            set { m_fExtentForward = value; m_bBuildBoundingSphere = true; }
         }
 
         public float ExtentRight
         {
             get { return m_fExtentRight; }
-            set { m_fExtentRight = value; }
+            set { m_fExtentRight = value; m_bBuildBoundingSphere = true; }
         }
 
         public float ExtentUp
         {
             get { return m_fExtentUp; }
-            set { m_fExtentUp = value; }
+            set { m_fExtentUp = value; m_bBuildBoundingSphere = true; }
         }
 
         /// <summary>

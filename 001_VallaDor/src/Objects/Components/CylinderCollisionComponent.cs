@@ -28,7 +28,7 @@ namespace VallaDor.Objects.Components
         public float CylinderHeight
         {
             get { return m_fHeight; }
-            set { m_fHeight = value; }
+            set { m_fHeight = value; m_bBuildBoundingSphere = true; }
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace VallaDor.Objects.Components
         public float CylinderRadius
         {
             get { return m_fRadius; }
-            set { m_fRadius = value; }
+            set { m_fRadius = value; m_bBuildBoundingSphere = true; }
         }
 
         /// <summary>
