@@ -142,13 +142,22 @@ namespace Tests
         }
 
         [Fact]
-        public void Saws_TheSawOnItsRouteComesDownTheFloorAndCutsTheRobot()
+        public void Saws_TheSawOnItsRouteComesDownTheFloorAndCutsTheRobot_AndStopsWhereItsRouteEnds()
         {
             m_Driver.Play("Level_A05");
             SawActor saw = m_Driver.Find<SawActor>("Saw");
             Assert.True(saw.IsInState(EName.NAME_DOINGROUTE));
             m_Driver.Seconds(1f);
             Assert.True(m_Driver.Dying);
+
+            // A route that ends at a node with no next node stops the saw there.
+            PathNode end = (PathNode)saw.Level.SpawnActor(typeof(PathNode), new Vector3(100f, 64f, 0f), Quaternion.Identity);
+            saw.SetRoute(end);
+            m_Driver.Seconds(1f);
+            Assert.True(saw.IsInState(EName.NAME_NONE));
+            Vector3 stopped = saw.Location;
+            m_Driver.Seconds(1f);
+            Assert.Equal(stopped, saw.Location);
         }
 
         [Fact]

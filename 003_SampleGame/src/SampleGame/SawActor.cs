@@ -124,13 +124,14 @@ namespace SampleGame
 				Vector3 vDir = m_CurrentPathNode.Location - Location;
 
 				float fLenSqr = vDir.LengthSquared();
-				// A node counts as reached within 32 units; reaching the last node stops movement
-				// by leaving the Action state.
+				// A node counts as reached within 32 units; reaching the last node stops the saw
+				// and leaves the Action state.
 				if(fLenSqr <= 32 * 32)
 				{
 					m_CurrentPathNode = m_CurrentPathNode.GetNextNode();
 					if(m_CurrentPathNode == null)
 					{
+						SetLinearVelocity(Vector3.Zero);
 						GotoState(EName.NAME_NONE);
 						return;
 					}
@@ -140,8 +141,7 @@ namespace SampleGame
 
 				vDir.Normalize();
 
-				// Velocity is set toward the node, but the last set velocity is not cleared here
-				// when the path ends.
+				// Velocity is set toward the node; the end of the path clears it above.
 				SetLinearVelocity(vDir * m_fSawSpeed);
 			}
 		}
