@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using VallaDor.Collision;
 using VallaDor.Math;
 using VallaDor.Objects.Components;
 using Xunit;
@@ -61,6 +62,21 @@ namespace Tests
             // Sliding sideways above the floor touches nothing.
             Assert.False(OBox.FindBoxBoxIntersection(box, new Vector3(20f, 0f, 0f), floor, Vector3.Zero, 1f, out time, out normal));
             Assert.Equal(1f, time);
+        }
+
+        [Fact]
+        public void ConvexPolyhedronFindIntersection_BoxesOverlappingAtTheStart_HitAtTimeZero()
+        {
+            // Z is up in BuildBox: a 2-unit box sunk half a unit into the top of a floor 2 thick.
+            ConvexPolyhedron floor = new ConvexPolyhedron();
+            floor.BuildBox(Vector3.Zero, new Vector3(10f, 10f, 2f));
+            ConvexPolyhedron box = new ConvexPolyhedron();
+            box.BuildBox(new Vector3(0f, 0f, 1.5f), new Vector3(2f, 2f, 2f));
+
+            float tfirst, tlast;
+            Vector3 normal;
+            Assert.True(ConvexPolyhedron.FindIntersection(box, new Vector3(0f, 0f, -1f), floor, Vector3.Zero, 1f, out tfirst, out tlast, out normal));
+            Assert.Equal(0f, tfirst);
         }
 
         [Fact]

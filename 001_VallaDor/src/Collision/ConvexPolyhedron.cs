@@ -514,7 +514,7 @@ namespace VallaDor.Collision
           
 
             // Set to -1 or 1 only when an axis pushes tfirst later. If it stays 0, the shapes
-            // already overlap at t = 0 and no normal can be found.
+            // already overlap at t = 0: a hit at tfirst 0 for which no normal can be found.
             int side = 0;
             Configuration currConfig0 = new Configuration();
             Configuration currConfig1 = new Configuration();
@@ -610,7 +610,7 @@ namespace VallaDor.Collision
             }
             else
             {
-                return false;
+                return true;
             }
 
           
