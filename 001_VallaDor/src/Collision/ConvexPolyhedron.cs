@@ -577,7 +577,7 @@ namespace VallaDor.Collision
 
             // side 1 means c1 was on the high side of the axis, so its min feature touches c0.
             // side -1 means its max feature touches. Edge contacts are only logged, and the normal
-            // then stays zero.
+            // then stays zero, as it does for side 0.
             if (side == 1)
             {
                 if (currConfig1.type0 == 'F')
@@ -607,10 +607,6 @@ namespace VallaDor.Collision
                 {
                     VallaDor.Core.Log.LogWarning("Unmanaged case: " + currConfig0.type0.ToString() + currConfig1.type1.ToString());
                 }
-            }
-            else
-            {
-                return true;
             }
 
           
